@@ -1,0 +1,219 @@
+using System;
+using System.Data;
+using System.Web;
+using System.Web.Security;
+using System.Web.UI;
+using System.Web.UI.WebControls;
+using System.Web.UI.WebControls.WebParts;
+using System.Web.UI.HtmlControls;
+public partial class Admin_SVout : System.Web.UI.Page
+{
+
+    protected string PgTxt = "";
+    protected string readcode = "";
+    private int userid;
+    private string tCode = "";
+    private int dwid;
+    private int uPower;
+    private int maxbook = 5;
+    private int maxday = 30;
+    private string userinfo = "";
+    private int userxz;
+    private string sb = "";
+    protected void Page_Load(object sender, EventArgs e)
+    {
+        uPower = Convert.ToInt32(Session["userpower"]);
+        if (uPower <= 0)
+        {
+            Response.Redirect("login.aspx");
+            return;
+        }
+        readcode = PublicFun.Options.CheckInput(Convert.ToString(Request["readcode"]));
+        dwid = Convert.ToInt32(Session["dwid"]);
+        tCode = PublicFun.Options.CheckInput(Convert.ToString(Request["schcode"]));
+        sb = PublicFun.Options.CheckInput(Request["sb"]);
+        string act = PublicFun.Options.CheckInput(Request["act"]);
+
+        if (act == "find" && CheckReader())
+        {
+            PgTxt += ShowNowBook();
+        }
+        
+        if (tCode != "" && CheckReader())
+        {
+            PgTxt += OutInbook();
+        }
+        if (act != "find")
+            PgTxt += "<script>document.form1.readcode.focus();</script>";
+    }
+    /// <summary>
+    /// 检查借阅人读者证编码有效性
+    /// </summary>
+    /// <returns></returns>
+    private bool CheckReader()
+    {
+        DataSet theDs = PublicFun.DataBase.DoSqlCommandData("select userid,Userxz,bj,userTruename from JieShuZheng where JieShuCard='" + readcode + "'");
+        if (theDs.Tables[0].Rows.Count > 0)
+        {
+            DataRow dr = theDs.Tables[0].Rows[0];
+            userid = Convert.ToInt32(dr["userid"]);
+            userxz = Convert.ToInt16(dr["Userxz"]);
+            userinfo = Convert.ToString(dr["bj"]) + Convert.ToString(dr["userTruename"]);
+            if (userxz == 0)
+            {
+                maxbook = Convert.ToInt32(PublicFun.DataBase.ReadInfo("maxbook_stu", "5"));
+                maxday = Convert.ToInt32(PublicFun.DataBase.ReadInfo("maxday_stu", "60"));
+            }
+            else
+            {
+                maxbook = Convert.ToInt32(PublicFun.DataBase.ReadInfo("maxbook_tea", "10"));
+                maxday = Convert.ToInt32(PublicFun.DataBase.ReadInfo("maxday_tea", "90"));
+            }
+            return true;
+        }
+        else
+        {
+            Response.Write("<script>alert(\"无效的借阅人!\");</script>");
+            return false;
+        }
+    }
+    /// <summary>
+    /// 提交借书或还书
+    /// </summary>
+    /// <returns></returns>
+    private string OutInbook()
+    {
+        string sql;
+        int state;
+        int mvrid;
+        int bookid;
+        string pgTxt = "";
+        DateTime theTime = System.DateTime.Now;
+        DataSet theDs = PublicFun.DataBase.DoSqlCommandData("select State,id,dwid,mvid from mvunit where tCode='" + tCode + "' and State<>8 and State<>4 and dwid=" + dwid);
+        if (theDs.Tables[0].Rows.Count > 0)
+        {
+            DataRow stDr = theDs.Tables[0].Rows[0];
+            state = Convert.ToInt16(stDr["State"]);
+            bookid = Convert.ToInt32(stDr["id"]);
+            mvrid = Convert.ToInt32(stDr["mvid"]);
+            if (state == 5)
+            {
+                DataSet theDs1 = PublicFun.DataBase.DoSqlCommandData("select State,id from mvunit where Reader=" + userid + " and State=1");
+                if (theDs1.Tables[0].Rows.Count >= maxbook)
+                {
+                    Response.Write("<script>alert(\"你已超出最大借书数，不能继续借书！\");</script>");
+
+                }
+                else
+                {
+                    sql = "update mvunit set Reader=" + userid + ",State=1,theTime='" + theTime + "' where tCode='" + tCode + "'";
+                    PublicFun.DataBase.DoSqlCommand(sql);
+                    PublicFun.DataBase.BookLog(theTime, userid, bookid, 1, userid, 0, "借音像资料成功");
+                    pgTxt += "<div id=\"jieshu\" style=\"top:170px;left:100px;width:200px;position:absolute;background-color:#FFFF99;padding:10px;border:solid 2px #666666;text-align:left\">\r\n";
+                    pgTxt += userinfo + "借音像资料成功!</div>\r\n";
+                    pgTxt += "<script>setTimeout('hide_message();',1700);";
+                    pgTxt += "function hide_message(){document.getElementById('jieshu').style.display='none';";
+                    pgTxt += "window.location='SVout.aspx?act=find&readcode=" + readcode +"&sb="+tCode+"';}</script>";
+                }
+            }
+            if (state == 1)
+            {
+                DataSet theDs1 = PublicFun.DataBase.DoSqlCommandData("select  State,id from mvunit where Reader=" + userid + " and tCode='" + tCode + "'");
+                if (theDs1.Tables[0].Rows.Count > 0)
+                {
+                    sql = "update mvunit set Reader=" + userid + " ,State=5,theTime='" + theTime + "' where tCode='" + tCode + "'";
+                    PublicFun.DataBase.DoSqlCommand(sql);
+                    PublicFun.DataBase.BookLog(theTime, userid, bookid, 2, userid, 0, "还音像资料成功");
+                    pgTxt += "<div id=\"huanshu\" style=\"top:170px;left:100px;width:200px;position:absolute;background-color:#FFFF99;padding:10px;border:solid 2px #666666;text-align:left\">\r\n";
+                    pgTxt += userinfo + "还音像资料成功!</div>\r\n";
+                    pgTxt += "<script>setTimeout('hide_message();',1700);";
+                    pgTxt += "function hide_message(){document.getElementById('huanshu').style.display='none';";
+                    pgTxt += "window.location='SVout.aspx?act=find&readcode=" + readcode + "&sb=" + tCode + "';}</script>";
+                }
+                else
+                {
+                    Response.Write("<script>alert(\"还音像资料人不对！!\")</script>");
+                }
+
+            }
+
+        }
+        else
+        {
+            Response.Write("<script>alert(\"学校无此音像资料！或已注销！\")</script>");
+        }
+        return pgTxt;
+
+    }
+    /// <summary>
+    /// 显示刚刚发生的借阅的信息
+    /// </summary>
+    /// <returns></returns>
+    private string ShowNowBook()
+    {
+        string pgTxt = "";
+        string acttext = "";
+        DateTime theTime;
+        DateTime theNow = System.Convert.ToDateTime(System.DateTime.Now);
+        TimeSpan theSpan = new System.TimeSpan();
+
+        pgTxt += "<hr><br><div id=\"jietitle\" align=\"left\" style=\"color:#0000CC; font-size:20px \">" + userinfo + "借还音像资料情况</div><br>";
+        if (CheckReader())
+        {
+            int theInt;
+            int daytime;
+            int bookstate;
+            DataSet theDs = PublicFun.DataBase.DoSqlCommandData("select top 10 theTime,isrc,tCode,mvname,mvshelf,JieShuCard,State from mvview where dwid=" + dwid + " and JieShuCard='" + readcode + "' order by State ,theTime desc");
+            if (theDs.Tables[0].Rows.Count > 0)
+            {
+                pgTxt += "<table width=\"1000\" id=\"maintable\">";
+                pgTxt += "<tr><td>时间</td><td>ISRC编码</td><td>收藏号</td><td>音像名</td><td>专柜号</td><td>发生天数</td><td>操作</td></tr>";
+                for (theInt = 0; theInt < theDs.Tables[0].Rows.Count; theInt++)
+                {
+                    DataRow theDr = theDs.Tables[0].Rows[theInt];
+                    theTime = Convert.ToDateTime(theDr["theTime"]);
+                    theSpan = theNow - theTime;
+                    daytime = Convert.ToInt16(theSpan.TotalDays);
+                    bookstate = Convert.ToInt16(theDr["State"]);
+                    if (bookstate == 5)
+                        acttext = "还音像";
+                    else
+                        acttext = "借音像";
+                    pgTxt += "<tr";
+                    if (daytime > maxday)
+                        pgTxt += " style=\"color:#0C0066\"";
+                    if (sb.Trim() == Convert.ToString(theDr["tCode"]).Trim())
+                    {
+                        pgTxt += " style=\"color:#FF0000\"";
+                        acttext = "当前" + acttext;
+                    }
+                    pgTxt += "><td>" + theDr["theTime"] + "</td>";
+                    pgTxt += "<td>" + theDr["isrc"] + "</td>";
+                    pgTxt += "<td>" + theDr["tCode"] + "</td>";
+                    pgTxt += "<td>" + theDr["mvname"] + "</td>";
+                    pgTxt += "<td>" + theDr["mvshelf"] + "</td>";
+                    pgTxt += "<td>" + daytime + "</td>";
+                    pgTxt += "<td>" + acttext;
+                    if (daytime > maxday)
+                        pgTxt += "时间超期！";
+                    pgTxt += "</td></tr>";
+
+                }
+                pgTxt += "</table><hr><br>";
+                pgTxt += "<script>";
+                pgTxt += "document.form1.schcode.focus();";
+                pgTxt += "</script>";
+
+            }
+            else
+            {
+                pgTxt += "暂无借还信息！";
+            }
+        }
+        else
+        {
+            pgTxt += "借书人无效！";
+        }
+        return pgTxt;
+    }
+}
