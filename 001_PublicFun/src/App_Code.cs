@@ -570,6 +570,11 @@ namespace PublicFun
         public Options()
         {
         }
+        //图书流通日志的操作类型(bookLog.action)
+        public enum BookActionType
+        {
+            Return = 2
+        }
         //分离硬盘卷标号
         [DllImport("kernel32.dll")]
         private static extern int GetVolumeInformation(string lpRootPathName,

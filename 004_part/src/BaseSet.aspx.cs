@@ -29,8 +29,8 @@ public partial class Admin_BaseSet : System.Web.UI.Page
             uid = Convert.ToInt32("0" + Request["id"]);
         dwid = Convert.ToInt32(Session["dwid"]);
         act = Convert.ToString(Request["act"]);
-        pTM = new PublicFun.PrintSetup(PublicFun.PrintSetup.PrintType.tiaoma, dwid);
-        pBQ = new PublicFun.PrintSetup(PublicFun.PrintSetup.PrintType.biaoqian,dwid);
+        pTM = new PublicFun.PrintSetup(PublicFun.PrintSetup.PrintType.TiaoMa, dwid);
+        pBQ = new PublicFun.PrintSetup(PublicFun.PrintSetup.PrintType.BiaoQian,dwid);
         if (act == "save")
             PgTxt += SaveData();
         PgTxt += ShowInputBox();

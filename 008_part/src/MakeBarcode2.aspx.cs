@@ -39,11 +39,11 @@ public partial class MakeBarcode2 : System.Web.UI.Page
         PrintType = Convert.ToInt32(Request["printtype"]);
         if (PrintType == 1)
         {
-            pTM = new PublicFun.PrintSetup(PublicFun.PrintSetup.PrintType.Barcode, Convert.ToInt32(Session["dwid"]));
+            pTM = new PublicFun.PrintSetup(PublicFun.PrintSetup.PrintType.TiaoMa, Convert.ToInt32(Session["dwid"]));
         }
         else
         {
-            pTM = new PublicFun.PrintSetup(PublicFun.PrintSetup.PrintType.Book, Convert.ToInt32(Session["dwid"]));
+            pTM = new PublicFun.PrintSetup(PublicFun.PrintSetup.PrintType.BiaoQian, Convert.ToInt32(Session["dwid"]));
         }
 
         if (StartCode == null) { StartCode = ""; }
