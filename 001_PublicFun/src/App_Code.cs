@@ -50,7 +50,7 @@ namespace PublicFun
             String connStr = "";
             if (isUser == true)
             {
-                connStr = "Provider=Sqloledb;User ID=<user>; Password=<password>;Initial Catalog=jw_web;Data Source=172.22.0.1;";
+                connStr = ConfigurationManager.AppSettings["userconnstr"];
             }
             else
             {
