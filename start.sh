@@ -29,7 +29,6 @@ if [ -z "$(psql_pg "-c \"select 1 from pg_roles where rolname='library'\"")" ]; 
 fi
 if [ -z "$(psql_pg "-c \"select 1 from pg_database where datname='library'\"")" ]; then
   psql_pg "-c 'create database library owner library'"
-  psql_pg "-d library -c 'create extension citext'"
   PGPASSWORD=library psql -qX -v ON_ERROR_STOP=1 -h 127.0.0.1 -U library -d library -f db/schema.sql -f db/bookclass.sql
 fi
 

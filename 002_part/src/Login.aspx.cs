@@ -184,7 +184,7 @@ public partial class Login : System.Web.UI.Page
                 }
                 else
                 {
-                    Response.Write("<script>location='users/Default.aspx';</script>");
+                    Response.Write("<script>location='Users/Default.aspx';</script>");
                 }
                 
             }

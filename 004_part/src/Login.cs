@@ -124,7 +124,7 @@ public partial class Login : System.Web.UI.Page
             Session["dwid"] = 0;
             Session["dwname"] = "";
             Session["room"] = 0; 
-            back = "<script>parent.window.location='login.aspx';</script>\r\n";
+            back = "<script>parent.window.location='Login.aspx';</script>\r\n";
         }
         else
         {
@@ -154,7 +154,7 @@ public partial class Login : System.Web.UI.Page
         string back = "";
         string username = PublicFun.Options.CheckInput(Request["username"]);
         string password = PublicFun.Options.CheckInput(Request["password"]);
-        string dwid = PublicFun.Options.CheckInput(Request["ShowText"]);
+        string dwid = PublicFun.Options.CheckInput(Request["ShowText"] ?? ulogindwvalue);
         int dwid1 = 0;
         if (dwid != "")
         {
@@ -203,7 +203,7 @@ public partial class Login : System.Web.UI.Page
                 }
                 else
                 {
-                    Response.Write("<script>location='../users/Default.aspx';</script>");
+                    Response.Write("<script>location='../Users/Default.aspx';</script>");
                 }
 
             }
@@ -231,7 +231,7 @@ public partial class Login : System.Web.UI.Page
         string back = "";
         string username = PublicFun.Options.CheckInput(Request["username"]);
         string password = PublicFun.Options.CheckInput(Request["password"]);
-        string dwid = PublicFun.Options.CheckInput(Request["ShowText"]);
+        string dwid = PublicFun.Options.CheckInput(Request["ShowText"] ?? ulogindwvalue);
         int dwid1 = 0;
         if (dwid != "")
         {
