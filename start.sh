@@ -8,7 +8,8 @@ set -e
 cd "$(dirname "$0")"
 top=$(pwd)
 run=$top/.run
-port=${PORT:-8080}
+port=${PORT:-8080}           # PORT and LIBRARY_DB let several copies run side by side
+db=${LIBRARY_DB:-library}
 mkdir -p "$run"
 
 stop() {
@@ -27,21 +28,26 @@ psql_pg() { su postgres -c "psql -qtA -v ON_ERROR_STOP=1 $*"; }
 if [ -z "$(psql_pg "-c \"select 1 from pg_roles where rolname='library'\"")" ]; then
   psql_pg "-c \"create role library login password 'library'\""
 fi
-if [ -z "$(psql_pg "-c \"select 1 from pg_database where datname='library'\"")" ]; then
-  psql_pg "-c 'create database library owner library'"
-  PGPASSWORD=library psql -qX -v ON_ERROR_STOP=1 -h 127.0.0.1 -U library -d library -f db/schema.sql -f db/bookclass.sql
+if [ -z "$(psql_pg "-c \"select 1 from pg_database where datname='$db'\"")" ]; then
+  psql_pg "-c 'create database $db owner library'"
+  PGPASSWORD=library psql -qX -v ON_ERROR_STOP=1 -h 127.0.0.1 -U library -d "$db" -f db/schema.sql -f db/bookclass.sql
 fi
 
 # the site
 [ -f web/bin/PublicFun.dll ] || dotnet build Library.slnx -v q -nologo
 if [ "${1:-}" = datacenter ]; then sysver=DATACENTER; else sysver=SCHOOL; fi
+conn="Provider=SQLOLEDB;Data Source=127.0.0.1;Initial Catalog=$db;User ID=library;Password=library;"
 cat > web/local.config <<CFG
-<appSettings><add key="sysver" value="$sysver"/></appSettings>
+<appSettings>
+  <add key="sysver" value="$sysver"/>
+  <add key="connstr" value="$conn"/>
+  <add key="userconnstr" value="$conn"/>
+</appSettings>
 CFG
 
 export LD_LIBRARY_PATH=$top/web/bin${LD_LIBRARY_PATH:+:$LD_LIBRARY_PATH}
 export MONO_IOMAP=all
-nohup fastcgi-mono-server4 /applications=/:"$top/web/" /socket=tcp:127.0.0.1:9000 /printlog=false \
+nohup fastcgi-mono-server4 /applications=/:"$top/web/" /socket=tcp:127.0.0.1:$((port + 1000)) /printlog=false \
   > "$run/mono.log" 2>&1 &
 echo $! > "$run/mono.pid"
 
@@ -66,7 +72,7 @@ http {
       include /etc/nginx/fastcgi_params;
       fastcgi_param SCRIPT_FILENAME \$document_root\$fastcgi_script_name;
       fastcgi_param PATH_INFO "";
-      fastcgi_pass 127.0.0.1:9000;
+      fastcgi_pass 127.0.0.1:$((port + 1000));
     }
   }
 }

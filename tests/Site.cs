@@ -9,7 +9,7 @@ using Xunit;
 // A browser's view of the running site: one cookie session, GET links, POST forms.
 public class Site
 {
-    public static readonly string Base = Environment.GetEnvironmentVariable("SITE") ?? "http://127.0.0.1:8080/";
+    public static readonly string Base = "http://127.0.0.1:" + (Environment.GetEnvironmentVariable("PORT") ?? "8080") + "/";
     readonly HttpClient client;
     public HttpResponseMessage Last;
 
@@ -64,7 +64,7 @@ public class Site
 // The database behind the site, for setting up data and checking what a page stored.
 public static class Db
 {
-    public static string ConnStr = "Host=127.0.0.1;Username=library;Password=library;Database=library";
+    public static string ConnStr = "Host=127.0.0.1;Username=library;Password=library;Database=" + (Environment.GetEnvironmentVariable("LIBRARY_DB") ?? "library");
 
     public static object Scalar(string sql, params object[] args)
     {
