@@ -7,6 +7,7 @@ dotnet build Library.slnx -v q -nologo -clp:ErrorsOnly
 dotnet build tests/Tests.csproj -v q -nologo -clp:ErrorsOnly
 fresh() {
   bash start.sh stop
+  pg_ctlcluster 15 main start 2>/dev/null || true
   su postgres -c "psql -qX -c 'drop database if exists ${LIBRARY_DB:-library}'"
   bash start.sh "$@"
 }
