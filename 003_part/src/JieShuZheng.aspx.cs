@@ -40,6 +40,10 @@ public partial class Users_JieShuZheng : System.Web.UI.Page
         {
             PgTxt += this.SaveJsz();
         }
+        if (act == "del")
+        {
+            this.DelReader();
+        }
 
         PgTxt += this.ShowinputBox();
         if (act == "find")
@@ -58,6 +62,20 @@ public partial class Users_JieShuZheng : System.Web.UI.Page
         userxz = 0;
         userid = 0;
         return TxtInfo;
+    }
+    //删除本单位的一个读者（学生或教师）
+    private void DelReader()
+    {
+        int id = Convert.ToInt32(Request["id"]);
+        string xz = DataBase.DoSqlCommandFirst("select userxz from jieshuzheng where userid=" + id + " and dwid=" + dwid);
+        if (xz == "0")
+        {
+            DataBase.DoSqlCommand("delete bbt_students where id=" + id, true);
+        }
+        if (xz == "1")
+        {
+            DataBase.DoSqlCommand("delete ykuser where id=" + id, true);
+        }
     }
     private string ShowinputBox()
     {

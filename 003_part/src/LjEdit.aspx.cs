@@ -21,6 +21,11 @@ public partial class Users_LjEdit : System.Web.UI.Page
         }
         act = Convert.ToString(Request["act"])+"";
         PgTxt += "<h1>年级管理</h1>\r\n";
+        if (act == "del")
+        {
+            PgTxt += PublicFun.Options.AlertTxt(PublicFun.UsersSet.GradeDelete(id));
+            act = "";
+        }
         if (act == "edit")
         {
             PgTxt += showLjEdit();//编辑年级
@@ -50,7 +55,7 @@ public partial class Users_LjEdit : System.Web.UI.Page
             ljname = r["ljname"].ToString().Trim();
             int snian = Convert.ToInt32(r["nian"]);//毕业年份
         }
-        re += "<form action='savelj' method='post'>\r\n";
+        re += "<form action='Students.aspx?act=savelj' method='post'>\r\n";
         re += "<table>\r\n";
         re += "<tr><td align='left'>性质:</td><td>";
         re += "</td></tr>\r\n";
@@ -81,7 +86,7 @@ public partial class Users_LjEdit : System.Web.UI.Page
             re += "<td>" + HttpUtility.HtmlEncode(r["nian"].ToString().Trim()) + "</td>";
             re += "<td>";
             re += "<a href=\"?act=edit&id=" + r["id"] + "\" title=\"修改年级\"><img src=\"../images/ykedit.gif\" border=\"0\"></a>";
-            re += "<a href=\"student.aspx?act=&ban=" + r["id"] + "\" title=\"班级管理\"><img src=\"../images/ykgroup.gif\" border=\"0\"></a>";
+            re += "<a href=\"Students.aspx?act=&ban=" + r["id"] + "\" title=\"班级管理\"><img src=\"../images/ykgroup.gif\" border=\"0\"></a>";
             re += "<a href=\"?act=del&id=" + r["id"] + "\" title=\"删除年级\"><img src=\"../images/ykdel.gif\" border=\"0\"></a>";
             re += "</td>";
             re += "</tr>\r\n";

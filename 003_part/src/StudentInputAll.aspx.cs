@@ -18,7 +18,7 @@ public partial class Users_StudentInputAll : System.Web.UI.Page
         dwid=Convert.ToInt32(Session["dwid"]);
         if (dwid <= 0)
         {
-             Response.Redirect("UserInfo.aspx");
+             Response.Redirect("../Login.aspx");
         }
         ban=Convert.ToInt32(Request["ban"]);
         if(ban>0)

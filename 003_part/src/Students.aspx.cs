@@ -160,7 +160,7 @@ public partial class Users_Students : System.Web.UI.Page
             resultstring=resultstring+@"<td>"+dr["jieshuCard"].ToString().Trim()+"</td>";
             resultstring=resultstring+@"<td>";
             resultstring=resultstring+"<a href=\"jieshuzheng.aspx?act=find&banid="+ban+"&userid="+dr["id"]+"&userxz=0\" title=\"修改\"><img src=\"../images/ykedit.gif\" border=\"0\"/></a>";
-            resultstring=resultstring+"<a href=\"../BookOutIn.aspx?readcode="+dr["jieshuCard"].ToString().Trim()+"\" title=\"借书\"><img src=\"../images/ykout.gif\" border=\"0\"/></a>";
+            resultstring=resultstring+"<a href=\"../Admin/BookOutIn.aspx?readcode="+dr["jieshuCard"].ToString().Trim()+"\" title=\"借书\"><img src=\"../images/ykout.gif\" border=\"0\"/></a>";
             resultstring=resultstring+@"</td>";
             resultstring=resultstring+@"</tr>
 ";
@@ -171,7 +171,7 @@ public partial class Users_Students : System.Web.UI.Page
         ds=PublicFun.DataBase.DoSqlCommandData("select * from v_ban where id="+ban);
         if(ds.Tables[0].Rows.Count>0)
         {
-            banName=@"<a href=""../Main.aspx"">"+ds.Tables[0].Rows[0]["dwname"].ToString().Trim()+@"</a> >> <a href=""?ban=0"">所有部门</a> >> "+ds.Tables[0].Rows[0]["nianji"].ToString().Trim()+ds.Tables[0].Rows[0]["ban"].ToString().Trim();
+            banName=@"<a href=""../Admin/Main.aspx"">"+ds.Tables[0].Rows[0]["dwname"].ToString().Trim()+@"</a> >> <a href=""?ban=0"">所有部门</a> >> "+ds.Tables[0].Rows[0]["nianji"].ToString().Trim()+ds.Tables[0].Rows[0]["ban"].ToString().Trim();
         }
         resultstring=@"<br/>
 "+
@@ -220,7 +220,7 @@ public partial class Users_Students : System.Web.UI.Page
             resultstring = "<div><a href=\"?act=editban\" title=\"新建部门\"><img src=\"../images/yknew.gif\" border=\"0\"></a></div><br/>\r\n<div>" + resultstring + "</div>";
         }
         resultstring=@"<br/>
-<div><a href=""../Main.aspx"">"+Session["dwname"]+@"</a> >> 所有部门</div>
+<div><a href=""../Admin/Main.aspx"">"+Session["dwname"]+@"</a> >> 所有部门</div>
 <br/>
 "+
         resultstring;

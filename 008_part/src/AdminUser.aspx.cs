@@ -31,6 +31,10 @@ public partial class Admin_AdminUser : System.Web.UI.Page
         if (room<1) room = 1;
         dwid = Convert.ToInt32(Session["dwid"]);
         act = Convert.ToString(Request["act"]);
+        if (act == "del")
+        {
+            DataBase.DoSqlCommand("delete adminuser where id=" + Convert.ToInt32(Request["id"]) + " and dwid=" + dwid);
+        }
         PgTxt += AdminList();
 
         PgTxt = "<div class=\"upath\">您的位置： <a href='../Admin/Main.aspx'>首页</a> >> <a href='AdminUser.aspx'>管理员管理</a></div>\r\n" + PgTxt;
