@@ -1,0 +1,137 @@
+using System.Text.RegularExpressions;
+using Xunit;
+
+// J18 readers and cards, J19 a reader edited by the admin, J20 batch import, J21 departments and classes, J22 grades.
+// The school passes its licence with at most 10 readers: each test deletes the readers it makes.
+public class ReaderAdminTests
+{
+    static readonly string U = (DateTime.Now.Ticks / 10000 % 1000000).ToString();
+
+    // a class (yk_ban) under a new grade of the first school; returns its id
+    static int NewClass(string name)
+    {
+        int dwid = Db.School();
+        int lj = Db.Int("insert into yk_lj(ljxz,ljname,nian,dw) values('其它',$1,2026,$2) returning id", "级" + name, dwid);
+        return Db.Int("insert into yk_ban(dwid,nj,lj,ban,rs) values($1,$2,$3,$4,30) returning id", dwid, lj, "级" + name, name);
+    }
+
+    static string SaveReader(Site s, int ban, string name, string user, string pw, string pw2, string id = "0") =>
+        s.Post("Users/StudentInfo.aspx?act=savestu", ("id", id), ("ban", ban.ToString()), ("truename", name), ("username", user),
+            ("password", pw), ("password2", pw2), ("sex", "女"), ("birthday", "2012-5-6"), ("sfz", ""), ("qq", ""), ("phone", ""), ("address", ""));
+
+    static string Find(Site s, string xm = "", string jsz = "", int banid = -1) =>
+        s.Post("Users/JieShuZheng.aspx?act=find", ("jsz", jsz), ("xm", xm), ("banid", banid.ToString()));
+
+    static string Login(string user, string pw) =>
+        new Site().Post("Login.aspx?act=login", ("username", user), ("password", pw), ("yzcode", ""));
+
+    // the reader ids of a result list, from its delete links
+    static List<string> Ids(string list) => Regex.Matches(list, @"\?act=del&id=(\d+)").Select(m => m.Groups[1].Value).ToList();
+
+    [Fact]
+    public void AdminAddsAndEditsAReaderWithHisCard()
+    {
+        int ban = NewClass("读班" + U);
+        var s = Site.Admin();
+        Assert.Contains("<select name='ban'>", s.Get("Users/StudentInfo.aspx?bid=" + ban));
+        Assert.Contains("两次密码输入不一致", SaveReader(s, ban, "赵" + U, "zhao" + U, "pw1234", "pw9999"));
+        Assert.Contains("真实姓名不可以空", SaveReader(s, ban, "", "zhao" + U, "pw1234", "pw1234"));
+        Assert.Contains("保存成功！", SaveReader(s, ban, "赵" + U, "zhao" + U, "pw1234", "pw1234"));
+        string list = Find(s, xm: "赵" + U);
+        string id = Assert.Single(Ids(list));
+        Assert.Matches(@">1\d{3}0*" + id + "<", list);   // the card the save gave him: 1 + school + id
+        // an edit without a password keeps the old one; the reader logs in with it
+        Assert.Contains("zhao" + U, s.Get("Users/StudentInfo.aspx?id=" + id));
+        Assert.Contains("保存成功！", SaveReader(s, ban, "赵改" + U, "zhao" + U, "", "", id));
+        Assert.Contains("location='Users/Default.aspx'", Login("zhao" + U, "pw1234"));
+        Assert.Contains("赵改" + U, Find(s, banid: ban));
+        s.Get("Users/JieShuZheng.aspx?act=del&id=" + id);
+        Assert.Contains("共找到0人", Find(s, banid: ban));
+    }
+
+    [Fact]
+    public void AdminFindsReadersChangesCardsResetsPasswordsAndDeletes()
+    {
+        int ban = NewClass("证班" + U);
+        var s = Site.Admin();
+        SaveReader(s, ban, "钱" + U, "qian" + U, "pw1234", "pw1234");
+        SaveReader(s, ban, "孙" + U, "sun" + U, "pw1234", "pw1234");
+        Assert.Contains("您必须设置一个查询条件！", Find(s));
+        var ids = Ids(Find(s, banid: ban));
+        Assert.Equal(2, ids.Count);
+        string qian = Ids(Find(s, xm: "钱" + U)).Single(), sun = ids.Single(i => i != qian);
+
+        // the card edit box, then a new card; the card finds him
+        Assert.Contains("id=\"newjsz\"", s.Get($"Users/JieShuZheng.aspx?act=find&act2=edit&banid={ban}&userid={qian}&userxz=0"));
+        string card = "QC" + U;
+        s.Post($"Users/JieShuZheng.aspx?act=savejsz&xm=&jsz=&banid={ban}&userid={qian}&userxz=0", ("newjsz", card));
+        Assert.Contains("钱" + U, Find(s, jsz: card));
+        Assert.Contains("这个卡已经被别人用了！", s.Post($"Users/JieShuZheng.aspx?act=savejsz&xm=&jsz=&banid={ban}&userid={sun}&userxz=0", ("newjsz", card)));
+        Assert.Contains("修改借书证：", s.Get("Admin/systemlog.aspx"));
+
+        // the reset password is 123456 (the open lock), and he logs in with it
+        string list = s.Get($"Users/JieShuZheng.aspx?act=find&act2=resetpass&xm=&jsz=&banid={ban}&userid={qian}&userxz=0");
+        Assert.Contains("ykunlock", list);
+        Assert.Contains("location='Users/Default.aspx'", Login("qian" + U, "123456"));
+
+        foreach (var i in ids) s.Get("Users/JieShuZheng.aspx?act=del&id=" + i);
+        Assert.Contains("共找到0人", Find(s, banid: ban));
+    }
+
+    [Fact]
+    public void AdminImportsStudentsIntoAClass()
+    {
+        int ban = NewClass("导班" + U);
+        var s = Site.Admin();
+        Assert.Contains("value='" + ban + "'", s.Get("Users/StudentInputAll.aspx?ban=" + ban));
+        // what the paste box's inputOK() posts: 学籍号, 姓名, 身份证件号, 班级名称, 性别, 民族, 出生年月, one row a line
+        string pw = U.PadLeft(6, '0');
+        string rows = $"X1\t周一{U}\t110101201201{pw}\t\t男\t汉\t20120101\t\r\n" +
+                      $"X2\t周二{U}\t\t\t女\t回\t20120202\t\r\n" +
+                      $"X3\t周三{U}\t\t\t男\t汉\t20120303\t\r\n";
+        Assert.Contains("请先选择一个班。", s.Post("Users/StudentInputAll.aspx?act=save", ("ban", "0"), ("studentdata", rows)));
+        Assert.Contains("成功添加（或者修改）3条。", s.Post("Users/StudentInputAll.aspx?act=save", ("ban", ban.ToString()), ("studentdata", rows)));
+        string list = Find(s, banid: ban);
+        Assert.Contains("共找到3人", list);
+        Assert.Contains("周二" + U, list);
+        // a long id card number is the user name, its last six digits the password
+        Assert.Contains("location='Users/Default.aspx'", Login("110101201201" + pw, pw));
+        foreach (var i in Ids(list)) s.Get("Users/JieShuZheng.aspx?act=del&id=" + i);
+        Assert.Contains("共找到0人", Find(s, banid: ban));
+    }
+
+    [Fact]
+    public void AdminMakesDepartmentsAndClassesAndKeepsGrades()
+    {
+        var s = Site.Admin();
+        string dept = "部门" + U;
+        Assert.Contains("?act=savelj", s.Get("Users/Students.aspx?act=newlj"));
+        string box = s.Post("Users/Students.aspx?act=savelj", ("ljname", dept));
+        string nj = Regex.Match(box, "<option value=\"(\\d+)\"[^>]*>" + dept + "<").Groups[1].Value;
+        Assert.NotEqual("", nj);
+        Assert.Contains("子部门名不可以为空！", s.Post("Users/Students.aspx?act=bansave&ban=0", ("njid", nj), ("banname", "")));
+        Assert.Contains("部门名不能为空！", s.Post("Users/Students.aspx?act=bansave&ban=0", ("njid", "999999"), ("banname", "1班")));
+        string list = s.Post("Users/Students.aspx?act=bansave&ban=0", ("njid", nj), ("banname", "一班" + U));
+        string ban = Regex.Match(list, dept + @"</a></td><td><a href=""jieshuzheng.aspx\?act=find&banid=(\d+)"">一班" + U).Groups[1].Value;
+        Assert.NotEqual("", ban);
+        // rename the class, then give its readers cards from a start number
+        Assert.Contains("一班" + U, s.Get("Users/Students.aspx?act=editban&ban=" + ban));
+        Assert.Contains("二班" + U, s.Post("Users/Students.aspx?act=bansave&ban=" + ban, ("njid", nj), ("banname", "二班" + U)));
+        SaveReader(s, int.Parse(ban), "吴" + U, "wu" + U, "pw1234", "pw1234");
+        Assert.Contains("startjsz", s.Get("Users/Students.aspx?act=resetJszBox&ban=" + ban));
+        s.Post("Users/Students.aspx?act=resetjsz&ban=" + ban, ("startjsz", "W" + U + "001"));
+        string found = Find(s, banid: int.Parse(ban));
+        Assert.Contains(">W" + U + "001<", found);
+        foreach (var i in Ids(found)) s.Get("Users/JieShuZheng.aspx?act=del&id=" + i);
+
+        // J22: the grade list; a grade with classes stays, an empty one goes
+        Assert.Contains(dept, s.Get("Users/LjEdit.aspx"));
+        Assert.Contains("action='Students.aspx?act=savelj'", s.Get("Users/LjEdit.aspx?act=edit&id=" + nj));
+        Assert.Contains("还有班在这个年级中,不可以删除该年级!", s.Get("Users/LjEdit.aspx?act=del&id=" + nj));
+        s.Post("Users/Students.aspx?act=savelj", ("ljname", "空" + dept));
+        string grades = s.Get("Users/LjEdit.aspx");
+        string empty = Regex.Match(grades, "空" + dept + @"</td>.*?\?act=del&id=(\d+)").Groups[1].Value;
+        s.Get("Users/LjEdit.aspx?act=del&id=" + empty);
+        Assert.DoesNotContain("空" + dept, s.Get("Users/LjEdit.aspx"));
+    }
+}
