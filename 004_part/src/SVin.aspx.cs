@@ -429,7 +429,7 @@ public partial class Admin_SVin : System.Web.UI.Page
                     string TState = "";
                     switch (State)
                     {
-                        case 0:
+                        case 5:
                             TState = "库存";
                             break;
                         case 1:
