@@ -32,7 +32,7 @@ public partial class Admin_SVin : System.Web.UI.Page
         userid = Convert.ToInt32(Session["userid"]);
         if (uPower <= 0)
         {
-            Response.Redirect("login.aspx");
+            Response.Redirect("Login.aspx");
         }
         act = Convert.ToString(Request["act"]);
         isrc = PublicFun.Options.CheckInput(Convert.ToString(Request["isrc"]));

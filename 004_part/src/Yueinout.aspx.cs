@@ -24,7 +24,7 @@ public partial class Admin_Yueinout : System.Web.UI.Page
         uPower = Convert.ToInt32(Session["userpower"]);
         if (uPower <= 0)
         {
-            Response.Redirect("login.aspx");
+            Response.Redirect("Login.aspx");
             return;
         }
         readcode = PublicFun.Options.CheckInput(Convert.ToString(Request["readcode"]));

@@ -25,7 +25,7 @@ public partial class Admin_qikanout : System.Web.UI.Page
         uPower = Convert.ToInt32(Session["userpower"]);
         if (uPower <= 0)
         {
-            Response.Redirect("login.aspx");
+            Response.Redirect("Login.aspx");
             return;
         }
         readcode = PublicFun.Options.CheckInput(Convert.ToString(Request["readcode"]));

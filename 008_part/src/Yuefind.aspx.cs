@@ -100,7 +100,7 @@ public partial class Admin_Yuefind : System.Web.UI.Page
         string[] fn = { "intheTime", "outtheTime", "userTruename", "lj", "ban"};
         string[] fl = {     "进入时间",   "离开时间",   "读者",      "年级", "班"};
 
-        Txt += "<form name=\"find1\" method=\"post\" action=\"yuefind.aspx\" >\r\n";
+        Txt += "<form name=\"find1\" method=\"post\" action=\"Yuefind.aspx\" >\r\n";
         Txt += "<table>\r\n";
         Txt += "<tr><td>查找条件：</td><td><input id=\"ftxt\" name=\"ftxt\" type=\"txt\" value=\"" + ftxt + "\"></td></tr>";
         Txt += "<tr><td>查找项目：</td><td><select id=\"fziduan\" name=\"fziduan\" >";

@@ -20,7 +20,7 @@ public partial class Admin_Zwin : System.Web.UI.Page
         uPower = Convert.ToInt32(Session["userpower"]);
         if (uPower <= 0)
         {
-            Response.Redirect("login.aspx"); return;
+            Response.Redirect("Login.aspx"); return;
         }
 
         dwid = Convert.ToInt32(Session["dwid"]);

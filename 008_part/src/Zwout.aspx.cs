@@ -12,7 +12,7 @@ public partial class Admin_Zwout : System.Web.UI.Page
         uPower = Convert.ToInt32(Session["userpower"]);
         if (uPower <= 0)
         {
-            Response.Redirect("login.aspx");
+            Response.Redirect("Login.aspx");
             return;
         }
         dwid = Convert.ToInt32(Session["dwid"]);

@@ -1,0 +1,152 @@
+using Xunit;
+
+// J37-J44: audio-video materials, periodicals, reading room and ledger (admin pages).
+public class MaterialsTests
+{
+    static readonly string U = DateTime.Now.Ticks.ToString().Substring(8);
+
+    // a student of the first school with a reader card; returns the card number
+    static string Card(string name)
+    {
+        int id = Db.NewStudent(Db.School(), "m" + name + U, "pw", name);
+        Db.Int("insert into readercard(userid,userxz,jieshucard) values($1,0,$2) returning id", id, "MC" + name + U);
+        return "MC" + name + U;
+    }
+
+    // J37: an AV title catalogued by ISRC with copies; returns the title id
+    static int AvTitle(Site s, string isrc, params string[] codes)
+    {
+        s.Post("Admin/SVin.aspx?act=save&sid=0", ("isrc", isrc), ("mvname", "音像" + isrc), ("isbn", ""), ("price", "12.5"),
+            ("press", "音像社"), ("editor", ""), ("pressdate", "2020"), ("mvcontent", ""));
+        int id = Db.Int("select id from mvjb where isrc=$1", isrc);
+        var form = new List<(string, string)> { ("numberbook1", codes.Length.ToString()) };
+        for (int i = 0; i < codes.Length; i++) { form.Add(("tCode" + (i + 1), codes[i])); form.Add(("mvshelf" + (i + 1), "G1")); }
+        Assert.Contains("已添加成功", s.Post("Admin/SVin.aspx?act=schadd&xulie=1&id=" + id + "&isrc=" + isrc, form.ToArray()));
+        return id;
+    }
+
+    [Fact]
+    public void AvTitleGetsCopiesRefusesACodeInUseAndWritesOffAndRestoresACopy()
+    {
+        var s = Site.Admin();
+        string isrc = "CNA01" + U + "/V";
+        Assert.Contains("系统无此音像资料", s.Post("Admin/SVin.aspx?act=find", ("isrc", isrc)));
+        int id = AvTitle(s, isrc, "AV1" + U, "AV2" + U);
+        string page = s.Get("Admin/SVin.aspx?isrc=" + isrc + "&id=" + id);
+        Assert.Contains("value=\"AV2" + U + "\"", page);
+        Assert.Contains("value=\"库存\"", page);
+        Assert.Contains("系统中已存在学校收藏号3", s.Post("Admin/SVin.aspx?act=schadd&xulie=3&id=" + id + "&isrc=" + isrc,
+            ("numberbook1", "1"), ("tCode3", "AV1" + U), ("mvshelf3", "G1")));
+        int copy = Db.Int("select id from mvunit where tcode=$1", "AV2" + U);
+        Assert.Contains("value=\"注销\"", s.Post("Admin/SVin.aspx?act=schsave&modi=del&isrc=" + isrc + "&id=" + id + "&mvunitid=" + copy));
+        Assert.Contains("恢复正常", s.Post("Admin/SVin.aspx?act=schsave&modi=ondel&isrc=" + isrc + "&id=" + id + "&mvunitid=" + copy));
+        Assert.Equal(5, Db.Int("select state from mvunit where id=$1", copy));
+        s.Post("Admin/SVin.aspx?act=schsave&modi=true&isrc=" + isrc + "&id=" + id + "&ti=2&mvunitid=" + copy, ("tCode2", "AV2" + U), ("mvshelf2", "G7"));
+        Assert.Equal("G7", Db.Scalar("select mvshelf from mvunit where id=$1", copy));
+    }
+
+    [Fact]
+    public void AvCopyIsLentAndReturnedButNotToAnUnknownCardNorWhenWrittenOff()
+    {
+        var s = Site.Admin();
+        string card = Card("影"), code = "AVL" + U;
+        AvTitle(s, "CNB02" + U + "/V", code, code + "X");
+        Assert.Contains("借音像资料成功", s.Post("Admin/SVout.aspx?act=find", ("readcode", card), ("schcode", code)));
+        Assert.Contains("当前借音像", s.Get("Admin/SVout.aspx?act=find&readcode=" + card + "&sb=" + code));
+        Assert.Contains("还音像资料成功", s.Post("Admin/SVout.aspx?act=find", ("readcode", card), ("schcode", code)));
+        Assert.Equal(0, Db.Int("select reader from mvunit where tcode=$1 and state=5", code));
+        Assert.Contains("无效的借阅人", s.Post("Admin/SVout.aspx?act=find", ("readcode", "NO" + card), ("schcode", code)));
+        Db.Int("update mvunit set state=8 where tcode=$1 returning id", code + "X");
+        Assert.Contains("学校无此音像资料！或已注销！", s.Post("Admin/SVout.aspx?act=find", ("readcode", card), ("schcode", code + "X")));
+    }
+
+    [Fact]
+    public void AvCopiesAreFoundEditedLostAndRestored()
+    {
+        var s = Site.Admin();
+        string isrc = "CNC03" + U + "/V", code = "AVG" + U;
+        int title = AvTitle(s, isrc, code);
+        int copy = Db.Int("select id from mvunit where tcode=$1", code);
+        Assert.Contains("总计1本书", s.Post("Admin/SVgl.aspx", ("ftxt", isrc), ("fziduan", "isrc"), ("fstate", "9")));
+        Assert.Contains("modi=guashi&id=" + copy, s.Get("Admin/SVgl.aspx?fziduan=isrc&ftxt=" + isrc + "&EdittCode=" + code));
+        s.Get("Admin/SVgl.aspx?modi=guashi&id=" + copy);
+        Assert.Contains("挂失", s.Post("Admin/SVgl.aspx", ("ftxt", isrc), ("fziduan", "isrc"), ("fstate", "4")));
+        s.Get("Admin/SVgl.aspx?modi=huifu&id=" + copy);
+        Assert.Equal(5, Db.Int("select state from mvunit where id=$1", copy));
+        s.Post("Admin/SVgl.aspx?editlist=true&order=id&dqpage=1", ("mvshelf", "G5"), ("press", "新社"), ("pressdate", "2021"), ("price", "20"),
+            ("editor", "王"), ("textjie", "简介"), ("mvid", title.ToString()), ("mvunitid", copy.ToString()));
+        Assert.Equal("新社", Db.Scalar("select press from mvjb where id=$1", title));
+        Assert.Equal("G5", Db.Scalar("select mvshelf from mvunit where id=$1", copy));
+    }
+
+    // J40: a periodical subscribed, returns its id
+    static int Periodical(Site s, string issn)
+    {
+        (string, string)[] form = { ("issn", issn), ("cn", "31-" + U), ("qikanname", "期刊" + issn), ("zhuban", ""), ("chubanren", ""),
+            ("cyfcode", ""), ("oyfcode", ""), ("zdnian", "2016"), ("zqishu", "12"), ("price", "6"), ("newzd", "新增征定") };
+        Assert.Contains("新增成功", s.Post("Admin/qikanin.aspx", form));
+        Assert.Contains("已经存在该期刊，请执行续定！", s.Post("Admin/qikanin.aspx", form));
+        return Db.Int("select id from qikan where issn=$1", issn);
+    }
+
+    [Fact]
+    public void PeriodicalIsSubscribedEditedRenewedAndReceivesIssues()
+    {
+        var s = Site.Admin();
+        string issn = "1007-" + U;
+        int id = Periodical(s, issn);
+        Assert.Contains("action=\"?qikanin=true\"", s.Get("Admin/qikanin.aspx?inid=" + id + "&cz=in"));
+        s.Post("Admin/qikanin.aspx?qikanin=true", ("tCode", "QA" + U), ("qihao", "1"), ("inid", id.ToString()));
+        s.Post("Admin/qikanin.aspx?qikanin=true", ("tCode", "QB" + U), ("qihao", "2"), ("inid", id.ToString()));
+        Assert.Equal(10, Db.Int("select wdqishu from qikan where id=$1 and ydqishu=2", id));
+        s.Post("Admin/qikanin.aspx?editlist=true", ("issn", issn), ("cn", "31-1"), ("qikanname", "改名 "), ("zhuban", ""), ("chubanren", ""),
+            ("cyfcode", ""), ("oyfcode", ""), ("zqishu", "24"), ("price", "7"), ("editid", id.ToString()));
+        Assert.Contains("改名", s.Get("Admin/qikanin.aspx"));
+        s.Post("Admin/qikanin.aspx?xuding=true", ("issn", issn), ("cn", "31-1"), ("qikanname", "改名 "), ("zhuban", ""), ("chubanren", ""),
+            ("cyfcode", ""), ("oyfcode", ""), ("zdnian", "2017"), ("zqishu", "12"), ("price", "7"));
+        Assert.Equal(1, Db.Int("select count(*) from qikan where issn=$1 and zdnian='2017'", issn));
+    }
+
+    [Fact]
+    public void PeriodicalIssueIsLentAndReturned()
+    {
+        var s = Site.Admin();
+        string card = Card("刊"), code = "QL" + U;
+        int id = Periodical(s, "2008-" + U);
+        s.Post("Admin/qikanin.aspx?qikanin=true", ("tCode", code), ("qihao", "3"), ("inid", id.ToString()));
+        Assert.Contains("期刊借成功", s.Post("Admin/qikanout.aspx?act=find", ("readcode", card), ("schcode", code)));
+        Assert.Contains("当前借期刊", s.Get("Admin/qikanout.aspx?act=find&readcode=" + card + "&sb=" + code));
+        Assert.Contains("期刊还成功", s.Post("Admin/qikanout.aspx?act=find", ("readcode", card), ("schcode", code)));
+        Assert.Equal(0, Db.Int("select reader from qklist where tcode=$1 and state=5", code));
+        Assert.Contains("学校图书库无此期刊", s.Post("Admin/qikanout.aspx?act=find", ("readcode", card), ("schcode", "NO" + code)));
+    }
+
+    [Fact]
+    public void ReaderChecksIntoTheReadingRoomAndOutWithTheMinutesAndIsFound()
+    {
+        var s = Site.Admin();
+        string card = Card("阅");
+        Assert.Contains("阅", s.Post("Admin/Yueinout.aspx?act=find", ("readcode", card)));
+        Assert.Equal(1, Db.Int("select count(*) from yuelanview where jieshucard=$1 and outthetime='2000-01-01'", card));
+        Db.Int("update yuelan set inthetime=inthetime - interval '25 minutes' where readerid=(select userid from readercard where jieshucard=$1) returning id", card);
+        Assert.Contains("25分钟", s.Post("Admin/Yueinout.aspx?act=find", ("readcode", card)));
+        Assert.Contains("无效的借阅人", s.Post("Admin/Yueinout.aspx?act=find", ("readcode", "NO" + card)));
+        // J43
+        Assert.Contains("25分钟", s.Post("Admin/Yuefind.aspx", ("ftxt", "m阅" + U + "班"), ("fziduan", "ban")));
+    }
+
+    [Fact]
+    public void IncomeAndExpenseAreEnteredAndBalancedInTheLedgers()
+    {
+        var s = Site.Admin();
+        Assert.Contains("收入" + U, s.Post("Admin/Zwin.aspx?act=in", ("seleclass", "其他"), ("zy", "收入" + U), ("price", "100.5"), ("radiobutton", "收入")));
+        s.Post("Admin/Zwin.aspx?act=in", ("seleclass", "其他"), ("zy", "支出" + U), ("price", "30"), ("radiobutton", "支出"));
+        string ledger = s.Post("Admin/Zwout.aspx?act=out", ("select", "rckz"));
+        Assert.Contains("支出" + U, ledger);
+        decimal balance = Convert.ToDecimal(Db.Scalar("select sum(case when sz='收入' then price else -price end) from rckz where dwid=$1", Db.School()));
+        Assert.EndsWith(">" + balance.ToString("0.##") + "</td></tr></table>", ledger.Substring(0, ledger.IndexOf("</table>") + 8));
+        Assert.Contains("期刊账簿", s.Post("Admin/Zwout.aspx?act=out", ("select", "qikan")));
+        Assert.Contains("音像品账簿", s.Post("Admin/Zwout.aspx?act=out", ("select", "mvview")));
+        Assert.Contains("eSourceList.aspx", s.Get("Admin/dianzigl.aspx"));
+    }
+}
