@@ -89,7 +89,7 @@ public partial class Login : System.Web.UI.Page
                     DataRow dr;
                     dr = dss1.Tables[0].Rows[0];
                     int ids = Convert.ToInt32(dr["id"]);
-                    string sql = "insert into adminuser(dwid,username,password,userpower,usertruename) values(" + ids + ",'admin','" + password + "','管理员',5)";
+                    string sql = "insert into adminuser(dwid,username,password,userpower,usertruename) values(" + ids + ",'admin','" + password + "',5,'管理员')";
                     PublicFun.DataBase.DoSqlCommand(sql);
                     str += "申请成功,请用\"admin\"进行登录!";
                     jumpStr = "<script>location=\"Login.aspx\"</script>\r\n";

@@ -30,6 +30,10 @@ public partial class jwManage_AdminUser : System.Web.UI.Page
              {
                  PgTxt = PgTxt + SaveUser();
              }
+             if (act == "del")
+             {
+                 DataBase.DoSqlCommand("delete adminuser where id=" + id);
+             }
              if (act == "edit")
              {
                  PgTxt += ShowEditBox();
@@ -156,7 +160,7 @@ public partial class jwManage_AdminUser : System.Web.UI.Page
             room= Convert.ToInt32(dr["room"]);
         }
         
-        s = s + "<div><form method=\"post\" action=\"?act=save&id=" + id + "\"><table>";
+        s = s + "<div><form method=\"post\" action=\"?act=save&id=" + id + "&dwid=" + dwid + "\"><table>";
         s = s + "<tr><td align=\"right\">真实姓名：</td><td><input type=\"text\" name=\"usertruename\" value=\"" + uru + "\"></td></tr>\r\n";
         s = s + "<tr><td align=\"right\">用户名：</td><td><input type=\"text\" name=\"username\" value=\"" + un + "\"></td></tr>\r\n";
         s = s + "<tr><td align=\"right\">新密码：</td><td><input type=\"password\" name=\"newpassword1\" value=\"\"><span style='font-size:12px;color:#F66;'>空表示不修改原来的密码。</span></td></tr>\r\n";

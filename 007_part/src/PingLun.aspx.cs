@@ -17,9 +17,13 @@ public partial class PingLun : System.Web.UI.Page
         uPower = Convert.ToInt32(Session["s_userpower"]);
         if (uPower <= 5)
         {
-            Response.Redirect("Login.aspx");
+            Response.Redirect("../Admin/Login.aspx");
         }
         dwid = Convert.ToInt32(Session["dwid"]);
+        if (Convert.ToString(Request["act"]) == "del")
+        {
+            PublicFun.DataBase.DoSqlCommand("delete pinglun where id=" + Convert.ToInt32(Request["id"]));
+        }
         PgTxt += ShowPingLun();
     }
 

@@ -55,9 +55,9 @@ public partial class System_SchoolList : System.Web.UI.Page
             s = s + "<td>" + dr["dwname"].ToString().Trim() + "</td>\r\n";
             s = s + "<td>" + dr["nameshort"].ToString().Trim() + "</td>\r\n";
             s = s + "<td>";
-            s = s + "<a href=\"AdminUser.aspx?dwid=" + dr["id"] + "\"><img src=\"../images/ykgroup.gif\" border=\"0\" title=\"管理员设置\"/>管理员</a>";
+            s = s + "<a href=\"../jwManage/AdminUser.aspx?dwid=" + dr["id"] + "\"><img src=\"../images/ykgroup.gif\" border=\"0\" title=\"管理员设置\"/>管理员</a>";
             s = s + "<a href=\"SchoolEdit.aspx?id=" + dr["id"] + "\"><img src=\"../images/ykedit.gif\" border=\"0\" title=\"修改学校名\"/>修改</a>";
-            s = s + "<a href=\"SchoolEnter.aspx?dwid=" + dr["id"] + "\" ><img src=\"../images/yklogin.gif\" border=\"0\" title=\"以学校管理员身份进入学校\"/>登录</a>";
+            s = s + "<a href=\"../jwManage/SchoolEnter.aspx?dwid=" + dr["id"] + "\" ><img src=\"../images/yklogin.gif\" border=\"0\" title=\"以学校管理员身份进入学校\"/>登录</a>";
             s = s + "</td>\r\n";
             s = s + "</tr>\r\n";
              

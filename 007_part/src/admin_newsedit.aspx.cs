@@ -12,7 +12,7 @@ public partial class NewsEdit : System.Web.UI.Page
         uPower = Convert.ToInt32(Session["s_userpower"]);
         if (uPower <= 5)
         {
-            Response.Redirect("Login.aspx");
+            Response.Redirect("../Admin/Login.aspx");
         }
         dwid = 0;
         id = Convert.ToInt32(Request["id"]);

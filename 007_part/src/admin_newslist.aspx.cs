@@ -14,7 +14,7 @@ public partial class Admin_NewsList : System.Web.UI.Page
         uPower = Convert.ToInt32(Session["s_userpower"]);
         if (uPower <= 5)
         {
-            Response.Redirect("Login.aspx");
+            Response.Redirect("../Admin/Login.aspx");
         }
         dwid = 0;
         act = Convert.ToString(Request["act"]);

@@ -28,13 +28,13 @@ public partial class System_SchoolEdit : System.Web.UI.Page
         string fStr = "";
 
         string fdwname = PublicFun.Options.CheckInput(Request["dwname"]);
-
+        fStr = PublicFun.UsersSet.SchoolEdit(id, Request["dwname"] ?? "", 0, 0);
         if (fStr == "")
         {
             Response.Redirect("SchoolList.aspx");
         }
 
-        return fStr;
+        return PublicFun.Options.AlertTxt(fStr);
     }
 
     private string ShowInput()

@@ -1,0 +1,5 @@
+<%@ Page Language="C#" Inherits="ACountNow, Part007" %>
+<html><head><meta charset="utf-8"/><title></title></head>
+<body>
+<%= PgTxt %>
+</body></html>
