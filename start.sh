@@ -42,6 +42,7 @@ cat > web/local.config <<CFG
   <add key="sysver" value="$sysver"/>
   <add key="connstr" value="$conn"/>
   <add key="userconnstr" value="$conn"/>
+  <add key="regserver" value="http://127.0.0.1:$((port + 2))/book/regCheck.aspx"/>
 </appSettings>
 CFG
 
@@ -74,6 +75,10 @@ http {
       fastcgi_param PATH_INFO "";
       fastcgi_pass 127.0.0.1:$((port + 1000));
     }
+  }
+  server {  # the licence-server stand-in: always refuses (stubs/regCheck.xml)
+    listen 127.0.0.1:$((port + 2));
+    location = /book/regCheck.aspx { default_type text/xml; alias $top/stubs/regCheck.xml; }
   }
 }
 CFG

@@ -843,7 +843,7 @@ namespace PublicFun
             XmlDocument xmldata = new XmlDocument();
             XmlReaderSettings settings = new XmlReaderSettings();
             settings.DtdProcessing = DtdProcessing.Ignore;
-            using (XmlReader reader = XmlReader.Create("http://registration.example/book/regCheck.aspx?act=getdwinfo&sn=" + sn+"&jqcode="+jqcode, settings))
+            using (XmlReader reader = XmlReader.Create(ConfigurationManager.AppSettings["regserver"] + "?act=getdwinfo&sn=" + sn+"&jqcode="+jqcode, settings))
             {
                 xmldata.Load(reader);
             }

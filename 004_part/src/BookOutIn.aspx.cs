@@ -116,14 +116,14 @@ public partial class BookOutIn : System.Web.UI.Page
             txt += "<div class='rinfo'>借书人班级：<a href='../Users/jieshuzheng.aspx?act=find&banid=" + readerbjid + "'>" + readerbj + "</a>&nbsp;姓名：<a href='../Users/StudentInfo.aspx?id=" + readerid + "'>" + readerTrueName + "</a>&nbsp;&nbsp;条形码：" + readcode + "</div>\r\n";
             txt += "<br/>";
 
-            txt += "<div style='color:#000;'><a href=\"bookoutin.aspx?act=Up\"><img src='../images/ykcount.gif' border='0'/>上传离线记录</a>";
+            txt += "<div style='color:#000;'><a href=\"BookOutInLX.aspx\"><img src='../images/ykcount.gif' border='0'/>上传离线记录</a>";
             txt += "&nbsp;&nbsp;<a href=\"BookOptionRecord.aspx?readerid=" + readerid + "\"><img src='../images/ykedit.gif' border='0'/>借阅记录</a>";
             txt += "&nbsp;&nbsp;<a href=\"BookOutIn.aspx\" ><img src='../images/ykout.gif' border='0' />下一位</a>\r\n";
             txt += "&nbsp;&nbsp;藏书号：<input type='text' name='tCode0' id='tCode0' value='' class='tCode' onkeypress='doKey(event,0)' /></div><br/><br/>\r\n";
         }
         else
         {
-            txt += "<form  name=\"form1\"   method=\"post\"  action=\"\">\r\n";
+            txt += "<form  name=\"form1\"   method=\"post\"  action=\"?act=find\">\r\n";
             txt += "借书人： <input type=\"text\" name=\"readcode\" id=\"readcode\" value=\"" + readcode + "\"/>\r\n";
             txt += "<input type=\"submit\" name=\"finder\" value=\"确定\"/>\r\n";
             txt += "</form>\r\n";

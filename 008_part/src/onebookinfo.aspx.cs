@@ -119,7 +119,7 @@ public partial class Admin_onebookinfo : System.Web.UI.Page
             {
                 if (j == 1)
                 {
-                    strshow += "<td>" + strC[j-1] + ":</td><td style=\"color:#0000CC\"><input type=\"text\" readonly=\"readonly\" name=\"" + strE[j-1] + "\" value=\"" + strE[j-1].ToString().Trim() + "\"></td>";
+                    strshow += "<td>" + strC[j-1] + ":</td><td style=\"color:#0000CC\"><input type=\"text\" readonly=\"readonly\" name=\"" + strE[j-1] + "\" value=\"" + gui + "\"></td>";
                 }
                 else
                 {
