@@ -137,6 +137,11 @@ public class CirculationTests
         Circ.Set(dwid, "MAXDAY_STU", "30");
         Db.Scalar("update books set state=1,reader=$1,thetime=now()-interval '40 days' where id=$2", r, Circ.Copy(dwid, "E1"));
         Db.Scalar("update books set state=1,reader=$1,thetime=now()-interval '5 days' where id=$2", r, Circ.Copy(dwid, "E2"));
+        // a reader deleted while holding a book leaves the list standing
+        int gone = Circ.Reader(dwid, "CE2");
+        Db.Scalar("update books set state=1,reader=$1,thetime=now()-interval '40 days' where id=$2", gone, Circ.Copy(dwid, "E3"));
+        s.Get("Users/JieShuZheng.aspx?act=del&id=" + gone);
+        Assert.Equal(0, Db.Int("select count(*) from jieshuzheng where userid=$1", gone));
         string page = s.Get("Admin/redbook.aspx");
         Assert.Contains("<td>书E1" + U + "</td><td>学生借书</td><td style=\"color:#FF0000\">10</td>", page);
         Assert.DoesNotContain("书E2" + U, page);

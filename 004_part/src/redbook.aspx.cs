@@ -64,6 +64,7 @@ public partial class redbook : System.Web.UI.Page, System.Web.SessionState.IRequ
                 ST = MyT - ReadDate;
                 days = Convert.ToInt16(ST.TotalDays);//已借天数
                 UserDS = PublicFun.DataBase.DoSqlCommandData("select * from JieShuZheng where userid=" + Convert.ToInt32(MyDR["Reader"]));
+                if (UserDS.Tables[0].Rows.Count == 0) continue;//借书人已删除
                 UserDR = UserDS.Tables[0].Rows[0];
                 if (Convert.ToInt32(UserDR["banid"]) == 0)
                 {
