@@ -56,7 +56,7 @@ create table yuelan (id serial primary key, inthetime timestamp, outthetime time
 -- readers: students and teachers share one id sequence (books.reader, booklog.userid keep the id alone)
 create sequence reader_id_seq;
 create table bbt_students (id int primary key default nextval('reader_id_seq'), username citext, usertruename citext,
-  password varchar(50), banid int, sfz citext, xjcode varchar(30), birthday timestamp, sex varchar(4),
+  password varchar(50), banid int, sfz citext, xjcode varchar(30), birthday timestamp default now(), sex varchar(4),
   nation varchar(20), qq varchar(20), phone varchar(30), address varchar(200));
 create table ykuser (id int primary key default nextval('reader_id_seq'), dwid int, username citext,
   usertruename citext, password varchar(50), sex varchar(4), birthday timestamp, sfz citext, nation varchar(20),

@@ -19,7 +19,7 @@ public partial class AppointBooks : System.Web.UI.Page
     {
         readerid = Convert.ToInt32(Session["readerid"]);
         readerxz = Convert.ToInt32(Session["readerxz"]);
-        dwid = Convert.ToInt32(Session["dwid"]);
+        dwid = Convert.ToInt32(Session["readerdwid"]);
         act = PublicFun.Options.GetTxt(Request["act"]);
         bookinfo = Convert.ToInt32(Request["bookinfo"]);
 

@@ -21,6 +21,10 @@ public partial class Users_PinLun : System.Web.UI.Page
             Response.Redirect("../Login.aspx");
         }
         dwid = Convert.ToInt32(Session["readerdwid"]);
+        if (Convert.ToString(Request["act"]) == "del")
+        {
+            DataBase.DoSqlCommand("delete from PingLun where id=" + Convert.ToInt32(Request["id"]) + " and readerid=" + uid);
+        }
         PgTxt += ReadLogInfo();
         PgTxt = "<div class=\"upath\">您的位置： <a href='Main.aspx'>首页</a> >> <a href='PinLun.aspx'>评论管理</a></div>\r\n" + PgTxt;
     }
@@ -55,18 +59,18 @@ public partial class Users_PinLun : System.Web.UI.Page
                 v = Convert.ToInt32(r["btype"]);//图书类型
                 if (v == 2)//电子资源
                 {
-                    url = "eSourceInfo.aspx";
+                    url = "eSourceInfo.aspx?id=";
                 }
                 else//其它为图书资源
                 {
-                    url = "BookInfo.aspx";
+                    url = "BookInfo.aspx?infoid=";
                 }
 
                 re += "<tr>\r\n";
                 re+="<td>"+r["pldate"]+"</td>\r\n";
                 re += "<td>" + r["defen"] + "</td>\r\n";
                 re += "<td>"+r["Content"]+"</td>\r\n";
-                re += "<td><a href='../" + url + "?stype=2&id=" + r["bid"] + "' target='_blank'>原文</a>  <a href='?act=del&page=" + page + "'>删除</a></td>\r\n";
+                re += "<td><a href='../" + url + r["bid"] + "&stype=2' target='_blank'>原文</a>  <a href='?act=del&id=" + r["id"] + "&page=" + page + "'>删除</a></td>\r\n";
                 re += "</tr>\r\n";
             }
         }

@@ -119,6 +119,7 @@ public partial class Users_StudentInfo : System.Web.UI.Page
         string address = "";
         string ssex = "男";
         string classstr = "";
+        string xjcode = "", nation = "";
         DateTime bir = DateTime.Now;
         DataSet ds;
         ds = DataBase.DoSqlCommandData("select * from JieShuZheng where id=" + id + " and dwid=" + dwid);
@@ -137,6 +138,8 @@ public partial class Users_StudentInfo : System.Web.UI.Page
             ssex = r["sex"].ToString().Trim();
             bir = Convert.ToDateTime(r["birthday"]);
             classstr = r["lj"].ToString().Trim()+r["ban"].ToString().Trim();
+            xjcode = r["xjcode"].ToString().Trim();
+            nation = r["nation"].ToString().Trim();
         }
         re += "<form action=\"?act=savestu\" method='post'>\r\n";
         re += "<table>\r\n";
@@ -173,7 +176,7 @@ public partial class Users_StudentInfo : System.Web.UI.Page
         re += "<tr><td align='right'>联系电话:</td><td><input type='text' name='phone' value='" + phone + "'></td><td style='color:#CCC;font-size:11px'></td></tr>\r\n";
         re += "<tr><td align='right'>住址:</td><td><input type='text' name='address' value='" + address + "'></td><td style='color:#CCC;font-size:11px'></td></tr>\r\n";
 
-        re += "<tr><td align='right'></td><td><input type='hidden' name='id' value='" + id + "'><input type='submit' name='inputok' value='保存'>";
+        re += "<tr><td align='right'></td><td><input type='hidden' name='id' value='" + id + "'><input type='hidden' name='xjCode' value='" + xjcode + "'><input type='hidden' name='nation' value='" + nation + "'><input type='submit' name='inputok' value='保存'>";
         if (upower >= 5)
         {
             re += "<input type='button' name='returnban' value='返回' onclick='location=\"jieshuzheng.aspx?act=find&banid=" + ban + "\"'>";

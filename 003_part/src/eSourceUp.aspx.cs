@@ -100,9 +100,9 @@ public partial class Users_eSourceUp : System.Web.UI.Page
             sql = "update eSource set ";
             sql += "title='" + title + "',";
             sql += "content='" + content + "',";
-            sql += "files='" + files.Replace("'", "''") + "',";  
+            if (files != "") { sql += "files='" + files.Replace("'", "''") + "',"; }
             sql +="updwid=" + udwid + ",";
-            sql += "picurl='" + picurl + "',";
+            if (picurl != "") { sql += "picurl='" + picurl + "',"; }
             sql += "sClass='" + sClass + "',";
             sql += "passed=0";          
 

@@ -30,7 +30,7 @@ public partial class Users_mybook : System.Web.UI.Page
         uPower = Convert.ToInt32(Session["readerpower"]);
         if (uPower <= 0)
         {
-            Response.Redirect("../login.aspx");
+            Response.Redirect("../Login.aspx");
             return;
         }
         dwid = Convert.ToInt32(Session["readerdwid"]);

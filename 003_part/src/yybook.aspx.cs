@@ -20,7 +20,7 @@ public partial class Users_yybook : System.Web.UI.Page
         uPower = Convert.ToInt32(Session["readerpower"]);
         if (uPower <= 0) //还没有登录
         {
-            Response.Redirect("../login.aspx");
+            Response.Redirect("../Login.aspx");
             return;
         }
         dwid = Convert.ToInt32(Session["readerdwid"]);

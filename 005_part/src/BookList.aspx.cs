@@ -38,7 +38,7 @@ public partial class BookList : System.Web.UI.Page
             sdwid = Convert.ToInt32(ds.Tables[0].Rows[0]["id"]);
             sdwname = Convert.ToString(ds.Tables[0].Rows[0]["dwname"]);
         }
-        dwid = Convert.ToInt32(Session["dwid"]);
+        dwid = Convert.ToInt32(Session["readerdwid"]);
         act = PublicFun.Options.GetTxt(Request["act"]);
         if (act == "appoint")
         {
