@@ -44,7 +44,7 @@ public partial class eSourceDown : System.Web.UI.Page
         }
         PublicFun.DataBase.DoSqlCommand("update eSource set clicked=clicked+1 where id=" + sid);
         Response.ContentType = "application/octet-stream";
-        Response.AppendHeader("Content-Disposition", "attachment;filename=" + HttpUtility.UrlEncode(f[0].Trim()).Replace("+", "%20"));
+        Response.AppendHeader("Content-Disposition", "attachment;filename*=UTF-8''" + HttpUtility.UrlEncode(f[0].Trim()).Replace("+", "%20"));
         Response.WriteFile(path);
         Response.End();
     }

@@ -3,7 +3,7 @@
 <body>
 <div class="upath">您的位置： <a href="Main.aspx">首页</a> &gt;&gt; <a href="eSourceUp.aspx">上传电子资源</a></div>
 <%= PgTxt %>
-<form method="post" enctype="multipart/form-data" action="?act=save&id=<%= HttpUtility.HtmlAttributeEncode(Request["id"]) %>">
+<form method="post" enctype="multipart/form-data" action="?act=save&id=<%= Convert.ToInt32(Request["id"]) %>">
 <table>
 <tr><td>标题:</td><td><input type="text" name="title" style="width:300px;"/></td></tr>
 <tr><td>分类编号:</td><td><input type="text" name="sClass" style="width:100px;"/></td></tr>
