@@ -18,7 +18,7 @@ public partial class Admin_SchCountZh : System.Web.UI.Page
         uPower = Convert.ToInt32(Session["userpower"]);
         if (uPower <= 0)
         {
-            Response.Redirect("login.aspx");
+            Response.Redirect("Login.aspx");
         }
 
         room = Convert.ToInt16(Session["room"]);

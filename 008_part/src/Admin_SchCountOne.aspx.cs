@@ -21,7 +21,7 @@ public partial class Admin_SchCountOne : System.Web.UI.Page
         uPower = Convert.ToInt32(Session["userpower"]);
         if (uPower <= 0)
         {
-            Response.Redirect("login.aspx");
+            Response.Redirect("Login.aspx");
         }
         dwid = Convert.ToInt32(Session["dwid"]);
         datestr = PublicFun.Options.CheckInput(Request["date1"]);

@@ -22,7 +22,7 @@ public partial class Admin_SchCountMon : System.Web.UI.Page
         //没有权限转到登录界面
         if (uPower <= 0)
         {
-            Response.Redirect("login.aspx");
+            Response.Redirect("Login.aspx");
         }
         //读取管辖图书室的信息
         room = Convert.ToInt16(Session["room"]);

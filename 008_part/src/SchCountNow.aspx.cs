@@ -20,7 +20,7 @@ public partial class Admin_SchCountNow : System.Web.UI.Page
         uPower = Convert.ToInt32(Session["userpower"]);
         if (uPower <= 0)
         {
-            Response.Redirect("login.aspx"); 
+            Response.Redirect("Login.aspx"); 
         }
         room = Convert.ToInt16(Session["room"]);
         if (room < 1) room = 1;
