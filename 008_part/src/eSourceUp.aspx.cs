@@ -156,7 +156,7 @@ public partial class Users_eSourceUp : System.Web.UI.Page
             if (id <= 0)
             {
                 string temptitle = PublicFun.Options.NewRomStr("T", 1, 20);
-                PublicFun.DataBase.DoSqlCommand("insert eSource(title,upuserid,upuserxz,files) values('" + temptitle + "'," + uid + ",1,'')");
+                PublicFun.DataBase.DoSqlCommand("insert eSource(title,upuserid,upuserxz,files,updwid) values('" + temptitle + "'," + uid + ",1,''," + udwid + ")");
                 id =Convert.ToInt32( PublicFun.DataBase.DoSqlCommandFirst("select id from eSource where title='" + temptitle + "' and upuserid=" + uid + " and upuserxz=1"));
 
             }
