@@ -39,7 +39,7 @@ public partial class Admin_fpassword : System.Web.UI.Page
                 MailMessage msg = new MailMessage(para_from, para_to, para_subject, para_content);
                 msg.BodyEncoding = System.Text.Encoding.UTF8;
                 msg.IsBodyHtml = true;
-                SendSMTPEMail("smtp.163.com", "library-mailer@mail.example", "YOUR_SMTP_PASSWORD", msg);
+                SendSMTPEMail(System.Configuration.ConfigurationManager.AppSettings["smtpserver"], "library-mailer@mail.example", "YOUR_SMTP_PASSWORD", msg);
                 s1 = "密码已发送到" + para_to.Substring(0, 3) + "***" + para_to.Substring(para_to.Length - 6) + "的邮箱,<br>可能被误认垃圾邮件，请到相应位置找!";
             }
             else
@@ -60,8 +60,7 @@ public partial class Admin_fpassword : System.Web.UI.Page
     {
         try
         { 
-        SmtpClient Client = new SmtpClient(strSmtpServer);
-        Client.UseDefaultCredentials = true;
+        SmtpClient Client = new SmtpClient(strSmtpServer, System.Convert.ToInt32(System.Configuration.ConfigurationManager.AppSettings["smtpport"]));
         Client.Credentials = new System.Net.NetworkCredential(strFrom, strFromPass);
         Client.DeliveryMethod = SmtpDeliveryMethod.Network; 
         Client.Send(message);

@@ -24,4 +24,5 @@ function HideTTip() { document.getElementById('ShowTip').style.display = 'none';
 </script></head>
 <body>
 <%= PgTxt %>
+<div><a href="fpassword.aspx">忘记密码</a></div>
 </body></html>
