@@ -65,6 +65,7 @@ error_log $run/nginx-error.log;
 events {}
 http {
   access_log off;
+  include /etc/nginx/mime.types;
   client_body_temp_path $run; fastcgi_temp_path $run;
   client_max_body_size 20m;
   server {
