@@ -42,6 +42,8 @@ public class AdminInfoTests
         // three new copies lent and one of them returned, as the circulation page writes them
         int info = Db.Int("insert into bookinfo(barcode,bookname) values('9787000000451','统计用书') returning id");
         int reader = Db.NewStudent(dwid, "stat45", "pw45");
+        // the AV and periodical pages log mvunit and qklist ids as bookid: new copies take ids no log names yet
+        Db.Scalar("select setval('books_id_seq', greatest((select max(bookid) from booklog), (select last_value from books_id_seq)))");
         for (int i = 1; i <= 3; i++)
         {
             int book = Db.Int("insert into books(dwid,infoid,tcode,state,reader,thetime) values($1,$2,$3,1,$4,now()) returning id", dwid, info, "T45-" + i, reader);
