@@ -47,16 +47,19 @@ public class CatalogueTests
     [Fact]
     public void SearchFindsBooksByNameWriterIsbnAndClass()
     {
-        int info = Cat.Book("检索书", 0, 5);
+        int info = Cat.Book("检索书", 0, Enumerable.Repeat(5, 11).ToArray());
         var s = new Site();
         string name = "检索书" + Cat.U;
         Assert.Contains(name, s.Post("BookList.aspx", ("searchtype", "bookname"), ("thekey", "检索书" + Cat.U)));
         Assert.Contains(name, s.Get("BookList.aspx?searchtype=bookwriter&thekey=" + Uri.EscapeDataString("作者" + Cat.U)));
-        Assert.Contains(name, s.Get("BookList.aspx?bookisbn=" + Db.Scalar("select barcode from bookinfo where id=$1", info)));
+        var isbn = Db.Scalar("select barcode from bookinfo where id=$1", info);
+        string byIsbn = s.Get("BookList.aspx?bookisbn=" + isbn);
+        Assert.Contains(name, byIsbn);
+        Assert.Contains("?page=1&bookclass=&bookname=&bookisbn=" + isbn + "&bookwriter=\">尾页", byIsbn);   // pages of titles, not copies
         string page = s.Get("BookList.aspx?bookclass=Z9" + Cat.U);
         Assert.Contains(name, page);
         Assert.Contains("BookInfo.aspx?infoid=" + info, page);
-        Assert.Contains("库存:1", page);
+        Assert.Contains("库存:11", page);
         Assert.Contains("BookList.aspx?bookclass=Z", page);   // the class tree
         Assert.DoesNotContain(name, s.Post("BookList.aspx?act=search", ("bookname", "没有这本书" + Cat.U)));
     }

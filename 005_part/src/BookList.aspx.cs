@@ -152,7 +152,7 @@ public partial class BookList : System.Web.UI.Page
             swhere = swhere.Substring(4);
             swhere = " where" + swhere;
         }
-        i = Convert.ToInt32(PublicFun.DataBase.DoSqlCommandFirst("select count(*) from schoolbook " + swhere));
+        i = Convert.ToInt32(PublicFun.DataBase.DoSqlCommandFirst("select count(distinct infoid) from schoolbook " + swhere));
         pagecount = (i + TheNum - 1) / TheNum;
 
         swhere = "select distinct infoid,bookclass,barcode,bookname,editor,press,price from schoolbook" + swhere;
