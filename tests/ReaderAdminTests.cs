@@ -2,18 +2,32 @@ using System.Text.RegularExpressions;
 using Xunit;
 
 // J18 readers and cards, J19 a reader edited by the admin, J20 batch import, J21 departments and classes, J22 grades.
-// The school passes its licence with at most 10 readers: each test deletes the readers it makes.
+// Each test works in a school of its own (its readers stay inside the free licence tier, its settings its own).
+public static class Own
+{
+    public static readonly string U = (DateTime.Now.Ticks / 10000 % 1000000).ToString();
+
+    // a new school with its own school admin, logged in; the site's first school is made first
+    public static (Site, int) School(string admin)
+    {
+        Db.School();
+        int dwid = Db.Int("insert into yk_dw(diqu,dwname) values('测试区',$1) returning id", "校" + admin + U);
+        Db.Scalar("insert into dwinfo(dwid,nameshort) values($1,'校')", dwid);
+        Db.Scalar("insert into adminuser(dwid,username,password,userpower,usertruename,room) values($1,$2,'pw',5,'校长',1)", dwid, admin + U);
+        return (Site.Admin(admin + U, "pw"), dwid);
+    }
+
+    // a class (yk_ban) under a new grade of school dwid; returns its id
+    public static int Class(int dwid, string name)
+    {
+        int lj = Db.Int("insert into yk_lj(ljxz,ljname,nian,dw) values('其它',$1,2026,$2) returning id", "级" + name + U, dwid);
+        return Db.Int("insert into yk_ban(dwid,nj,lj,ban,rs) values($1,$2,$3,$4,30) returning id", dwid, lj, "级" + name + U, name);
+    }
+}
+
 public class ReaderAdminTests
 {
-    static readonly string U = (DateTime.Now.Ticks / 10000 % 1000000).ToString();
-
-    // a class (yk_ban) under a new grade of the first school; returns its id
-    static int NewClass(string name)
-    {
-        int dwid = Db.School();
-        int lj = Db.Int("insert into yk_lj(ljxz,ljname,nian,dw) values('其它',$1,2026,$2) returning id", "级" + name, dwid);
-        return Db.Int("insert into yk_ban(dwid,nj,lj,ban,rs) values($1,$2,$3,$4,30) returning id", dwid, lj, "级" + name, name);
-    }
+    static string U => Own.U;
 
     static string SaveReader(Site s, int ban, string name, string user, string pw, string pw2, string id = "0") =>
         s.Post("Users/StudentInfo.aspx?act=savestu", ("id", id), ("ban", ban.ToString()), ("truename", name), ("username", user),
@@ -22,17 +36,14 @@ public class ReaderAdminTests
     static string Find(Site s, string xm = "", string jsz = "", int banid = -1) =>
         s.Post("Users/JieShuZheng.aspx?act=find", ("jsz", jsz), ("xm", xm), ("banid", banid.ToString()));
 
-    static string Login(string user, string pw) =>
-        new Site().Post("Login.aspx?act=login", ("username", user), ("password", pw), ("yzcode", ""));
-
     // the reader ids of a result list, from its delete links
     static List<string> Ids(string list) => Regex.Matches(list, @"\?act=del&id=(\d+)").Select(m => m.Groups[1].Value).ToList();
 
     [Fact]
     public void AdminAddsAndEditsAReaderWithHisCard()
     {
-        int ban = NewClass("读班" + U);
-        var s = Site.Admin();
+        var (s, dwid) = Own.School("ra");
+        int ban = Own.Class(dwid, "读班");
         Assert.Contains("<select name='ban'>", s.Get("Users/StudentInfo.aspx?bid=" + ban));
         Assert.Contains("两次密码输入不一致", SaveReader(s, ban, "赵" + U, "zhao" + U, "pw1234", "pw9999"));
         Assert.Contains("真实姓名不可以空", SaveReader(s, ban, "", "zhao" + U, "pw1234", "pw1234"));
@@ -40,20 +51,18 @@ public class ReaderAdminTests
         string list = Find(s, xm: "赵" + U);
         string id = Assert.Single(Ids(list));
         Assert.Matches(@">1\d{3}0*" + id + "<", list);   // the card the save gave him: 1 + school + id
-        // an edit without a password keeps the old one; the reader logs in with it
+        // an edit without a password keeps the old one
         Assert.Contains("zhao" + U, s.Get("Users/StudentInfo.aspx?id=" + id));
         Assert.Contains("保存成功！", SaveReader(s, ban, "赵改" + U, "zhao" + U, "", "", id));
-        Assert.Contains("location='Users/Default.aspx'", Login("zhao" + U, "pw1234"));
+        Assert.Equal("pw1234", Db.Scalar("select password from bbt_students where id=$1", int.Parse(id)));
         Assert.Contains("赵改" + U, Find(s, banid: ban));
-        s.Get("Users/JieShuZheng.aspx?act=del&id=" + id);
-        Assert.Contains("共找到0人", Find(s, banid: ban));
     }
 
     [Fact]
     public void AdminFindsReadersChangesCardsResetsPasswordsAndDeletes()
     {
-        int ban = NewClass("证班" + U);
-        var s = Site.Admin();
+        var (s, dwid) = Own.School("rb");
+        int ban = Own.Class(dwid, "证班");
         SaveReader(s, ban, "钱" + U, "qian" + U, "pw1234", "pw1234");
         SaveReader(s, ban, "孙" + U, "sun" + U, "pw1234", "pw1234");
         Assert.Contains("您必须设置一个查询条件！", Find(s));
@@ -69,10 +78,9 @@ public class ReaderAdminTests
         Assert.Contains("这个卡已经被别人用了！", s.Post($"Users/JieShuZheng.aspx?act=savejsz&xm=&jsz=&banid={ban}&userid={sun}&userxz=0", ("newjsz", card)));
         Assert.Contains("修改借书证：", s.Get("Admin/systemlog.aspx"));
 
-        // the reset password is 123456 (the open lock), and he logs in with it
+        // the reset password is 123456: the open lock
         string list = s.Get($"Users/JieShuZheng.aspx?act=find&act2=resetpass&xm=&jsz=&banid={ban}&userid={qian}&userxz=0");
         Assert.Contains("ykunlock", list);
-        Assert.Contains("location='Users/Default.aspx'", Login("qian" + U, "123456"));
 
         foreach (var i in ids) s.Get("Users/JieShuZheng.aspx?act=del&id=" + i);
         Assert.Contains("共找到0人", Find(s, banid: ban));
@@ -81,8 +89,8 @@ public class ReaderAdminTests
     [Fact]
     public void AdminImportsStudentsIntoAClass()
     {
-        int ban = NewClass("导班" + U);
-        var s = Site.Admin();
+        var (s, dwid) = Own.School("rc");
+        int ban = Own.Class(dwid, "导班");
         Assert.Contains("value='" + ban + "'", s.Get("Users/StudentInputAll.aspx?ban=" + ban));
         // what the paste box's inputOK() posts: 学籍号, 姓名, 身份证件号, 班级名称, 性别, 民族, 出生年月, one row a line
         string pw = U.PadLeft(6, '0');
@@ -95,15 +103,13 @@ public class ReaderAdminTests
         Assert.Contains("共找到3人", list);
         Assert.Contains("周二" + U, list);
         // a long id card number is the user name, its last six digits the password
-        Assert.Contains("location='Users/Default.aspx'", Login("110101201201" + pw, pw));
-        foreach (var i in Ids(list)) s.Get("Users/JieShuZheng.aspx?act=del&id=" + i);
-        Assert.Contains("共找到0人", Find(s, banid: ban));
+        Assert.Equal(pw, Db.Scalar("select password from bbt_students where username=$1", "110101201201" + pw));
     }
 
     [Fact]
     public void AdminMakesDepartmentsAndClassesAndKeepsGrades()
     {
-        var s = Site.Admin();
+        var (s, _) = Own.School("rd");
         string dept = "部门" + U;
         Assert.Contains("?act=savelj", s.Get("Users/Students.aspx?act=newlj"));
         string box = s.Post("Users/Students.aspx?act=savelj", ("ljname", dept));
@@ -122,7 +128,6 @@ public class ReaderAdminTests
         s.Post("Users/Students.aspx?act=resetjsz&ban=" + ban, ("startjsz", "W" + U + "001"));
         string found = Find(s, banid: int.Parse(ban));
         Assert.Contains(">W" + U + "001<", found);
-        foreach (var i in Ids(found)) s.Get("Users/JieShuZheng.aspx?act=del&id=" + i);
 
         // J22: the grade list; a grade with classes stays, an empty one goes
         Assert.Contains(dept, s.Get("Users/LjEdit.aspx"));

@@ -2,10 +2,10 @@ using System.Text.RegularExpressions;
 using Xunit;
 
 // J50 admin users, J51 settings and print layout, J46 system log.
-// Settings are shared by every test of the run: each test puts back the values it found.
+// Each test works in a school of its own (Own in ReaderAdminTests.cs).
 public class SettingsTests
 {
-    static readonly string U = (DateTime.Now.Ticks / 10000 % 1000000).ToString();
+    static string U => Own.U;
 
     static string SaveAdmin(Site s, string id, string user, string name, string pw, string pw2) =>
         s.Post("Admin/AdminEdit.aspx?act=savepassword&id=" + id, ("usertruename", name), ("username", user),
@@ -22,13 +22,13 @@ public class SettingsTests
     [Fact]
     public void SchoolAdminAddsEditsAndDeletesAnAdminUser()
     {
-        var s = Site.Admin();
+        var (s, _) = Own.School("sa");
         string user = "op" + U;
         Assert.Contains("action=\"?act=savepassword&id=0\"", s.Get("Admin/AdminEdit.aspx?act=addnew"));
         Assert.Contains("新用户的密码不可以为空！", SaveAdmin(s, "0", user, "操作员" + U, "", ""));
         Assert.Contains("两次输入的密码不一致", SaveAdmin(s, "0", user, "操作员" + U, "secret1", "secret2"));
         Assert.Contains("密码长度至少要六位！", SaveAdmin(s, "0", user, "操作员" + U, "abc", "abc"));
-        Assert.Contains("这个用户名已经有人使用！", SaveAdmin(s, "0", "admin", "操作员" + U, "secret1", "secret1"));
+        Assert.Contains("这个用户名已经有人使用！", SaveAdmin(s, "0", "sa" + U, "操作员" + U, "secret1", "secret1"));
         Assert.Contains("保存完毕！", SaveAdmin(s, "0", user, "操作员" + U, "secret1", "secret1"));
         string list = s.Get("Admin/AdminUser.aspx");
         Assert.Contains("<td>" + user + "</td>", list);
@@ -50,36 +50,37 @@ public class SettingsTests
     [Fact]
     public void BorrowingLimitsAndPrintLayoutAreSavedAndReadBack()
     {
-        var s = Site.Admin();
+        var (s, dwid) = Own.School("sb");
+        Assert.Contains("保存完毕！", s.Post("Admin/SystemSet.aspx?act=save", ("maxbook_stu", "0"), ("maxbook_tea", "7"), ("maxday_stu", "21"), ("maxday_tea", "45")));
         string sys = s.Get("Admin/SystemSet.aspx");
-        var old = Form(sys);
-        Assert.Contains("保存完毕！", s.Post("Admin/SystemSet.aspx?act=save", ("maxbook_stu", "3"), ("maxbook_tea", "7"), ("maxday_stu", "21"), ("maxday_tea", "45")));
-        sys = s.Get("Admin/SystemSet.aspx");
-        Assert.Equal(new[] { "3", "7", "21", "45" }, new[] { "maxbook_stu", "maxbook_tea", "maxday_stu", "maxday_tea" }.Select(k => Value(sys, k)));
-        // circulation reads the same keys (DataBase.ReadInfo) of the same school
-        Assert.Equal("3", Db.Scalar("select thevalue from systeminfo where dwid=$1 and thekey='MAXBOOK_STU'", Db.School()));
-        s.Post("Admin/SystemSet.aspx?act=save", old);
+        Assert.Equal(new[] { "0", "7", "21", "45" }, new[] { "maxbook_stu", "maxbook_tea", "maxday_stu", "maxday_tea" }.Select(k => Value(sys, k)));
+        // circulation applies the student limit saved here
+        int reader = Db.NewStudent(dwid, "sbr" + U, "pw");
+        int info = Db.Int("insert into bookinfo(barcode,bookname) values($1,'限借书') returning id", "97870" + U);
+        Db.Scalar("insert into books(dwid,infoid,tcode,thetime) values($1,$2,$3,now())", dwid, info, "SB" + U);
+        string lend = "Admin/BooksServicesBook.aspx?readerid=" + reader + "&tCode=SB" + U;
+        Assert.Contains("超出最大借书数", s.Get(lend));
+        s.Post("Admin/SystemSet.aspx?act=save", ("maxbook_stu", "1"), ("maxbook_tea", "7"), ("maxday_stu", "21"), ("maxday_tea", "45"));
+        Assert.Contains("借书成功", s.Get(lend));
 
-        string set = s.Get("Admin/BaseSet.aspx");
-        var oldSet = Form(set);
-        var form = oldSet.Where(f => !f.Item1.StartsWith("tm") && !f.Item1.StartsWith("bq")).ToList();
+        // the print layouts of labels and barcodes, read back through PrintSetup
+        var form = Form(s.Get("Admin/BaseSet.aspx")).Where(f => !f.Item1.StartsWith("tm") && !f.Item1.StartsWith("bq")).ToList();
         form.AddRange(new[] { ("tmHs", "12"), ("tmLs", "4"), ("tmFontSize", "11"), ("tmPtm", "ON"), ("bqHs", "6"), ("bqLs", "3"), ("bqFontSize", "9"), ("bqPfx", "ON") });
         Assert.Contains("保存完毕！", s.Post("Admin/BaseSet.aspx?act=save", form.ToArray()));
-        set = s.Get("Admin/BaseSet.aspx");
+        string set = s.Get("Admin/BaseSet.aspx");
         Assert.Equal(new[] { "12", "4", "11", "6", "3", "9" }, new[] { "tmHs", "tmLs", "tmFontSize", "bqHs", "bqLs", "bqFontSize" }.Select(k => Value(set, k)));
         Assert.Contains("name='tmPtm' value='ON' checked", set);
         Assert.DoesNotContain("name='tmPbookName' value='ON'checked", set);
         Assert.Contains("name='bqPfx' value='ON'checked", set);
-        s.Post("Admin/BaseSet.aspx?act=save", oldSet);
     }
 
     [Fact]
     public void LoginsAndSettingChangesAppearInTheSystemLog()
     {
-        var s = Site.Admin();
-        Assert.Contains("admin进入系统。", s.Get("Admin/systemlog.aspx"));
+        var (s, _) = Own.School("sc");
+        Assert.Contains("sc" + U + "进入系统。", s.Get("Admin/systemlog.aspx"));
         s.Post("Admin/SystemSet.aspx?act=save", Form(s.Get("Admin/SystemSet.aspx")));
         string log = s.Get("Admin/systemlog.aspx");
-        Assert.Matches(@"<td>127\.0\.0\.1</td><td>[^<]+</td><td>admin</td><td>修改系统设置。</td>", log);
+        Assert.Matches(@"<td>127\.0\.0\.1</td><td>[^<]+</td><td>sc" + U + "</td><td>修改系统设置。</td>", log);
     }
 }
