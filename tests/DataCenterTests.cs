@@ -159,7 +159,7 @@ public class DataCenterTests
         Assert.Contains("数据中心通知", s.Get("jwManage/NewsList.aspx"));
         var visitor = new Site();
         visitor.Get("SchoolSelect.aspx?act=setdw&id=" + dwid);
-        Assert.Contains("数据中心通知", visitor.Get("Default.aspx"));
+        Assert.Contains("数据中心通知", visitor.Get("NewsList.aspx"));
         Assert.DoesNotContain("数据中心通知", s.Get("jwManage/NewsList.aspx?act=del&id=" + id));
     }
 
