@@ -16,6 +16,7 @@ stop() {
   [ -f "$run/nginx.pid" ] && kill "$(cat "$run/nginx.pid")" 2>/dev/null || true
   [ -f "$run/mono.pid" ] && kill "$(cat "$run/mono.pid")" 2>/dev/null || true
   [ -f "$run/mail.pid" ] && kill "$(cat "$run/mail.pid")" 2>/dev/null || true
+  [ -f "$run/bookinfo.pid" ] && kill "$(cat "$run/bookinfo.pid")" 2>/dev/null || true
   rm -f "$run"/*.pid
   sleep 1
 }
@@ -46,12 +47,20 @@ cat > web/local.config <<CFG
   <add key="regserver" value="http://127.0.0.1:$((port + 2))/book/regCheck.aspx"/>
   <add key="smtpserver" value="127.0.0.1"/>
   <add key="smtpport" value="$((port + 5))"/>
+  <add key="wlsearch" value="http://127.0.0.1:$((port + 6))"/>
+  <add key="bplisn" value="http://127.0.0.1:$((port + 6))"/>
+  <add key="wlweb" value="http://127.0.0.1:$((port + 6))"/>
+  <add key="welanimage" value="http://127.0.0.1:$((port + 6))"/>
 </appSettings>
 CFG
 
 # the mail server (Admin/fpassword): each message is kept in .run/mail/new
 /usr/bin/python3 -m aiosmtpd -n -l 127.0.0.1:$((port + 5)) -c aiosmtpd.handlers.Mailbox "$run/mail" > "$run/mail.log" 2>&1 &
 echo $! > "$run/mail.pid"
+
+# stand-in for the book-information sites (Admin/InfoFromWeb)
+nohup python3 stubs/bookinfo_sites.py $((port + 6)) > "$run/bookinfo.log" 2>&1 &
+echo $! > "$run/bookinfo.pid"
 
 export LD_LIBRARY_PATH=$top/web/bin${LD_LIBRARY_PATH:+:$LD_LIBRARY_PATH}
 export MONO_IOMAP=all

@@ -42,6 +42,11 @@ public partial class Admin_InfoFromWeb :System.Web.UI.Page
                 break;
         }
     }
+    //图书信息网站的地址（web.config）
+    private static string Host(string key)
+    {
+        return System.Configuration.ConfigurationManager.AppSettings[key];
+    }
     private string savepic()
     {
         if (infoid <= 0)
@@ -49,13 +54,13 @@ public partial class Admin_InfoFromWeb :System.Web.UI.Page
             return  "";
         }
         int picid= Convert.ToInt32(Request["picid"]);
-        downLoadPic("http://image.welan.com/?" + picid, infoid);
+        downLoadPic(Host("welanimage") + "/?" + picid, infoid);
         return "<script>parent.document.getElementById(\"bookimg\").src=\"../BookPics/" + infoid + ".jpg\";parent.document.getElementById('picselect').style.display='none';</script>\r\n";
     }
     private string ReadInfo3(string isbn)
     {
         string showTxt = "";
-        string htmlStr = getFromUrl("http://search.wl.cn/search.aspx?q=" + isbn + "&index=4");
+        string htmlStr = getFromUrl(Host("wlsearch") + "/search.aspx?q=" + isbn + "&index=4");
         showTxt = findTxt(htmlStr, "<!-- 图书分类显示模块 -->", "</ul>") + "</ul>";
         if (showTxt != "")
         { showTxt += "<script>showbookselect3();</script>"; }
@@ -64,7 +69,7 @@ public partial class Admin_InfoFromWeb :System.Web.UI.Page
     
     private string ReadInfo(string isbn)
     {
-        string htmlStr = getFromUrl("http://search.wl.cn/search.aspx?q=" + isbn + "&index=4");
+        string htmlStr = getFromUrl(Host("wlsearch") + "/search.aspx?q=" + isbn + "&index=4");
         string showTxt = findTxt(htmlStr, "<!-- 图书分类显示模块 -->", "</ul>") + "</ul>";
         if (showTxt != "")
         { showTxt += "<script>showbookselect();</script>"; }
@@ -74,14 +79,14 @@ public partial class Admin_InfoFromWeb :System.Web.UI.Page
     {
         string htmlStr = "";
         string bookTxt = "";
-            htmlStr = getFromUrl("http://www.bplisn.net.cn/booksearch.aspx?isbn=" + isbn,"utf-8");
+            htmlStr = getFromUrl(Host("bplisn") + "/booksearch.aspx?isbn=" + isbn,"utf-8");
             if (htmlStr != "")
             {
                 htmlStr = findTxt(htmlStr, "href=\"bookdetail.aspx?id=", "\" style=\"display:inline-block;\">");
             }
             if (htmlStr != "")
             {
-                htmlStr = getFromUrl("http://www.bplisn.net.cn/bookdetail.aspx?id=" + htmlStr);
+                htmlStr = getFromUrl(Host("bplisn") + "/bookdetail.aspx?id=" + htmlStr);
                 htmlStr = findTxt(htmlStr, "font-size: 13px; border-left: #000000 1px solid; width: 100%; border-bottom: #000000 1px solid;\r\n                    height: 274px\">", "</table>");
                 if (htmlStr != "")
                 {
@@ -91,7 +96,7 @@ public partial class Admin_InfoFromWeb :System.Web.UI.Page
             }
 
             string pic = Convert.ToString(Request["id"]).ToString();
-            bookTxt = getFromUrl("http://www.wl.cn/" + pic);
+            bookTxt = getFromUrl(Host("wlweb") + "/" + pic);
             string Title=findTxt(bookTxt, "class=\"pro layout blankbtm\">\r\n                <h1>","</h1>");
             string Author = findTxt(bookTxt, "        作者：", "<br />");
             string Publisher = findTxt(bookTxt, "      出版社：", "<br />");
@@ -118,7 +123,7 @@ public partial class Admin_InfoFromWeb :System.Web.UI.Page
             bookdata += "<tr><td>简介</td><td>" + bookTxt + "</td></tr>";
             bookdata += "</table>\r\n";
             bookdata += "<script>readinfo();</script>\r\n";
-            bookdata += "<script>parent.document.getElementById(\"picurl\").value=\"" + HttpUtility.JavaScriptStringEncode("http://image.welan.com/?" + pic) + "\";</script>\r\n";
+            bookdata += "<script>parent.document.getElementById(\"picurl\").value=\"" + HttpUtility.JavaScriptStringEncode(Host("welanimage") + "/?" + pic) + "\";</script>\r\n";
             bookTxt = bookdata;
             htmlStr += bookTxt;
         

@@ -113,6 +113,7 @@ public partial class bookshow : System.Web.UI.Page
             orderby = "id";
         }
         ds = DataBase.DoSqlCommandData("select tCode,barcode,bookname,press,pressdate,price,State from Schoolbook where dwid=" + dwid + " and room=" + room + sqlstr);
+        int total = ds.Tables[0].Rows.Count;
         if (ds.Tables[0].Rows.Count > 0)
         {
             maxPage = Convert.ToInt32(ds.Tables[0].Rows.Count / maxRow);
@@ -243,7 +244,7 @@ public partial class bookshow : System.Web.UI.Page
                 }
             }
             outstr += "</Table>";
-             outstr +="总计" + ds.Tables[0].Rows.Count + "本书，每页" + maxRow + "本，共" + maxPage + "页，当前第" + dqpage + "页";
+             outstr +="总计" + total + "本书，每页" + maxRow + "本，共" + maxPage + "页，当前第" + dqpage + "页";
             if (FindtCode != "")
             {
                 outstr += "<div id=\"inputdiv\" style=\"top:100px;left:50px;width:900px;position:absolute;background-color:#FFFF99;padding:10px;border:solid 2px #666666;text-align:left\">\r\n";

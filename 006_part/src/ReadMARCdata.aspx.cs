@@ -159,7 +159,7 @@ public partial class Admin_ReadMARCdata : System.Web.UI.Page
             int Start = int.Parse(dirMarc.Substring(i * 12 + 7, 5));
             myFieldNames[i] = dirMarc.Substring(i * 12, 3);
             int iStartPosition = GetCharLength(Marc, Start + 2);
-            int iLen = GetCharLength(Marc, Start + 2 + len) - iStartPosition;
+            int iLen = GetCharLength(Marc, Start + len - 1) - iStartPosition;
             Marcs[i] = Marc.Substring(iStartPosition, iLen);
         }
         for (int i = 0; i < fdCount; i++)
@@ -349,14 +349,7 @@ public partial class Admin_ReadMARCdata : System.Web.UI.Page
         while (a < _Len && i < MarcText.Length - 1)
         {
             byte_len = System.Text.Encoding.Default.GetBytes(MarcText.Substring(i, 1));
-            if (byte_len.Length == 2)
-            {
-                a = a + 2;
-            }
-            else
-            {
-                a = a + 1;
-            }
+            a = a + byte_len.Length;
             i = i + 1;
         }
         return i;

@@ -107,6 +107,7 @@ public partial class MakeBarcode2 : System.Web.UI.Page
         for (int k = 0; k < this.zts; k++)
         {
             string barcode = ystr + j.ToString(abc.Substring(0, zts));
+            reString += "<img src='MakeBarcode.aspx?type=" + type + "&dwid=" + Session["dwid"] + "&sTxt=" + barcode + "'/>\r\n";
             j++;
         }
         reString += "</div>\r\n";
