@@ -211,14 +211,8 @@ public partial class Admin_InfoFromWeb :System.Web.UI.Page
                 WebResponse wResp = wReq.GetResponse();
 
                 Stream respStream = wResp.GetResponseStream();
-                byte[] readbyte = new byte[512];
-                int i = respStream.Read(readbyte, 0, 512);
-                while (i > 0)
-                {
-                    System.Text.Encoding enc = Encoding.GetEncoding("utf-8");
-                    buffer += enc.GetString(readbyte, 0, i);
-                    i = respStream.Read(readbyte, 0, 512);
-                }
+                buffer = new StreamReader(respStream, Encoding.UTF8).ReadToEnd();
+                wResp.Close();
             }
             catch (Exception)
             {

@@ -1,0 +1,298 @@
+using System.Diagnostics;
+using System.Text;
+using Xunit;
+
+// J28-J36 cataloguing: titles, copies, their states, holdings search, look-up on the book-information
+// sites (stand-in stubs/bookinfo_sites.py), batch and MARC import, cabinets, barcodes.
+public class CatalogingTests
+{
+    static readonly string U = (DateTime.Now.Ticks / 10000 % 100000).ToString("00000");
+    static readonly string Stub = "http://127.0.0.1:" + (int.Parse(Environment.GetEnvironmentVariable("PORT") ?? "8080") + 6);
+
+    // a cabinet of the admin's school, made on BookGuiSet; returns its id
+    static int Cabinet(Site s, string name)
+    {
+        s.Post("Admin/BookGuiSet.aspx?act=savegui", ("zhs", "1"), ("G1", "0"), ("Gname1", name));
+        return Db.Int("select id from storeroom where gui=$1", name);
+    }
+
+    // a title saved on bookinput; returns its bookinfo id
+    static int Title(Site s, string isbn, string name)
+    {
+        s.Post("Admin/bookinput.aspx?act=save&sid=0", ("barcode", isbn), ("bookname", name), ("press", "编目出版社"),
+            ("price", "12.5"), ("pressdate", "2020-1"), ("bookclass", "I24"), ("picfrom", "0"), ("picurl", ""));
+        return Db.Int("select id from bookinfo where barcode=$1 and bookname=$2", isbn, name);
+    }
+
+    static string Copies(Site s, int id, string isbn, params (string code, int store, int ceng)[] rows)
+    {
+        var form = new List<(string, string)> { ("zhs", rows.Length.ToString()) };
+        for (int i = 0; i < rows.Length; i++)
+            form.AddRange(new[] { ("id" + (i + 1), "0"), ("tCode" + (i + 1), rows[i].code), ("Store" + (i + 1), rows[i].store.ToString()), ("Ceng" + (i + 1), rows[i].ceng.ToString()) });
+        return s.Post("Admin/bookinput.aspx?act=schsave&id=" + id + "&barcode=" + isbn + "&stype=0&modi=true", form.ToArray());
+    }
+
+    static int Copy(string code) => Db.Int("select id from books where tcode=$1", code);
+
+    [Fact]
+    public void J28_CatalogueTitleByIsbnWithItsPictureAndClass()
+    {
+        var s = Site.Admin();
+        string isbn = "97875066" + U;
+        string page = s.Post("Admin/bookinput.aspx?act=find", ("barcode", isbn.Insert(3, "-")));
+        Assert.Contains("系统无此书", page);
+        Assert.Contains("name=\"form0\"", page);
+        Assert.Contains("../ClassSelect.aspx?bookclass=", page);
+
+        page = s.Post("Admin/bookinput.aspx?act=save&sid=0", ("barcode", isbn), ("bookname", "编目新书" + U), ("press", "编目出版社"),
+            ("price", "23.5"), ("pressdate", "2021-5"), ("editor", "编者"), ("bookclass", "I24"), ("picfrom", "0"), ("picurl", Stub + "/?10240"));
+        Assert.Contains("保存成功！", page);
+        int id = Db.Int("select id from bookinfo where barcode=$1", isbn);
+        Assert.Contains("<div class=\"t\" id=\"bookname\">编目新书" + U + "</div>", page);
+        Assert.Contains("分类：I24", page);
+        Assert.Contains("BookPics/" + id + ".jpg", page);
+        var pic = s.GetBytes("BookPics/" + id + ".jpg");
+        Assert.Equal(0xFF, pic[0]);
+        Assert.Equal(0xD8, pic[1]);
+
+        // finding it again selects the title; the edit form keeps the saved values
+        Assert.Contains("<option value=\"" + id + "\">编目新书" + U, s.Post("Admin/bookinput.aspx?act=find", ("barcode", isbn)));
+        Assert.Contains("value=\"编目出版社\"", s.Get("Admin/bookinput.aspx?id=" + id + "&barcode=" + isbn + "&stype=1"));
+
+        // the class picker opens the branch of the chosen class
+        page = s.Get("ClassSelect.aspx?bookclass=I24");
+        Assert.Contains("setClass('A')", page);
+        Assert.Contains("setClass('I')", page);
+    }
+
+    [Fact]
+    public void J28_PictureUploadedIsShrunk()
+    {
+        var s = Site.Admin();
+        int id = Title(s, "97875067" + U, "上传封面" + U);
+        byte[] big = new Site().GetBytes(Stub + "/?10377");
+        string page = s.PostFiles("Admin/UpFile.aspx?act=upfile&type=bookpic&id=" + id, new[] { ("id", id.ToString()), ("type", "bookpic") }, ("file1", "cover.png", big));
+        Assert.Contains("getElementById('bookimg').src='../BookPics/" + id + ".jpg", page);
+        Assert.Equal(0xD8, s.GetBytes("BookPics/" + id + ".jpg")[1]);   // a PNG of 240x320, shrunk and saved as JPEG
+    }
+
+    [Fact]
+    public void J29_CopiesAddedOneByOneAndInBulkAndCheckedForDuplicatesAndCabinet()
+    {
+        var s = Site.Admin();
+        string isbn = "97875068" + U;
+        int id = Title(s, isbn, "馆藏书" + U);
+        int gui = Cabinet(s, "G29" + U);
+
+        // InputCheck: a code already used or given twice, and a copy with no cabinet, are refused
+        Copies(s, id, isbn, ("K29A" + U, gui, 2));
+        string check = s.Post("Admin/InputCheck.aspx", ("ctype", "1"), ("content", "*0|K29A" + U + "|" + gui + "|1*0|K29B" + U + "|0|0"));
+        Assert.Contains("图书条码K29A" + U + "已经在使用！", check);
+        Assert.Contains("图书（K29B" + U + "）存放位置不对！", check);
+        Assert.Contains("getElementById('tCode1').style.color", check);
+        Assert.Contains("getElementById('tCode2').style.color", check);
+        Assert.DoesNotContain("submit()", check);
+        check = s.Post("Admin/InputCheck.aspx", ("ctype", "1"), ("content", "*0|K29C" + U + "|" + gui + "|1*0|K29C" + U + "|" + gui + "|1"));
+        Assert.Contains("图书条码K29C" + U + "已经在使用！", check);
+        check = s.Post("Admin/InputCheck.aspx", ("ctype", "1"), ("content", "*" + Copy("K29A" + U) + "|K29A" + U + "|" + gui + "|3*0|K29B" + U + "|" + gui + "|1"));
+        Assert.Contains("parent.document.forms.form1.submit();", check);
+
+        // the form then saves: the first copy moves to layer 3, a second copy is added
+        string page = s.Post("Admin/bookinput.aspx?act=schsave&id=" + id + "&barcode=" + isbn + "&stype=0&modi=true",
+            ("zhs", "2"), ("id1", Copy("K29A" + U).ToString()), ("tCode1", "K29A" + U), ("Store1", gui.ToString()), ("Ceng1", "3"),
+            ("id2", "0"), ("tCode2", "K29B" + U), ("Store2", gui.ToString()), ("Ceng2", "1"));
+        Assert.Contains("value='K29A" + U + "'", page);
+        Assert.Contains("G29" + U + "柜3层", page);
+        Assert.Contains("value='K29B" + U + "'", page);
+
+        // in bulk: two copies with codes made from the school and the copy id
+        page = s.Get("Admin/bookinput.aspx?act=pladd&id=" + id + "&barcode=" + isbn + "&stype=0&addbs=2&Store=" + gui + "&Ceng=4");
+        Assert.Equal(4, Db.Int("select count(*) from books where infoid=$1", id));
+        int last = Db.Int("select max(id) from books where infoid=$1", id);
+        string code = "0" + Db.School().ToString("000") + last.ToString("00000000");
+        Assert.Contains("value='" + code + "'", page);
+        Assert.Equal(4, Db.Int("select ceng from books where id=$1", last));
+        Assert.Contains("G29" + U + "柜4层", s.Get("Admin/bookinput.aspx"));   // the cabinet is remembered
+    }
+
+    [Fact]
+    public void J30_J31_CopyStatesShowInBookshowAndTheLog()
+    {
+        var s = Site.Admin();
+        string isbn = "97875069" + U;
+        int id = Title(s, isbn, "状态书" + U);
+        int gui = Cabinet(s, "G30" + U);
+        Copies(s, id, isbn, ("K30A" + U, gui, 1), ("K30B" + U, gui, 1), ("K30C" + U, gui, 1));
+        int a = Copy("K30A" + U), b = Copy("K30B" + U), c = Copy("K30C" + U);
+        string Find(string state) => s.Post("Admin/bookshow.aspx", ("fziduan", "bookname"), ("ftxt", "状态书" + U), ("fstate", state));
+
+        // J31: by name, by state, and by another field
+        string list = Find("9");
+        Assert.Contains("<td>K30A" + U + "</td>", list);
+        Assert.Contains("总计3本书", list);
+        Assert.DoesNotContain("<td>K30A" + U + "</td>", s.Post("Admin/bookshow.aspx", ("fziduan", "bookname"), ("ftxt", "另一本" + U), ("fstate", "9")));
+        Assert.Contains("<td>K30C" + U + "</td>", s.Get("Admin/bookshow.aspx?fziduan=tCode&ftxt=K30C" + U + "&fstate=5"));
+
+        // J30 on bookinput: lose, write off, restore, delete
+        Assert.Contains("挂失成功！", s.Get("Admin/bookinput.aspx?act=schsave&barcode=" + isbn + "&id=" + id + "&modi=guashi&bookid=" + a));
+        Assert.Contains("注销成功！", s.Get("Admin/bookinput.aspx?act=schsave&barcode=" + isbn + "&id=" + id + "&modi=zhuxiao&bookid=" + b));
+        list = Find("4");
+        Assert.Contains("<td>K30A" + U + "</td>", list);
+        Assert.DoesNotContain("<td>K30B" + U + "</td>", list);
+        Assert.Contains("<td>K30B" + U + "</td>", Find("8"));
+        Assert.Contains("恢复正常！", s.Get("Admin/bookinput.aspx?act=schsave&barcode=" + isbn + "&id=" + id + "&modi=ondel&bookid=" + b + "&Reader=0"));
+        Assert.Equal(5, Db.Int("select state from books where id=$1", b));
+        Assert.Contains("删除成功！", s.Get("Admin/bookinput.aspx?act=delbook&barcode=" + isbn + "&id=" + id + "&bookid=" + c));
+        Assert.DoesNotContain("K30C" + U, Find("9"));
+
+        // J30 on bookshow: a batch of ticked copies (ticked, unticked, ticked again) written off
+        s.Post("Admin/bookshow.aspx?plmod=true&plact=plzx", ("sebookid", "+" + a + "|0,+" + b + "|0,-" + b + "|0,+" + b + "|0,"));
+        list = Find("8");
+        Assert.Contains("<td>K30A" + U + "</td>", list);
+        Assert.Contains("<td>K30B" + U + "</td>", list);
+        s.Post("Admin/bookshow.aspx?plmod=true&plact=plhf", ("sebookid", "+" + a + "|0,+" + b + "|0,-" + b + "|0,"));
+        Assert.Equal(5, Db.Int("select state from books where id=$1", a));
+        Assert.Equal(8, Db.Int("select state from books where id=$1", b));
+
+        Assert.Equal("4,8,3,8,8,3", Db.Scalar("select string_agg(action::text, ',' order by id) from booklog where bookid in ($1,$2)", a, b));
+        Assert.Equal(0, Db.Int("select count(*) from books where id=$1", c));
+    }
+
+    [Fact]
+    public void J32_BookDataFromTheWebByIsbn()
+    {
+        var s = Site.Admin();
+        // the list of titles for a known ISBN, and the data of one of them
+        string page = s.Get("Admin/InfoFromWeb.aspx?type=0&id=0&isbn=978-7-02-000220-7");
+        Assert.Contains("红楼梦", page);
+        Assert.Contains("showbookselect();", page);
+        page = s.Get("Admin/InfoFromWeb.aspx?type=1&id=10240&isbn=9787020002207");
+        Assert.Contains("<tr><td>题名</td><td>红楼梦</td></tr>", page);
+        Assert.Contains("readdata();", page);
+        Assert.Contains("<tr><td>简介</td><td>中国古典长篇小说，以贾、史、王、薛四大家族的兴衰为背景。</td></tr>", page);
+        Assert.Contains("<tr><td>定价2</td><td>59.70</td></tr>", page);
+        Assert.Contains("readinfo();", page);
+        Assert.Contains("getElementById(\"picurl\").value=\"" + Stub + "/?10240\"", page);
+
+        // an unknown ISBN finds nothing
+        page = s.Get("Admin/InfoFromWeb.aspx?type=0&id=0&isbn=9780000000002");
+        Assert.DoesNotContain("<li>", page);
+        page = s.Get("Admin/InfoFromWeb.aspx?type=2&id=0&isbn=9780000000002");
+        Assert.DoesNotContain("<table id=\"bookdata\">", page);
+        Assert.Contains("<tr><td>书名</td><td></td></tr>", page);
+
+        // the covers found, and one saved for a title
+        Assert.Contains("showbookselect3();", s.Get("Admin/InfoFromWeb.aspx?type=3&infoid=1&isbn=9787544253994"));
+        int id = Title(s, "97875070" + U, "换封面" + U);
+        Assert.Contains("../BookPics/" + id + ".jpg", s.Get("Admin/InfoFromWeb.aspx?type=4&infoid=" + id + "&picid=10377"));
+        Assert.Equal(0xFF, s.GetBytes("BookPics/" + id + ".jpg")[0]);
+    }
+
+    [Fact]
+    public void J33_BatchImportTwoGoodRowsAndABadOne()
+    {
+        var s = Site.Admin();
+        Cabinet(s, "G33" + U);
+        string Row(string isbn, string name, string code, string press, string rest) =>
+            string.Join("\t", isbn, name, press, "2021-3", "20.5", code, "G33" + U, "2", rest);
+        string full = "主编\t关键字\t16开\tG4\t100\t50千字\t平装\t简介\t1\t无";
+        string data = Row("97875071" + U, "导入一" + U, "K33A" + U, "导入出版社", full) + "\r\n"
+            + Row("97875072" + U, "导入二" + U, "K33B" + U, "导入出版社", full) + "\r\n"
+            + Row("97875073" + U, "导入三" + U, "K33C" + U, "", "\t\t\t\t\t\t\t\t\t") + "\r\n"
+            + Row("97875072" + U, "导入二" + U, "K33A" + U, "导入出版社", full) + "\r\n";
+        string page = s.Post("Admin/BookInputall.aspx?act=save", ("studentdata", data));
+        Assert.Contains("第4行基本信息为空或非法！", page);
+        Assert.Contains("第5行学校藏书号\"K33A" + U + "\"已存在！", page);
+        Assert.Contains("成功添加学校图书信息2条。失败2条", page);
+        Assert.Equal(2, Db.Int("select ceng from books where tcode=$1", "K33B" + U));
+        Assert.Equal("导入二" + U, Db.Scalar("select i.bookname from books b join bookinfo i on i.id=b.infoid where b.tcode=$1", "K33B" + U));
+        Assert.Equal(0, Db.Int("select count(*) from bookinfo where barcode=$1", "97875073" + U));
+    }
+
+    // an ISO 2709 record (UTF-8): fields (tag, indicators + subfields)
+    static byte[] Marc(params (string tag, string val)[] fields)
+    {
+        var data = new List<byte>();
+        var dir = new StringBuilder();
+        foreach (var f in fields)
+        {
+            byte[] b = Encoding.UTF8.GetBytes(f.val + "\x1e");
+            dir.Append(f.tag).Append(b.Length.ToString("0000")).Append(data.Count.ToString("00000"));
+            data.AddRange(b);
+        }
+        int bas = 24 + dir.Length + 1;
+        string head = (bas + data.Count + 1).ToString("00000") + "nam0 22" + bas.ToString("00000") + "   450 " + dir + "\x1e";
+        return Encoding.ASCII.GetBytes(head).Concat(data).Concat(new byte[] { 0x1d, (byte)'\n' }).ToArray();
+    }
+
+    [Fact]
+    public void J34_MarcFileCreatesAndUpdatesTitles()
+    {
+        var s = Site.Admin();
+        string isbn1 = "97875074" + U, isbn2 = "97875075" + U;
+        Func<string, string> sf = t => "\x1f" + t;
+        byte[] file = Marc(("001", "0001"), ("010", "  " + sf("a" + isbn1.Insert(3, "-")) + sf("dCNY25.00")), ("100", "  " + sf("a20200101d2019    em y0chiy0110    ea")),
+                ("200", "1 " + sf("a马克一" + U) + sf("f赵六著")), ("210", "  " + sf("a北京") + sf("c马克出版社") + sf("d2019")),
+                ("215", "  " + sf("a256页") + sf("d26cm")), ("606", "0 " + sf("a小说")), ("690", "  " + sf("aI247")))
+            .Concat(Marc(("001", "0002"), ("010", "  " + sf("a" + isbn2) + sf("dCNY18.50")), ("200", "1 " + sf("a马克二" + U) + sf("f钱七著")),
+                ("210", "  " + sf("a上海") + sf("c马克出版社") + sf("d2020")), ("215", "  " + sf("a120页")))).ToArray();
+        Assert.Contains("name=\"f\" type=\"file\"", s.Get("Admin/ReadMARCdata.aspx"));
+        string page = s.PostFiles("Admin/ReadMARCdata.aspx?act=upfile", new (string, string)[0], ("f", "two.iso", file));
+        Assert.Contains(">马克一" + U + "</a>", page);
+        Assert.Contains(">马克二" + U + "</a>", page);
+        Assert.Equal("马克出版社|2019|赵六著|小说|I247|256|26cm|25.00", Db.Scalar(
+            "select press||'|'||pressdate||'|'||editor||'|'||subject||'|'||bookclass||'|'||pages||'|'||booksize||'|'||price from bookinfo where barcode=$1", isbn1));
+        Assert.Equal("2020|120|18.50", Db.Scalar("select pressdate||'|'||pages||'|'||price from bookinfo where barcode=$1", isbn2));
+
+        // the same file again updates the titles instead of adding them
+        s.PostFiles("Admin/ReadMARCdata.aspx?act=upfile", new (string, string)[0], ("f", "two.iso", file));
+        Assert.Equal(1, Db.Int("select count(*) from bookinfo where barcode=$1", isbn1));
+    }
+
+    [Fact]
+    public void J35_CabinetsAddedRenamedRefusedWhenRepeatedAndDeleted()
+    {
+        var s = Site.Admin();
+        string page = s.Post("Admin/BookGuiSet.aspx?act=savegui", ("zhs", "2"), ("G1", "0"), ("Gname1", "G35A" + U), ("G2", "0"), ("Gname2", "G35B" + U));
+        Assert.Contains("value='G35A" + U + "'", page);
+        int a = Db.Int("select id from storeroom where gui=$1", "G35A" + U), b = Db.Int("select id from storeroom where gui=$1", "G35B" + U);
+        page = s.Post("Admin/BookGuiSet.aspx?act=savegui", ("zhs", "3"), ("G1", a.ToString()), ("Gname1", "G35C" + U),
+            ("G2", b.ToString()), ("Gname2", "G35B" + U), ("G3", "0"), ("Gname3", "G35B" + U));
+        Assert.Contains("第3行重复", page);
+        Assert.Equal("G35C" + U, Db.Scalar("select gui from storeroom where id=$1", a));
+        Assert.Equal(1, Db.Int("select count(*) from storeroom where gui=$1", "G35B" + U));
+        Assert.Contains("<div class='gui_s'><input type='radio' value='" + a + "' id='g" + a + "' name='gui' checked/><span id='s" + a + "'>G35C" + U + "</span>",
+            s.Get("Admin/SelectStore.aspx?storeid=" + a + "&ceng=2"));
+        Assert.DoesNotContain("G35B" + U, s.Get("Admin/BookGuiSet.aspx?act=delgui&id=" + b));
+    }
+
+    static string Decode(byte[] image)
+    {
+        string file = Path.GetTempFileName();
+        File.WriteAllBytes(file, image);
+        var p = Process.Start(new ProcessStartInfo("zbarimg", "-q --raw " + file) { RedirectStandardOutput = true, RedirectStandardError = true });
+        string text = p.StandardOutput.ReadToEnd().Trim();
+        p.WaitForExit();
+        File.Delete(file);
+        return text;
+    }
+
+    [Fact]
+    public void J36_BarcodesDecodeBackToTheirText()
+    {
+        var s = Site.Admin();
+        int dwid = Db.School();
+        byte[] ean = s.GetBytes("Admin/MakeBarcode.aspx?type=1&sTxt=978750001111&dwid=" + dwid);
+        Assert.Equal("image/jpeg", s.Last.Content.Headers.ContentType.MediaType);
+        Assert.Equal("9787500011118", Decode(ean));
+        Assert.Equal("000100000042", Decode(s.GetBytes("Admin/MakeBarcode.aspx?type=2&sTxt=000100000042&dwid=" + dwid)));
+        Assert.Equal("K36" + U, Decode(s.GetBytes("Admin/MakeBarcode.aspx?type=0&sTxt=K36" + U + "&dwid=" + dwid)));
+
+        // the print page lists the barcodes from a start code, with the layout of the school's print setup
+        string page = s.Get("Admin/MakeBarcode2.aspx?startcode=0001000009&zts=3&printtype=1");
+        Assert.Contains("sTxt=0001000011'", page);
+        Assert.DoesNotContain("sTxt=0001000012'", page);
+        Assert.Contains("name=\"hs\"", page);
+        Assert.Contains("parent.opener.inputData();", s.Get("Admin/MakeBarcode3.aspx?type3=1"));
+    }
+}
