@@ -118,7 +118,7 @@ public class ReaderAdminTests
         Assert.Contains("子部门名不可以为空！", s.Post("Users/Students.aspx?act=bansave&ban=0", ("njid", nj), ("banname", "")));
         Assert.Contains("部门名不能为空！", s.Post("Users/Students.aspx?act=bansave&ban=0", ("njid", "999999"), ("banname", "1班")));
         string list = s.Post("Users/Students.aspx?act=bansave&ban=0", ("njid", nj), ("banname", "一班" + U));
-        string ban = Regex.Match(list, dept + @"</a></td><td><a href=""jieshuzheng.aspx\?act=find&banid=(\d+)"">一班" + U).Groups[1].Value;
+        string ban = Regex.Match(list, dept + @"</a></td><td><a href=""JieShuZheng.aspx\?act=find&banid=(\d+)"">一班" + U).Groups[1].Value;
         Assert.NotEqual("", ban);
         // rename the class, then give its readers cards from a start number
         Assert.Contains("一班" + U, s.Get("Users/Students.aspx?act=editban&ban=" + ban));

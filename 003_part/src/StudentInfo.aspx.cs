@@ -94,7 +94,7 @@ public partial class Users_StudentInfo : System.Web.UI.Page
         {
             if (upower >= 5)
             {
-                re = "<script>alert('保存成功！');location='jieshuzheng.aspx?act=find&banid=" + ban + "'</script>\r\n";
+                re = "<script>alert('保存成功！');location='JieShuZheng.aspx?act=find&banid=" + ban + "'</script>\r\n";
             }
             else
             {
@@ -179,7 +179,7 @@ public partial class Users_StudentInfo : System.Web.UI.Page
         re += "<tr><td align='right'></td><td><input type='hidden' name='id' value='" + id + "'><input type='hidden' name='xjCode' value='" + xjcode + "'><input type='hidden' name='nation' value='" + nation + "'><input type='submit' name='inputok' value='保存'>";
         if (upower >= 5)
         {
-            re += "<input type='button' name='returnban' value='返回' onclick='location=\"jieshuzheng.aspx?act=find&banid=" + ban + "\"'>";
+            re += "<input type='button' name='returnban' value='返回' onclick='location=\"JieShuZheng.aspx?act=find&banid=" + ban + "\"'>";
         }
         re += "</td><td style='color:#CCC;font-size:11px'></td></tr>\r\n";
         re += "</table>\r\n";

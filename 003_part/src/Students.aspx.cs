@@ -159,7 +159,7 @@ public partial class Users_Students : System.Web.UI.Page
             resultstring=resultstring+@"<td>"+Convert.ToDateTime(dr["birthday"]).ToString("yyyy-MM")+"</td>";
             resultstring=resultstring+@"<td>"+dr["jieshuCard"].ToString().Trim()+"</td>";
             resultstring=resultstring+@"<td>";
-            resultstring=resultstring+"<a href=\"jieshuzheng.aspx?act=find&banid="+ban+"&userid="+dr["id"]+"&userxz=0\" title=\"修改\"><img src=\"../images/ykedit.gif\" border=\"0\"/></a>";
+            resultstring=resultstring+"<a href=\"JieShuZheng.aspx?act=find&banid="+ban+"&userid="+dr["id"]+"&userxz=0\" title=\"修改\"><img src=\"../images/ykedit.gif\" border=\"0\"/></a>";
             resultstring=resultstring+"<a href=\"../Admin/BookOutIn.aspx?readcode="+dr["jieshuCard"].ToString().Trim()+"\" title=\"借书\"><img src=\"../images/ykout.gif\" border=\"0\"/></a>";
             resultstring=resultstring+@"</td>";
             resultstring=resultstring+@"</tr>
@@ -198,13 +198,13 @@ public partial class Users_Students : System.Web.UI.Page
         {
             resultstring=resultstring+@"<tr>";
             resultstring=resultstring+@"<td>"+dr["lj"].ToString().Trim()+"</a></td>";
-            resultstring=resultstring+@"<td><a href=""jieshuzheng.aspx?act=find&banid="+dr["id"]+@""">"+dr["ban"].ToString().Trim()+@"</a></td>";
+            resultstring=resultstring+@"<td><a href=""JieShuZheng.aspx?act=find&banid="+dr["id"]+@""">"+dr["ban"].ToString().Trim()+@"</a></td>";
             resultstring=resultstring+@"<td>";
             if (PublicFun.Options.DZ_DWNAME=="" )
             {
                 resultstring=resultstring+"<a href=\"?act=editban&ban="+dr["id"]+"\" title=\"修改部门设置\"><img src=\"../images/ykedit.gif\" border=\"0\">修改</a>";
             }
-            resultstring=resultstring+"<a href=\"jieshuzheng.aspx?act=find&banid="+dr["id"]+"\" title=\"成员管理\"><img src=\"../images/ykgroup.gif\" border=\"0\">读者管理</a>";
+            resultstring=resultstring+"<a href=\"JieShuZheng.aspx?act=find&banid="+dr["id"]+"\" title=\"成员管理\"><img src=\"../images/ykgroup.gif\" border=\"0\">读者管理</a>";
             resultstring=resultstring+"<a href=\"?act=resetJszBox&ban="+dr["id"]+"\" title=\"重置借书证号\"><img src=\"../images/ykset.gif\" border=\"0\">重置借书证</a>";
             resultstring=resultstring+@"</td>";
             resultstring=resultstring+@"</tr>

@@ -21,7 +21,7 @@ public partial class Admin_AdminUser : System.Web.UI.Page
         //没有权限
         if (uPower <= 0)
         {
-            Response.Redirect("login.aspx");
+            Response.Redirect("Login.aspx");
         }
         if (uPower < 5)//权限小于5者，转到权限设置
         {
