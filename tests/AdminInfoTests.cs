@@ -82,8 +82,8 @@ public class AdminInfoTests
         int id = Db.Int("select id from news where title='校园新闻J47'");
         Assert.Equal(dwid, Db.Int("select dwid from news where id=$1", id));
         Assert.Contains("运动会<b>通知</b>", s.Get("Admin/NewsEdit.aspx?id=" + id));
-        s.Post("Admin/NewsEdit.aspx?act=save&id=" + id, ("title", "校园新闻J47改"), ("content", "<p>改期</p>"));
-        Assert.Equal("<p>改期</p>", Db.Scalar("select ncontent from news where id=$1", id));
+        s.Post("Admin/NewsEdit.aspx?act=save&id=" + id, ("title", "校园新闻J47改"), ("content", "<p>改期 it's</p>"));
+        Assert.Equal("<p>改期 it's</p>", Db.Scalar("select ncontent from news where id=$1", id));
         Assert.Contains("校园新闻J47改", s.Get("Admin/NewsList.aspx"));
         Assert.DoesNotContain("校园新闻J47改", s.Get("Admin/NewsList.aspx?act=del&id=" + id));
         Assert.Equal(0, Db.Int("select count(*) from news where id=$1", id));

@@ -47,8 +47,8 @@ public partial class NewsEdit : System.Web.UI.Page
         }
         if(id>0)
         {
-            string sql = "update news set title='" + (title ?? "").Replace("'", "''") + "'," +
-                "ncontent='" + (content ?? "").Replace("'", "''") + "'," +
+            string sql = "update news set title='" + title + "'," +
+                "ncontent='" + content + "'," +
                 "thetime='" + System.DateTime.Now.ToString() + "',xingzhi=0" + "," +
                 "userid="+Session["userid"]+
                 " where dwid=" + dwid + " and id=" + id;
