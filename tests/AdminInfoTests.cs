@@ -85,8 +85,11 @@ public class AdminInfoTests
         s.Post("Admin/NewsEdit.aspx?act=save&id=" + id, ("title", "校园新闻J47改"), ("content", "<p>改期 it's</p>"));
         Assert.Equal("<p>改期 it's</p>", Db.Scalar("select ncontent from news where id=$1", id));
         Assert.Contains("校园新闻J47改", s.Get("Admin/NewsList.aspx"));
+        // the site shows it to the school's visitors (the login put the school into the cookie sdwid)
+        Assert.Contains("newscontent.aspx?id=" + id + "'", s.Get("NewsList.aspx"));
+        Assert.Contains("<p>改期 it's</p>", s.Get("newscontent.aspx?id=" + id));
         Assert.DoesNotContain("校园新闻J47改", s.Get("Admin/NewsList.aspx?act=del&id=" + id));
-        Assert.Equal(0, Db.Int("select count(*) from news where id=$1", id));
+        Assert.DoesNotContain("newscontent.aspx?id=" + id + "'", s.Get("NewsList.aspx"));
     }
 
     static readonly byte[] Png = Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAADUlEQVR42mP8z8BQDwAEhQGAhKmMIQAAAABJRU5ErkJggg==");
@@ -100,9 +103,9 @@ public class AdminInfoTests
         var s = Site.Admin();
         Assert.Contains("?act=pass&id=" + id + "&", s.Get("Admin/eSourceList.aspx"));
         Assert.Contains("?act=nopass&id=" + id + "&", s.Get("Admin/eSourceList.aspx?act=pass&id=" + id));
-        Assert.Equal(1, Db.Int("select passed from esource where id=$1", id));
+        Assert.Contains("读者资源J48", new Site().Get("eSourceList.aspx"));
         s.Get("Admin/eSourceList.aspx?act=nopass&id=" + id);
-        Assert.Equal(0, Db.Int("select passed from esource where id=$1", id));
+        Assert.DoesNotContain("读者资源J48", new Site().Get("eSourceList.aspx"));
         Assert.DoesNotContain("eSourceInfo.aspx?id=" + id + "'", s.Get("Admin/eSourceList.aspx?act=del&id=" + id));
         Assert.Equal(0, Db.Int("select count(*) from esource where id=$1", id));
     }
