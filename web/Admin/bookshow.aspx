@@ -16,11 +16,12 @@ function setStore(store, gui, ceng) {
   document.getElementById("storediv").style.display = "none";
 }
 // barcodes (n=0) or labels (n=1) of the ticked copies, laid out by MakeBarcode2.aspx
+var txmwin;
 function printTXM(n) {
-  window.open("MakeBarcode2.aspx?type3=1&printtype=" + (n == 0 ? 1 : 2), "printtxm", "width=800,height=600,scrollbars=yes");
+  txmwin = window.open("MakeBarcode2.aspx?type3=1&printtype=" + (n == 0 ? 1 : 2), "printtxm", "width=800,height=600,scrollbars=yes");
 }
 function inputData() {
-  var t = window.open("", "printtxm").document.getElementById("sframe").contentWindow.document.getElementById("maintable");
+  var t = txmwin.document.getElementById("sframe").contentWindow.document.getElementById("maintable");
   var cs = document.querySelectorAll("#maintable input[type=checkbox]");
   for (var i = 0; i < cs.length; i++) {
     if (!cs[i].checked) continue;
