@@ -44,7 +44,7 @@ public partial class Admin_BookOptionRecord :System.Web.UI.Page
 
             if (uPower <= 0)
             {
-                Response.Redirect("login.aspx");
+                Response.Redirect("Login.aspx");
             }
             room = Convert.ToInt32(Session["room"]);
             if (room < 0)

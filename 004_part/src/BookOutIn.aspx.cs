@@ -36,7 +36,7 @@ public partial class BookOutIn : System.Web.UI.Page
             Response.Redirect("ActiveMe.aspx");
         uPower = Convert.ToInt32(Session["userpower"]);
         if (uPower <= 0)
-            Response.Redirect("login.aspx");//返回登陆
+            Response.Redirect("Login.aspx");//返回登陆
         else
         {
              room = Convert.ToInt16(Session["room"]);
@@ -72,7 +72,7 @@ public partial class BookOutIn : System.Web.UI.Page
         PgTxt += ShowInputBox();
 
         PgTxt += ShowJieHuanBox();
-        PgTxt = "<div class=\"upath\">您的位置： <a href='../Admin/Main.aspx'>首页</a> >> <a href='bookoutin.aspx'>图书借还</a></div>\r\n" + PgTxt;
+        PgTxt = "<div class=\"upath\">您的位置： <a href='../Admin/Main.aspx'>首页</a> >> <a href='BookOutIn.aspx'>图书借还</a></div>\r\n" + PgTxt;
 
     }
 
@@ -113,7 +113,7 @@ public partial class BookOutIn : System.Web.UI.Page
         txt += "<div>\r\n";
         if (readerid > 0)
         {
-            txt += "<div class='rinfo'>借书人班级：<a href='../Users/jieshuzheng.aspx?act=find&banid=" + readerbjid + "'>" + readerbj + "</a>&nbsp;姓名：<a href='../Users/StudentInfo.aspx?id=" + readerid + "'>" + readerTrueName + "</a>&nbsp;&nbsp;条形码：" + readcode + "</div>\r\n";
+            txt += "<div class='rinfo'>借书人班级：<a href='../Users/JieShuZheng.aspx?act=find&banid=" + readerbjid + "'>" + readerbj + "</a>&nbsp;姓名：<a href='../Users/StudentInfo.aspx?id=" + readerid + "'>" + readerTrueName + "</a>&nbsp;&nbsp;条形码：" + readcode + "</div>\r\n";
             txt += "<br/>";
 
             txt += "<div style='color:#000;'><a href=\"BookOutInLX.aspx\"><img src='../images/ykcount.gif' border='0'/>上传离线记录</a>";

@@ -28,7 +28,7 @@ public partial class Admin_BookOutInLX : System.Web.UI.Page
         uPower = Convert.ToInt32(Session["userpower"]);
         if (uPower <= 0)
         {
-            Response.Redirect("login.aspx");
+            Response.Redirect("Login.aspx");
             return;
         }
        

@@ -29,7 +29,7 @@ public partial class BookOutIn_1 : System.Web.UI.Page, System.Web.SessionState.I
 
         if (uPower <= 0)
         {
-            Response.Redirect("login.aspx");
+            Response.Redirect("Login.aspx");
         }
         room = Convert.ToInt32(Session["room"]);
         if (room < 1)

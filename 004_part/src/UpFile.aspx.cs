@@ -21,7 +21,7 @@ public partial class Admin_UpFile : System.Web.UI.Page
         userid = Convert.ToInt32(Session["userid"]);
         if (userid <= 0)
         {
-            Response.Redirect("login.aspx");
+            Response.Redirect("Login.aspx");
         }
         type = Convert.ToString(Request["type"]);
         id = Convert.ToInt32(Request["id"]);

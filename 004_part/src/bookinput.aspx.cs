@@ -33,7 +33,7 @@ public partial class BookInput : System.Web.UI.Page
         dwid = Convert.ToInt32(Session["dwid"]);
         userid = Convert.ToInt32(Session["userid"]);
         if (uPower <= 0) {
-            Response.Redirect("login.aspx");
+            Response.Redirect("Login.aspx");
         }
 
         //个人设置默认库房及层数
@@ -200,7 +200,7 @@ public partial class BookInput : System.Web.UI.Page
         showmsg += "</tr></table>";
         if(barcode==""){
              showmsg+="<br/><br/>";
-             showmsg+="<div><a href='Bookinputall.aspx'><img src='../images/ykfolder.gif' border='0'/>批量导入</a>　<a href='ReadMARCdata.aspx'><img src='../images/ykfolder.gif' border='0'/>从MARC文件导入</a></div>\r\n<br/>\r\n";
+             showmsg+="<div><a href='BookInputall.aspx'><img src='../images/ykfolder.gif' border='0'/>批量导入</a>　<a href='ReadMARCdata.aspx'><img src='../images/ykfolder.gif' border='0'/>从MARC文件导入</a></div>\r\n<br/>\r\n";
 
             showmsg+="<script>document.getElementById(\"barcodebox\").focus();</script>\r\n";
         }

@@ -517,7 +517,7 @@ public partial class bookshow : System.Web.UI.Page
         {
             outstr += "<script>alert(\"选择无效！\");</script>";
         }
-        outstr += "<script>window.location='Bookshow.aspx?order=" + orderby + "&dqpage=" + dqpage + findstr + "';</script>";
+        outstr += "<script>window.location='bookshow.aspx?order=" + orderby + "&dqpage=" + dqpage + findstr + "';</script>";
         return outstr;
     }
     private string PlMod1(string ss)

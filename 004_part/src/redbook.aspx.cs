@@ -16,7 +16,7 @@ public partial class redbook : System.Web.UI.Page, System.Web.SessionState.IRequ
         uPower = Convert.ToInt32(Session["userpower"]);
         if (uPower <= 0)
         {
-            Response.Redirect("login.aspx");
+            Response.Redirect("Login.aspx");
             return;
         }
         room = Convert.ToInt16(Session["room"]);

@@ -39,7 +39,7 @@ public partial class Admin_ReadMARCdata : System.Web.UI.Page
         userid = Convert.ToInt32(Session["userid"]);
         if (uPower <= 0)
         {
-            Response.Redirect("login.aspx");
+            Response.Redirect("Login.aspx");
         }
         act = Convert.ToString(Request["act"]);
         if (act == "upfile")
@@ -124,8 +124,8 @@ public partial class Admin_ReadMARCdata : System.Web.UI.Page
             PublicFun.DataBase.DoSqlCommand(strSql);
 
             str += "<tr>\r\n";
-            str += "<td><a href='BookInput.aspx?id=" + id + "&bookid=0&barcode=" + bksInfo[i].isbn + "&stype=1'>" + bksInfo[i].title + "</a></td>";
-            str += "<td><a href='BookInput.aspx?barcode=" + bksInfo[i].isbn + "'>" + bksInfo[i].isbn + "</a></td>";
+            str += "<td><a href='bookinput.aspx?id=" + id + "&bookid=0&barcode=" + bksInfo[i].isbn + "&stype=1'>" + bksInfo[i].title + "</a></td>";
+            str += "<td><a href='bookinput.aspx?barcode=" + bksInfo[i].isbn + "'>" + bksInfo[i].isbn + "</a></td>";
             str += "<td>" + bksInfo[i].price + "</td>";
             str += "<td>" + bksInfo[i].date + "</td>";
             str += "<td>" + bksInfo[i].subject + "</td>";

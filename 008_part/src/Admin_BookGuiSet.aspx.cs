@@ -24,7 +24,7 @@ public partial class Admin_BookGuiSet : System.Web.UI.Page
         uPower = Convert.ToInt32(Session["userpower"]);
         if (uPower <= 0)
         {
-            Response.Redirect("login.aspx");
+            Response.Redirect("Login.aspx");
         }
         dwid = Convert.ToInt32(Session["dwid"]);
         room = Convert.ToInt32(Session["room"]);

@@ -12,14 +12,14 @@ public partial class BookInputall : System.Web.UI.Page
 
     protected void Page_Load(object sender, EventArgs e)
     {
-        PgTxt += "<div class=\"upath\">您的位置： <a href='../Admin/Main.aspx'>首页</a> >> <a href='bookinput.aspx'>图书入库</a> >> <a href='bookinputall.aspx'>批量导入图书</a></div>\r\n";
+        PgTxt += "<div class=\"upath\">您的位置： <a href='../Admin/Main.aspx'>首页</a> >> <a href='bookinput.aspx'>图书入库</a> >> <a href='BookInputall.aspx'>批量导入图书</a></div>\r\n";
         uPower = Convert.ToInt32(Session["userpower"]);
         dwid = Convert.ToInt32(Session["dwid"]);
         userid = Convert.ToInt32(Session["userid"]);
 
         if (uPower <= 0)
         {
-            Response.Redirect("login.aspx");
+            Response.Redirect("Login.aspx");
             return;
         }
 

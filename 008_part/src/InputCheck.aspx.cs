@@ -20,7 +20,7 @@ public partial class Admin_InputCheck : System.Web.UI.Page
         userid = Convert.ToInt32(Session["userid"]);
         if (uPower <= 0)
         {
-            Response.Redirect("login.aspx");
+            Response.Redirect("Login.aspx");
         }
 
         room = Convert.ToInt32(Session["room"]);

@@ -27,7 +27,7 @@ public partial class SelectStore : System.Web.UI.Page
         userid = Convert.ToInt32(Session["userid"]);
         if (uPower <= 0)
         {
-            Response.Redirect("login.aspx");
+            Response.Redirect("Login.aspx");
         }
         room = Convert.ToInt32(Session["room"]);
         if (room < 0) { room = 1; }
