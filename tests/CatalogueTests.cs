@@ -95,6 +95,21 @@ public class CatalogueTests
     }
 
     [Fact]
+    public void ReaderReservesNoMoreThanHisSchoolAllows()
+    {
+        int rid = Cat.ReaderId(), dwid = Db.School();
+        int a = Cat.Book("限额书", rid, 5), b = Cat.Book("限额书", rid, 5);
+        Db.Scalar("insert into systeminfo(dwid,thekey,thevalue) values($1,'MAXBOOK_STU','1')", dwid);
+        try
+        {
+            var s = Site.Reader("c3reader", "pw3");
+            Assert.DoesNotContain("alert(", s.Get("BookInfo.aspx?act=appoint&infoid=" + a));
+            Assert.Contains("已经超过最大预约图书量(1)", s.Get("BookInfo.aspx?act=appoint&infoid=" + b));
+        }
+        finally { Db.Scalar("delete from systeminfo where dwid=$1 and thekey='MAXBOOK_STU'", dwid); }
+    }
+
+    [Fact]
     public void ReaderCommentsOnABookAndAnEResource()
     {
         int info = Cat.Book("评论书", 0, 5);

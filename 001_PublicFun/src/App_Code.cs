@@ -347,6 +347,11 @@ namespace PublicFun
             string retValue= "";
             infoKey = infoKey.ToUpper();
             int dwid = Convert.ToInt32(HttpContext.Current.Session["dwid"]);
+            if (dwid <= 0)
+            {
+                //读者（预约）读本校的参数
+                dwid = Convert.ToInt32(HttpContext.Current.Session["readerdwid"]);
+            }
             retValue = DataBase.DoParamCommandFirst("select top 1 thevalue from systeminfo where dwid=" + dwid +
                 " and thekey=?", false, infoKey);
             if (retValue == "")
