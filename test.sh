@@ -1,7 +1,7 @@
 #!/usr/bin/env bash
 # Builds the site and the tests, then runs every test against a fresh database: first the
 # single-school edition, then the data-centre edition (tests marked Edition=DataCenter).
-set -e
+set -e -o pipefail
 cd "$(dirname "$0")"
 dotnet build Library.slnx -v q -nologo -clp:ErrorsOnly
 dotnet build tests/Tests.csproj -v q -nologo -clp:ErrorsOnly

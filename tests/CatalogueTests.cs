@@ -23,7 +23,7 @@ static class Cat
     {
         int dwid = Db.School();
         int info = Db.Int("insert into bookinfo(barcode,bookname,editor,bookclass,bookcontent) values($1,$2,$3,$4,'简介'||$2) returning id",
-            "978" + U + ++n, name + U, "作者" + U, "Z9" + U);
+            "978" + U + ++n, name + U, "作者" + U + n.ToString("D3"), "Z9" + U + n.ToString("D3"));
         int i = 0;
         foreach (int s in states)
             Db.Int("insert into books(dwid,infoid,tcode,state,reader,thetime) values($1,$2,$3,$4,$5,now()) returning id",
@@ -51,12 +51,13 @@ public class CatalogueTests
         var s = new Site();
         string name = "检索书" + Cat.U;
         Assert.Contains(name, s.Post("BookList.aspx", ("searchtype", "bookname"), ("thekey", "检索书" + Cat.U)));
-        Assert.Contains(name, s.Get("BookList.aspx?searchtype=bookwriter&thekey=" + Uri.EscapeDataString("作者" + Cat.U)));
+        var editor = (string)Db.Scalar("select editor from bookinfo where id=$1", info);
+        Assert.Contains(name, s.Get("BookList.aspx?searchtype=bookwriter&thekey=" + Uri.EscapeDataString(editor)));
         var isbn = Db.Scalar("select barcode from bookinfo where id=$1", info);
         string byIsbn = s.Get("BookList.aspx?bookisbn=" + isbn);
         Assert.Contains(name, byIsbn);
         Assert.Contains("?page=1&bookclass=&bookname=&bookisbn=" + isbn + "&bookwriter=\">尾页", byIsbn);   // pages of titles, not copies
-        string page = s.Get("BookList.aspx?bookclass=Z9" + Cat.U);
+        string page = s.Get("BookList.aspx?bookclass=" + Db.Scalar("select bookclass from bookinfo where id=$1", info));
         Assert.Contains(name, page);
         Assert.Contains("BookInfo.aspx?infoid=" + info, page);
         Assert.Contains("库存:11", page);
