@@ -17,6 +17,10 @@ public partial class NewsList : System.Web.UI.Page
     {
         sdwid = Convert.ToInt32(PublicFun.DataBase.ReadCookie2("sdwid"));
         sdwname = Convert.ToString(PublicFun.DataBase.ReadCookie2("sdwname"));
+        if (PublicFun.DataBase.GetVerSchools() != 0)
+        {
+            sdwid = Convert.ToInt32(PublicFun.DataBase.DoSqlCommandFirst("select coalesce(min(id),0) from yk_dw"));
+        }
         if (sdwid == 0)
         {
             sdwname = PublicFun.Options.DwName(0);
