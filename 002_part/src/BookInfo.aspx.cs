@@ -64,8 +64,6 @@ public partial class BookInfo : System.Web.UI.Page
         {
             dwid_lx = 0;
         }
-        PgTxt += Showinfo(dwid_lx);
-        ClassText = getCLassTxt();
         if (act == "appoint")
         {
             PgTxt += AppointBook();
@@ -76,6 +74,8 @@ public partial class BookInfo : System.Web.UI.Page
             PgTxt += AddPingLun();
 
         }
+        PgTxt += Showinfo(dwid_lx);
+        ClassText = getCLassTxt();
     }
     private string AddPingLun()
     {
