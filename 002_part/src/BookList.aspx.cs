@@ -84,11 +84,11 @@ public partial class BookList : System.Web.UI.Page
 
         if (sName != "")
         {
-             sqlstr +=" and eSource.title like '%" + (sName ?? "").Replace("'", "''") + "%'";
+             sqlstr +=" and eSource.title like '%" + sName + "%'";
         }
         if (sClass != "")
         {
-             sqlstr +=" and eSource.sClass like '%" + (sClass ?? "").Replace("'", "''") + "%'";
+             sqlstr +=" and eSource.sClass like '%" + sClass + "%'";
         }
 
         if (sqlstr != "")

@@ -128,19 +128,19 @@ public partial class BookList : System.Web.UI.Page
         swhere = "";
         if (bookName != "")
         {
-            swhere += " and bookname like '%" + bookName.Replace("'", "''") + "%'";
+            swhere += " and bookname like '%" + bookName + "%'";
         }
         if (bookISBN != "")
         {
-            swhere += " and barcode='" + bookISBN.Replace("'", "''") + "'";
+            swhere += " and barcode='" + bookISBN + "'";
         }
         if (bookWriter != "")
         {
-            swhere += " and editor like '%" + bookWriter.Replace("'", "''") + "%'";
+            swhere += " and editor like '%" + bookWriter + "%'";
         }
         if (bookClass != "")
         {
-            swhere += " and bookclass like '%" + bookClass.Replace("'", "''") + "%'";
+            swhere += " and bookclass like '%" + bookClass + "%'";
         }
 
         if (sdwid > 0)
