@@ -47,10 +47,10 @@ public class CatalogueTests
     [Fact]
     public void SearchFindsBooksByNameWriterIsbnAndClass()
     {
-        int info = Cat.Book("检索书", 0, Enumerable.Repeat(5, 11).ToArray());
+        int info = Cat.Book("Charlotte's 检索书", 0, Enumerable.Repeat(5, 11).ToArray());
         var s = new Site();
-        string name = "检索书" + Cat.U;
-        Assert.Contains(name, s.Post("BookList.aspx", ("searchtype", "bookname"), ("thekey", "检索书" + Cat.U)));
+        string name = "Charlotte's 检索书" + Cat.U;
+        Assert.Contains(name, s.Post("BookList.aspx", ("searchtype", "bookname"), ("thekey", name)));
         var editor = (string)Db.Scalar("select editor from bookinfo where id=$1", info);
         Assert.Contains(name, s.Get("BookList.aspx?searchtype=bookwriter&thekey=" + Uri.EscapeDataString(editor)));
         var isbn = Db.Scalar("select barcode from bookinfo where id=$1", info);
@@ -116,8 +116,7 @@ public class CatalogueTests
         int info = Cat.Book("评论书", 0, 5);
         var s = Cat.Reader();
         Assert.Contains("必须要有文字描述！", s.Post("BookInfo.aspx?act=addpinglun&stype=2&infoid=" + info, ("defen", "4"), ("content", " ")));
-        s.Post("BookInfo.aspx?act=addpinglun&stype=2&infoid=" + info, ("defen", "4"), ("content", "好书" + Cat.U));
-        string page = s.Get("BookInfo.aspx?infoid=" + info + "&stype=2");
+        string page = s.Post("BookInfo.aspx?act=addpinglun&stype=2&infoid=" + info, ("defen", "4"), ("content", "好书" + Cat.U));
         Assert.Contains("好书" + Cat.U, page);
         Assert.Contains("4分", page);
         Assert.Contains("请先以读者身份登录！", new Site().Post("BookInfo.aspx?act=addpinglun&stype=2&infoid=" + info, ("defen", "3"), ("content", "x")));
@@ -131,7 +130,7 @@ public class CatalogueTests
     public void NewsAreListedAndShown()
     {
         int id = Db.Int("insert into news(title,dwid,ncontent) values($1,$2,'<p>周一开馆</p>') returning id", "通知" + Cat.U, Db.School());
-        var s = Cat.Reader();   // the school comes from the cookie sdwid the login writes
+        var s = new Site();   // a visitor: the single school, no cookie sdwid
         Assert.Contains("newscontent.aspx?id=" + id + "'", s.Get("NewsList.aspx"));
         string page = s.Get("newscontent.aspx?id=" + id);
         Assert.Contains("<h2>通知" + Cat.U + "</h2>", page);
@@ -143,15 +142,15 @@ public class CatalogueTests
     public void EResourcesAreListedShownAndDownloadedWhenApproved()
     {
         var reader = Cat.Reader();
-        int sid = Cat.Upload(reader, "公开资源" + Cat.U, "notes 1.txt", "课件内容");
+        int sid = Cat.Upload(reader, "公开'资源" + Cat.U, "notes 1.txt", "课件内容");
         var anon = new Site();
         Assert.Contains("没有找到或者还没有审核通过！", anon.Get("eSourceInfo.aspx?id=" + sid));
-        Assert.DoesNotContain("公开资源" + Cat.U, anon.Get("eSourceList.aspx"));
+        Assert.DoesNotContain("公开'资源" + Cat.U, anon.Get("eSourceList.aspx"));
         Db.Scalar("update esource set passed=1 where id=$1", sid);
-        string list = anon.Get("eSourceList.aspx?sName=" + Uri.EscapeDataString("公开资源" + Cat.U));
+        string list = anon.Get("eSourceList.aspx?sName=" + Uri.EscapeDataString("公开'资源" + Cat.U));
         Assert.Contains("eSourceInfo.aspx?id=" + sid, list);
         Assert.Contains("Upfile/eSource/pics/pic" + sid + ".gif", list);
-        Assert.DoesNotContain("公开资源" + Cat.U, anon.Get("eSourceList.aspx?sName=none" + Cat.U));
+        Assert.DoesNotContain("公开'资源" + Cat.U, anon.Get("eSourceList.aspx?sName=none" + Cat.U));
         Assert.Contains("请在<a href='Login.aspx'>登录</a>后下载。", anon.Get("eSourceInfo.aspx?id=" + sid + "&stype=1"));
         Assert.Contains("请在<a href='Login.aspx'>登录</a>后下载。", anon.Get("eSourceDown.aspx?sid=" + sid + "&fid=0"));
 

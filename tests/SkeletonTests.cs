@@ -20,6 +20,7 @@ public class SkeletonTests
     {
         Db.NewStudent(Db.School(), "reader9", "pw9", "读者九");
         var s = new Site();
+        Assert.Contains("<a href=\"Users/Default.aspx\">", s.Get("Default.aspx"));   // the reader centre from the home page
         s.Get("Login.aspx");
         Assert.Contains("location='Users/Default.aspx'", s.Post("Login.aspx?act=login", ("username", "reader9"), ("password", "pw9"), ("yzcode", "")));
         Assert.Contains("name=\"main\"", s.Get("Users/Default.aspx"));
