@@ -129,9 +129,14 @@ public class ReaderAdminTests
         string found = Find(s, banid: int.Parse(ban));
         Assert.Contains(">W" + U + "001<", found);
 
-        // J22: the grade list; a grade with classes stays, an empty one goes
+        // J22: the grade list; an edit keeps the grade's id; a grade with classes stays, an empty one goes
         Assert.Contains(dept, s.Get("Users/LjEdit.aspx"));
-        Assert.Contains("action='Students.aspx?act=savelj'", s.Get("Users/LjEdit.aspx?act=edit&id=" + nj));
+        Assert.Contains("action='?act=save&id=" + nj + "'", s.Get("Users/LjEdit.aspx?act=edit&id=" + nj));
+        string year = DateTime.Now.Year.ToString();
+        Assert.Contains("年级名称不可以为空!", s.Post("Users/LjEdit.aspx?act=save&id=" + nj, ("ljxz", "其它"), ("ljname", ""), ("nian", year)));
+        string edited = s.Post("Users/LjEdit.aspx?act=save&id=" + nj, ("ljxz", "其它"), ("ljname", "改" + dept), ("nian", year));
+        Assert.Contains($"<td>其它</td><td>改{dept}</td><td>{year}</td><td><a href=\"?act=edit&id={nj}\"", edited);
+        Assert.DoesNotContain("<td>" + dept + "</td>", edited);
         Assert.Contains("还有班在这个年级中,不可以删除该年级!", s.Get("Users/LjEdit.aspx?act=del&id=" + nj));
         s.Post("Users/Students.aspx?act=savelj", ("ljname", "空" + dept));
         string grades = s.Get("Users/LjEdit.aspx");

@@ -26,6 +26,11 @@ public partial class Users_LjEdit : System.Web.UI.Page
             PgTxt += PublicFun.Options.AlertTxt(PublicFun.UsersSet.GradeDelete(id));
             act = "";
         }
+        if (act == "save")
+        {
+            PgTxt += PublicFun.Options.AlertTxt(PublicFun.UsersSet.GradeEdit(id, Request["ljxz"] + "", Request["ljname"] + "", Convert.ToInt32(Request["nian"])));
+            act = "";
+        }
         if (act == "edit")
         {
             PgTxt += showLjEdit();//编辑年级
@@ -45,23 +50,27 @@ public partial class Users_LjEdit : System.Web.UI.Page
         DataSet ds;
         string sql;
         int year = DateTime.Now.Year;
+        string ljxz = "";
+        int snian = year;
         sql = "select * from yk_lj where id=" + id + " and dw=" + dwid;
         ds = PublicFun.DataBase.DoSqlCommandData(sql);
         DataRow r;
         if (ds.Tables[0].Rows.Count > 0)
         {
             r = ds.Tables[0].Rows[0];
-            string ljxz = r["ljxz"].ToString().Trim();//性质
+            ljxz = r["ljxz"].ToString().Trim();//性质
             ljname = r["ljname"].ToString().Trim();
-            int snian = Convert.ToInt32(r["nian"]);//毕业年份
+            snian = Convert.ToInt32(r["nian"]);//毕业年份
         }
-        re += "<form action='Students.aspx?act=savelj' method='post'>\r\n";
+        re += "<form action='?act=save&id=" + id + "' method='post'>\r\n";
         re += "<table>\r\n";
         re += "<tr><td align='left'>性质:</td><td>";
+        re += "<input type='text' name='ljxz' value='" + HttpUtility.HtmlEncode(ljxz) + "'>";
         re += "</td></tr>\r\n";
         re += "<tr><td align='left'>年级名:</td><td><input type='text' name='ljname' value='" + HttpUtility.HtmlEncode(ljname)+"'></td></tr>\r\n";
         re += "<tr><td align='left'>毕业时间:</td><td>";
         re += "<select name='nian'>\r\n";
+        re += "<option value='" + snian + "' selected>" + snian + "</option>\r\n";
         re += "</select>\r\n";
         re += "</td></tr>\r\n";
         re += "<tr><td align='left'></td><td><input type='submit' value='保存' name='inputok'><input type='button' name='rebutton' value='返回' onclick=\"history.go(-1);\"></td></tr>\r\n";
