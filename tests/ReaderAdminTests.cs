@@ -97,10 +97,12 @@ public class ReaderAdminTests
         string rows = $"X1\t周一{U}\t110101201201{pw}\t\t男\t汉\t20120101\t\r\n" +
                       $"X2\t周二{U}\t\t\t女\t回\t20120202\t\r\n" +
                       $"X3\t周三{U}\t\t\t男\t汉\t20120303\t\r\n";
+        // and the row of the sample sheet 下载样表 links, as it stands
+        rows += string.Concat(Regex.Matches(s.Get("Users/studentinfo.xls"), "<td>([^<]*)</td>").Skip(7).Select(m => m.Groups[1].Value + "\t")) + "\r\n";
         Assert.Contains("请先选择一个班。", s.Post("Users/StudentInputAll.aspx?act=save", ("ban", "0"), ("studentdata", rows)));
-        Assert.Contains("成功添加（或者修改）3条。", s.Post("Users/StudentInputAll.aspx?act=save", ("ban", ban.ToString()), ("studentdata", rows)));
+        Assert.Contains("成功添加（或者修改）4条。", s.Post("Users/StudentInputAll.aspx?act=save", ("ban", ban.ToString()), ("studentdata", rows)));
         string list = Find(s, banid: ban);
-        Assert.Contains("共找到3人", list);
+        Assert.Contains("共找到4人", list);
         Assert.Contains("周二" + U, list);
         // a long id card number is the user name, its last six digits the password
         Assert.Equal(pw, Db.Scalar("select password from bbt_students where username=$1", "110101201201" + pw));
