@@ -35,6 +35,10 @@ public class SettingsTests
         Assert.Contains("第2图书室", list);
         string id = Regex.Match(list, "<td>" + user + @"</td>(?:.|\n)*?AdminEdit.aspx\?id=(\d+)").Groups[1].Value;
         Assert.Contains("这个名字已经有人使用！", SaveAdmin(s, "0", "op2" + U, "操作员" + U, "secret1", "secret1"));
+        Assert.Contains("value=\"" + user + "\"", s.Get("Admin/AdminEdit.aspx?id=" + id));
+        // the menu's 修改密码 opens his own record
+        string mine = Regex.Match(s.Get("Admin/Left.aspx"), "href=\"([^\"]*)\" target=\"main\">修改密码").Groups[1].Value;
+        Assert.Contains("name=\"username\" value=\"sa" + U + "\"", s.Get("Admin/" + mine));
 
         // the new user logs in; with power 4 he edits only himself
         var op = Site.Admin(user, "secret1");

@@ -48,7 +48,7 @@
 <div class="b"><a href="eSourceUp.aspx" target="main">上传电子资源</a></div>
 <b>系统</b>
 <div class="b"><a href="AdminUser.aspx" target="main">管理员</a></div>
-<div class="b"><a href="AdminEdit.aspx" target="main">修改密码</a></div>
+<div class="b"><a href="AdminEdit.aspx?id=<%= Session["userid"] %>" target="main">修改密码</a></div>
 <div class="b"><a href="BaseSet.aspx" target="main">基本设置</a></div>
 <div class="b"><a href="SystemSet.aspx" target="main">借阅参数</a></div>
 <%= OtherMenu %>
