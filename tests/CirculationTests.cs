@@ -93,19 +93,22 @@ public class CirculationTests
     {
         var (s, dwid) = Circ.School("circc");
         int r = Circ.Reader(dwid, "CC1");
-        int c1 = Circ.Copy(dwid, "C1"), c2 = Circ.Copy(dwid, "C2");
-        Db.Scalar("update books set state=1,reader=$1 where id=$2", r, c2);
+        Circ.Reader(dwid, "CC2");
+        int c1 = Circ.Copy(dwid, "C1"), c2 = Circ.Copy(dwid, "C2"), c3 = Circ.Copy(dwid, "C3");
+        Db.Scalar("update books set state=1,reader=$1 where id=$2 or id=$3", r, c2, c3);
         string Row(string card, string code, string op) => card + "\t" + code + "\t" + op + "\t\r\n";
         string page = s.Post("Admin/BookOutInLX.aspx?act=saveup", ("studentdata",
             Row("CC1" + U, "C1" + U, "借") + Row("CC1" + U, "C2" + U, "还") + Row("NOCARD" + U, "C2" + U, "借")
-            + Row("CC1" + U, "C1" + U, "借") + Row("CC1" + U, "NOCOPY" + U, "借") + Row("CC1" + U, "", "借")));
+            + Row("CC1" + U, "C1" + U, "借") + Row("CC1" + U, "NOCOPY" + U, "借") + Row("CC1" + U, "", "借") + Row("CC2" + U, "C3" + U, "还")));
         Assert.Contains("第4行错误,无此借书证！", page);
         Assert.Contains("第5行,操作错误！", page);
         Assert.Contains("第6行错误,无此图书！", page);
         Assert.Contains("第7行错误，不能为空！", page);
-        Assert.Contains("成功上传离线借还记录2条。失败4条", page);
+        Assert.Contains("还书人不对！", page);   // a refused row is a failed one
+        Assert.Contains("成功上传离线借还记录2条。失败5条", page);
         Assert.Equal(r, Db.Int("select reader from books where id=$1 and state=1", c1));
         Assert.Equal(5, Db.Int("select state from books where id=$1", c2));
+        Assert.Equal(r, Db.Int("select reader from books where id=$1 and state=1", c3));
     }
 
     [Fact]

@@ -199,8 +199,7 @@ public partial class Admin_BookOutInLX : System.Web.UI.Page
                             if (CheckReader())
                             {
 
-                                OutInbook();
-                                sucnum++;
+                                if (OutInbook() != "") { sucnum++; } else { errnum++; }
                             }
                             else
                             {
