@@ -115,10 +115,12 @@ public class CirculationTests
     public void RecordsOfAReaderAndABookAndTheirExcelDownload()
     {
         var (s, dwid) = Circ.School("circd");
-        int r = Circ.Reader(dwid, "CD1");
+        int r = Circ.Reader(dwid, "CD1"), r2 = Circ.Reader(dwid, "CD2");
         int book = Circ.Copy(dwid, "D1");
+        Circ.Copy(dwid, "D2");
         Circ.Work(s, r, "D1");
         Circ.Work(s, r, "D1");
+        Circ.Work(s, r2, "D2");
 
         string byReader = s.Get("Admin/BookOptionRecord.aspx?readerid=" + r);
         Assert.Contains("读者CD1", byReader);
@@ -126,10 +128,13 @@ public class CirculationTests
         Assert.Contains("还书成功", byReader);
         Assert.Contains("D1" + U, s.Get("Admin/BookOptionRecord.aspx?bookid=" + book));
 
-        string xls = s.Post("Admin/BookOptionRecord.aspx?act=excel", ("show", "导出电子表格"));
+        // the export button of the reader's page exports that reader's records
+        string form = System.Text.RegularExpressions.Regex.Match(byReader, "name=\"monform\" method=\"post\" action=\"([^\"]*)\"").Groups[1].Value;
+        string xls = s.Post("Admin/BookOptionRecord.aspx" + form, ("show", "导出电子表格"));
         Assert.Equal("application/ms-excel", s.Last.Content.Headers.ContentType.MediaType);
         Assert.Contains("bookInOut.xls", s.Last.Content.Headers.ContentDisposition.ToString());
         Assert.Contains("D1" + U, xls);
+        Assert.DoesNotContain("D2" + U, xls);
     }
 
     [Fact]

@@ -124,7 +124,7 @@ public partial class Admin_BookOptionRecord :System.Web.UI.Page
             sql = "select top 50 * from booklogview where dwid=" + dwid + " and (action=2 or action=1) "
                 +sql+" order by theTime desc";
             
-            StuListTxt +="<form name=\"monform\" method=\"post\" action=\"?act=excel\">";
+            StuListTxt +="<form name=\"monform\" method=\"post\" action=\"?act=excel&readerid=" + readerid + "&bookid=" + bookid + "&infoid=" + infoid + "\">";
             StuListTxt +=" <input type=\"submit\" name=\"show\" value=\"导出电子表格\">";
             StuListTxt +=" </form>";
 
