@@ -143,7 +143,8 @@ public class CirculationTests
         var (s, dwid) = Circ.School("circe");
         int r = Circ.Reader(dwid, "CE1");
         Circ.Set(dwid, "MAXDAY_STU", "30");
-        Db.Scalar("update books set state=1,reader=$1,thetime=now()-interval '40 days' where id=$2", r, Circ.Copy(dwid, "E1"));
+        int e1 = Circ.Copy(dwid, "E1");
+        Db.Scalar("update books set state=1,reader=$1,thetime=now()-interval '40 days' where id=$2", r, e1);
         Db.Scalar("update books set state=1,reader=$1,thetime=now()-interval '5 days' where id=$2", r, Circ.Copy(dwid, "E2"));
         // a reader deleted while holding a book leaves the list standing
         int gone = Circ.Reader(dwid, "CE2");
@@ -153,6 +154,10 @@ public class CirculationTests
         string page = s.Get("Admin/redbook.aspx");
         Assert.Contains("<td>书E1" + U + "</td><td>学生借书</td><td style=\"color:#FF0000\">10</td>", page);
         Assert.DoesNotContain("书E2" + U, page);
+        // without the school's setting a student's loan runs 60 days
+        Db.Scalar("delete from systeminfo where dwid=$1", dwid);
+        Db.Scalar("update books set thetime=now()-interval '75 days' where id=$1", e1);
+        Assert.Contains("<td>书E1" + U + "</td><td>学生借书</td><td style=\"color:#FF0000\">15</td>", s.Get("Admin/redbook.aspx"));
     }
 
     [Fact]

@@ -68,10 +68,10 @@ public partial class redbook : System.Web.UI.Page, System.Web.SessionState.IRequ
                 UserDR = UserDS.Tables[0].Rows[0];
                 if (Convert.ToInt32(UserDR["banid"]) == 0)
                 {
-                    maxday = Convert.ToInt32(PublicFun.DataBase.ReadInfo("maxday_tea", "60"));
+                    maxday = Convert.ToInt32(PublicFun.DataBase.ReadInfo("maxday_tea", "90"));
                     Xingzhi = "教师借书";
                 }else{
-                    maxday = Convert.ToInt32(PublicFun.DataBase.ReadInfo("maxday_stu", "90"));
+                    maxday = Convert.ToInt32(PublicFun.DataBase.ReadInfo("maxday_stu", "60"));
                     Xingzhi = "学生借书";
                 }
                 if (days > maxday)
