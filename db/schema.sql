@@ -127,11 +127,14 @@ begin
   return new;
 end $$;
 create trigger yuelanview_update instead of update on yuelanview for each row execute function yuelanview_update();
-create view userbooks as
+create view userbooks as  -- each copy once with its state (redbook), then each log entry of a copy (SchCountOne)
  select sb.id, sb.dwid, sb.room, sb.state, sb.thetime, sb.reader, sb.bookname, sb.tcode, sb.lj as ljname, sb.ban,
-   sb.usertruename, ll.action, ll.thetime as logtime
- from schoolbook sb left join lateral
-   (select action, thetime from booklog l where l.bookid=sb.id order by l.thetime desc limit 1) ll on true;
+   sb.usertruename, null::int as action, null::timestamp as logtime
+ from schoolbook sb
+ union all
+ select sb.id, sb.dwid, sb.room, null, sb.thetime, sb.reader, sb.bookname, sb.tcode, sb.lj, sb.ban, sb.usertruename,
+   l.action, l.thetime
+ from schoolbook sb join booklog l on l.bookid=sb.id;
 create view borrowinfo as
  select l.id, l.bookid, l.userid, l.thetime, b.infoid, b.dwid from booklog l left join books b on b.id=l.bookid
  where l.action=1;

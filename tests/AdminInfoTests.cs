@@ -57,7 +57,7 @@ public class AdminInfoTests
         int[] after = Figures(s);
         // SchCount lent, returned; SchCountZh lent, returned; SchCountNow on shelf, lent, lost, written off, registered;
         // SchCountOne new, returned, lent, lost; SchCountMon lent, returned, new, lost, written off, restored, on shelf, lent, written off, lost, registered
-        int[] expected = { 3, 1, 3, 1, 1, 2, 0, 0, 3, 0, 1, 2, 0, 3, 1, 0, 0, 0, 0, 1, 2, 0, 0, 3 };
+        int[] expected = { 3, 1, 3, 1, 1, 2, 0, 0, 3, 0, 1, 3, 0, 3, 1, 0, 0, 0, 0, 1, 2, 0, 0, 3 };
         Assert.Equal(expected, after.Zip(before, (a, b) => a - b).ToArray());
         // the month's counts are kept and shown among the monthly reports
         string month = DateTime.Now.Year + "-" + DateTime.Now.Month;

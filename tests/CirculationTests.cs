@@ -145,6 +145,7 @@ public class CirculationTests
         Circ.Set(dwid, "MAXDAY_STU", "30");
         int e1 = Circ.Copy(dwid, "E1");
         Db.Scalar("update books set state=1,reader=$1,thetime=now()-interval '40 days' where id=$2", r, e1);
+        Db.Scalar("insert into booklog(thetime,bookid,action) select now(),$1,a from unnest(array[1,2,1]) a", e1);
         Db.Scalar("update books set state=1,reader=$1,thetime=now()-interval '5 days' where id=$2", r, Circ.Copy(dwid, "E2"));
         // a reader deleted while holding a book leaves the list standing
         int gone = Circ.Reader(dwid, "CE2");
@@ -154,6 +155,7 @@ public class CirculationTests
         string page = s.Get("Admin/redbook.aspx");
         Assert.Contains("<td>书E1" + U + "</td><td>学生借书</td><td style=\"color:#FF0000\">10</td>", page);
         Assert.DoesNotContain("书E2" + U, page);
+        Assert.Equal(2, page.Split("书E1" + U).Length);   // listed once, whatever its log holds
         // without the school's setting a student's loan runs 60 days
         Db.Scalar("delete from systeminfo where dwid=$1", dwid);
         Db.Scalar("update books set thetime=now()-interval '75 days' where id=$1", e1);
