@@ -87,6 +87,9 @@ public class DataCenterTests
         Assert.Contains("../System/SchoolList.aspx", s.Get("jwManage/Left.aspx"));
         s.Get("jwManage/Main.aspx");
         Assert.EndsWith("jwManage/Main.aspx", s.Last.RequestMessage.RequestUri.AbsolutePath);
+        s.Get("Admin/Login.aspx?act=logout");   // 退出 of jwManage/Top and Left (no type) ends the system session
+        s.Get("System/SchoolList.aspx");
+        Assert.EndsWith("Admin/Login.aspx", s.Last.RequestMessage.RequestUri.AbsolutePath);
         var bad = new Site();
         Assert.Contains("用户名或者密码错误，请重试！", bad.Post("Admin/Login.aspx?act=login", ("logintype", "1"), ("ShowText", ""),
             ("username", "sysadmin"), ("password", "wrong"), ("yzcode", "")));

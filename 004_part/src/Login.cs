@@ -134,6 +134,9 @@ public partial class Login : System.Web.UI.Page
             Session["readerid"] = 0;
             Session["readerdwid"] = 0;
             Session["readerdwname"] = "";
+            Session["s_username"] = "";
+            Session["s_userpower"] = 0;
+            Session["s_userid"] = 0;
             if (oldurl != "") {
                 Session["oldurl"] = "";
                 back = "<script>parent.window.location='" + oldurl + "';</script>\r\n";
