@@ -103,6 +103,7 @@ public class DataCenterTests
         var s = SysAdmin();
         int keep = Register("有班中学"), gone = Register("待删中学");
         Db.Scalar("insert into yk_ban(dwid,ban) values($1,'一班')", keep);
+        Assert.Contains("<a href=\"?act=del&id=" + gone + "\" onclick=\"return confirm(", s.Get("System/SchoolList.aspx"));
         Assert.Contains("请先删除这个学校的班!", s.Get("System/SchoolList.aspx?act=del&id=" + keep));
         string list = s.Get("System/SchoolList.aspx?act=del&id=" + gone);
         Assert.DoesNotContain("待删中学", list);

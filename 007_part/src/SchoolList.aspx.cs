@@ -58,6 +58,7 @@ public partial class System_SchoolList : System.Web.UI.Page
             s = s + "<a href=\"../jwManage/AdminUser.aspx?dwid=" + dr["id"] + "\"><img src=\"../images/ykgroup.gif\" border=\"0\" title=\"管理员设置\"/>管理员</a>";
             s = s + "<a href=\"SchoolEdit.aspx?id=" + dr["id"] + "\"><img src=\"../images/ykedit.gif\" border=\"0\" title=\"修改学校名\"/>修改</a>";
             s = s + "<a href=\"../jwManage/SchoolEnter.aspx?dwid=" + dr["id"] + "\" ><img src=\"../images/yklogin.gif\" border=\"0\" title=\"以学校管理员身份进入学校\"/>登录</a>";
+            s = s + "<a href=\"?act=del&id=" + dr["id"] + "\" onclick=\"return confirm('确定删除吗？')\"><img src=\"../images/ykdel.gif\" border=\"0\" title=\"删除学校\"/>删除</a>";
             s = s + "</td>\r\n";
             s = s + "</tr>\r\n";
              
