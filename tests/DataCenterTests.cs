@@ -121,6 +121,7 @@ public class DataCenterTests
         int dwid = Register("管理员中学");
         int admin = Db.Int("select id from adminuser where dwid=$1", dwid);
         Assert.Contains("管理员中学", s.Get("jwManage/AdminUser.aspx"));
+        Assert.Contains("<a href='?act=edit&id=0&dwid=" + dwid + "'>", s.Get("jwManage/AdminUser.aspx?dwid=" + dwid));
         Assert.Contains("action=\"?act=save&id=" + admin + "&dwid=" + dwid + "\"", s.Get("jwManage/AdminUser.aspx?act=edit&id=" + admin + "&dwid=" + dwid));
         Assert.Contains("保存完毕！", s.Post("jwManage/AdminUser.aspx?act=save&id=0&dwid=" + dwid, ("usertruename", "助理甲"),
             ("username", "helper1"), ("newpassword1", "abc123456"), ("newpassword2", "abc123456"), ("room", "2"), ("userpower", "4")));

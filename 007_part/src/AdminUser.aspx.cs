@@ -49,6 +49,7 @@ public partial class jwManage_AdminUser : System.Web.UI.Page
         if (dwid > 0)
         {
             flt = " where adminuser.dwid=" + dwid;
+            s = s + "<div><a href='?act=edit&id=0&dwid=" + dwid + "'><img src='../images/yknew.gif' border='0'>新增管理员</a></div>\r\n";
         }
         DataSet ds = DataBase.DoSqlCommandData("select adminuser.*,yk_dw.dwname from adminuser left join yk_dw on adminuser.dwid=yk_dw.id" + flt+" order by adminuser.userpower desc,yk_dw.dwname");
 
