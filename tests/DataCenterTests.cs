@@ -149,7 +149,10 @@ public class DataCenterTests
         Assert.Contains("借出图书:" + (before + 2) + "本", s.Post("jwManage/CountNow.aspx", ("tj", "统 计")));
         Assert.Contains("今天借出图书:" + (today + 2) + "本", s.Post("jwManage/SchCount.aspx", ("tj", "统 计"), ("xm", "1"), ("Stime", "Today")));
         Assert.Contains("<td align=\"center\">今日</td><td align=\"center\"> " + (today + 2) + "</td>", s.Post("jwManage/SchCountZh.aspx", ("zhtj", "立即统计")));
-        s.Post("jwManage/SchCountMon.aspx?act=countmon");
+        Db.Scalar("insert into booklog(thetime,userid,bookid,action) select now(),1,0,a from unnest(array[4,4,4,8,8]) a");   // losses, write-offs
+        string month = "select count(*) from booklog where userid<>0 and action=$1 and thetime>=date_trunc('month',now())";
+        Assert.Contains("</td><td align=\"center\">" + Db.Int(month, 4) + "</td> <td align=\"center\">" + Db.Int(month, 8) + "</td>",
+            s.Post("jwManage/SchCountMon.aspx?act=countmon"));   // 本月挂失, then 本月注销
         Assert.Equal(before + 2, Db.Int("select sbookout from moncount where dwid=0 order by thetime desc limit 1"));
         Assert.Contains("所有学校月统计报表", s.Post("jwManage/SchCountMon.aspx?act=showmore"));
     }

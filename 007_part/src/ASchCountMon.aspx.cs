@@ -145,8 +145,8 @@ public partial class Admin_ASchCountMon : System.Web.UI.Page
         s += " <tr><td align=\"center\">" + tjvalue[0] + "</td>";
         s += " <td align=\"center\">" + tjvalue[1] + "</td>";
         s += " <td align=\"center\">" + tjvalue[2] + "</td>";
-        s += "<td align=\"center\">" + tjvalue[3] + "</td>";
-        s += " <td align=\"center\">" + tjvalue[4] + "</td>";
+        s += "<td align=\"center\">" + tjvalue[4] + "</td>";
+        s += " <td align=\"center\">" + tjvalue[3] + "</td>";
         s += " <td align=\"center\">" + tjvalue[5] + "</td>";
         s += " <td align=\"center\">" + tjvalue[6] + "</td>";
         s += " <td align=\"center\">" + tjvalue[7] + "</td>";
