@@ -83,6 +83,8 @@ public class CatalogingTests
         string isbn = "97875068" + U;
         int id = Title(s, isbn, "馆藏书" + U);
         int gui = Cabinet(s, "G29" + U);
+        // a title with no copy yet: the bulk-add link must not read a copy line (Store1) that is not there
+        Assert.DoesNotContain("getElementById(\"Store1\").value", s.Get("Admin/bookinput.aspx?id=" + id + "&barcode=" + isbn + "&stype=0"));
 
         // InputCheck: a code already used or given twice, and a copy with no cabinet, are refused
         Copies(s, id, isbn, ("K29A" + U, gui, 2));

@@ -600,7 +600,7 @@ public partial class BookInput : System.Web.UI.Page
             for(i=1;i<51;i++){
                 showmsg+="<option value='"+i+"'>"+i+"本</option>\r\n";
             }
-            showmsg+="</select>  <a href='#' onclick='location=\"?act=pladd&id="+id+"&barcode="+barcode+"&stype=0&addbs=\"+document.getElementById(\"plAdd\").value+\"&Store=\"+document.getElementById(\"Store1\").value+\"&Ceng=\"+document.getElementById(\"Ceng1\").value;'>确定增加</a>";
+            showmsg+="</select>  <a href='#' onclick='location=\"?act=pladd&id="+id+"&barcode="+barcode+"&stype=0&addbs=\"+document.getElementById(\"plAdd\").value+\"&Store=\"+(document.getElementById(\"Store1\")||{value:DefaultStore}).value+\"&Ceng=\"+(document.getElementById(\"Ceng1\")||{value:DefaultCeng}).value;'>确定增加</a>";
              showmsg+=" <a href='#' onclick='printTXM(0);'>打印条形码</a>";
              showmsg+=" <a href='#' onclick='printTXM(1);'>打印标签</a>";
              showmsg+="<br/>\r\n";
