@@ -68,7 +68,9 @@ public class MaterialsTests
         int title = AvTitle(s, isrc, code);
         int copy = Db.Int("select id from mvunit where tcode=$1", code);
         Assert.Contains("总计1本书", s.Post("Admin/SVgl.aspx", ("ftxt", isrc), ("fziduan", "isrc"), ("fstate", "9")));
-        Assert.Contains("modi=guashi&id=" + copy, s.Get("Admin/SVgl.aspx?fziduan=isrc&ftxt=" + isrc + "&EdittCode=" + code));
+        string edit = s.Get("Admin/SVgl.aspx?fziduan=isrc&ftxt=" + isrc + "&EdittCode=" + code);
+        Assert.Contains("modi=guashi&id=" + copy, edit);
+        Assert.DoesNotContain("getElementById(\"bookname\")", edit);   // checkedit reads only the form's fields (the name is text)
         s.Get("Admin/SVgl.aspx?modi=guashi&id=" + copy);
         Assert.Contains("挂失", s.Post("Admin/SVgl.aspx", ("ftxt", isrc), ("fziduan", "isrc"), ("fstate", "4")));
         s.Get("Admin/SVgl.aspx?modi=huifu&id=" + copy);

@@ -314,12 +314,6 @@ public partial class Admin_SVgl : System.Web.UI.Page
                 s+="<script language=\"javascript\">";
                 s+="function checkedit()";
                 s+="{";
-                s+="if (trim(document.getElementById(\"bookname\").value)==\"\")";
-                s+="{";
-                s+="alert(\"书名不能为空，请重新输入！\");";
-                s+="document.getElementById(\"bookname\").focus();";
-                s+=" return false;";
-                s+=" }";
                 s+="if (trim(document.getElementById(\"press\").value)==\"\")";
                 s+="{";
                 s += "alert(\"出版社不能为空，请重新输入！\");";
