@@ -4,12 +4,14 @@
 // subset the code uses is rewritten before it is sent: "select [distinct] top n"
 // becomes "limit n" at the end of the same parenthesis level, INSERT without
 // INTO and DELETE without FROM get the missing word, a number glued to a
-// keyword ("5and") gets a space, and "?" parameters become @p1..@pn (Npgsql 4
+// keyword ("5and") gets a space, a time with no date (' 0:00:00') gets the
+// date 1900-01-01, and "?" parameters become @p1..@pn (Npgsql 4
 // has no positional binding; it sends them to PostgreSQL as $1..$n), untyped.
 using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Text;
+using System.Text.RegularExpressions;
 using Npgsql;
 using NpgsqlTypes;
 
@@ -268,7 +270,9 @@ namespace System.Data.OleDb
                             j++;
                     }
                     j = Math.Min(j + 1, sql.Length);
-                    sb.Append(sql, i, j - i);
+                    //a time with no date (' 0:00:00'): SQL Server reads it as on 1900-01-01
+                    string lit = sql.Substring(i, j - i);
+                    sb.Append(c == '\'' && Regex.IsMatch(lit, @"^' +\d{1,2}:\d\d:\d\d'$") ? "'1900-01-01" + lit.Substring(1) : lit);
                     i = j;
                 }
                 else if (c == '(')

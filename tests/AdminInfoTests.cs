@@ -63,6 +63,8 @@ public class AdminInfoTests
         string month = DateTime.Now.Year + "-" + DateTime.Now.Month;
         Assert.Equal(after[13], Db.Int("select bookout from moncount where dwid=$1 and countmon=$2", dwid, month));
         Assert.Contains("<td align=\"center\">" + month + "</td>", s.Post("Admin/SchCountMon.aspx?act=showmore"));
+        // a custom range left empty: SQL Server reads the date-less times as 1900-01-01
+        Assert.Contains("从--到--借出图书:0本", s.Post("Admin/SchCount.aspx", ("fw", "dw"), ("xm", "1"), ("Stime", "Zdy"), ("Zdytime1", ""), ("Zdytime2", ""), ("tj", "统 计")));
     }
 
     static string Redirected(Site s, string path)

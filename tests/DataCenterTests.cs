@@ -148,6 +148,7 @@ public class DataCenterTests
         }
         Assert.Contains("借出图书:" + (before + 2) + "本", s.Post("jwManage/CountNow.aspx", ("tj", "统 计")));
         Assert.Contains("今天借出图书:" + (today + 2) + "本", s.Post("jwManage/SchCount.aspx", ("tj", "统 计"), ("xm", "1"), ("Stime", "Today")));
+        Assert.Contains("从--到--借出图书:0本", s.Post("jwManage/SchCount.aspx", ("tj", "统 计"), ("xm", "1"), ("Stime", "Zdy"), ("Zdytime1", ""), ("Zdytime2", "")));
         Assert.Contains("<td align=\"center\">今日</td><td align=\"center\"> " + (today + 2) + "</td>", s.Post("jwManage/SchCountZh.aspx", ("zhtj", "立即统计")));
         Db.Scalar("insert into booklog(thetime,userid,bookid,action) select now(),1,0,a from unnest(array[4,4,4,8,8]) a");   // losses, write-offs
         string month = "select count(*) from booklog where userid<>0 and action=$1 and thetime>=date_trunc('month',now())";
