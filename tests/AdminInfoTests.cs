@@ -132,6 +132,8 @@ public class AdminInfoTests
         Assert.Contains("notes-J48.txt", s.Get("Admin/eSourceList.aspx"));
         // an attachment is removed from the edit page, the resource and its picture from the list
         Assert.Contains("?act=delfj&id=" + id + "&fid=0", s.Get("Admin/eSourceUp.aspx?id=" + id));
+        int bare = Db.Int("insert into esource(title,files,picurl,updwid,upuserid,upuserxz,passed) values('无封面J48','a.txt|../Upfile/eSource/a.fj,','',$1,1,1,1) returning id", dwid);
+        Assert.Contains("?act=delfj&id=" + bare + "&fid=0", s.Get("Admin/eSourceUp.aspx?id=" + bare));   // also without a cover
         s.Get("Admin/eSourceUp.aspx?act=delfj&id=" + id + "&fid=0");
         Assert.False(File.Exists(fjFile));
         Assert.DoesNotContain("notes-J48", (string)Db.Scalar("select files from esource where id=$1", id));
