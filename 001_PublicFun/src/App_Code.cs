@@ -88,7 +88,7 @@ namespace PublicFun
         }
 
         //带参数执行，参数按 ? 的顺序传入
-        private static int DoParamCommand(string sqlstr, Boolean isUser, params string[] values)
+        public static int DoParamCommand(string sqlstr, Boolean isUser, params string[] values)
         {
             OleDbConnection con = new OleDbConnection(GetConnStr(isUser));
             OleDbCommand cmd = new OleDbCommand(sqlstr);
@@ -102,7 +102,7 @@ namespace PublicFun
             return rows;
         }
 
-        private static string DoParamCommandFirst(string sqlstr, Boolean isUser, params string[] values)
+        public static string DoParamCommandFirst(string sqlstr, Boolean isUser, params string[] values)
         {
             OleDbConnection con = new OleDbConnection(GetConnStr(isUser));
             OleDbCommand cmd = new OleDbCommand(sqlstr);
