@@ -9,8 +9,8 @@ public class DataCenterTests
     static int Register(string dwname, string password = "pw123456")
     {
         var s = new Site();
-        Assert.Contains("申请成功", s.Post("Admin/Zhuche.aspx?act=logOK", ("diqu", "浙江省杭州市"), ("dwname", dwname),
-            ("phone", "0571-1"), ("mphone", ""), ("password", password), ("repassword", password), ("yzcode", "")));
+        Assert.Contains("申请成功", s.PostCoded("Admin/Zhuche.aspx?act=logOK", ("diqu", "浙江省杭州市"), ("dwname", dwname),
+            ("phone", "0571-1"), ("mphone", ""), ("password", password), ("repassword", password)));
         return Db.Int("select id from yk_dw where dwname=$1", dwname);
     }
 
@@ -21,8 +21,8 @@ public class DataCenterTests
             + " where not exists (select 1 from adminuser where username='sysadmin' and dwid=0)");
         var s = new Site();
         s.Get("Admin/Login.aspx");
-        Assert.Contains("../jwManage/Default.aspx", s.Post("Admin/Login.aspx?act=login", ("logintype", "1"), ("ShowText", ""),
-            ("username", "sysadmin"), ("password", "sys123456"), ("yzcode", "")));
+        Assert.Contains("../jwManage/Default.aspx", s.PostCoded("Admin/Login.aspx?act=login", ("logintype", "1"), ("ShowText", ""),
+            ("username", "sysadmin"), ("password", "sys123456")));
         return s;
     }
 
@@ -33,10 +33,10 @@ public class DataCenterTests
         Db.NewStudent(dwid, "dcreader1", "pw1");
         var s = new Site();
         Assert.Contains("?act=setdw&id=" + dwid + "\">选校中学", s.Get("SchoolSelect.aspx"));
-        Assert.Contains("请选择一个学校!", s.Post("Login.aspx?act=login", ("username", "dcreader1"), ("password", "pw1"), ("yzcode", "")));
+        Assert.Contains("请选择一个学校!", s.PostCoded("Login.aspx?act=login", ("username", "dcreader1"), ("password", "pw1")));
         s.Get("SchoolSelect.aspx?act=setdw&id=" + dwid);
         Assert.Contains(">选校中学</a>", s.Get("SchoolSelect.aspx"));
-        Assert.Contains("location='Users/Default.aspx'", s.Post("Login.aspx?act=login", ("username", "dcreader1"), ("password", "pw1"), ("yzcode", "")));
+        Assert.Contains("location='Users/Default.aspx'", s.PostCoded("Login.aspx?act=login", ("username", "dcreader1"), ("password", "pw1")));
     }
 
     [Fact]
@@ -47,10 +47,10 @@ public class DataCenterTests
         Assert.Equal(5, Db.Int("select userpower from adminuser where dwid=$1 and username='admin'", dwid));
         var s = new Site();
         s.Get("Admin/Login.aspx");
-        Assert.Contains("用户名或者密码错误，请重试！", s.Post("Admin/Login.aspx?act=login", ("logintype", "1"),
-            ("ShowText", "[" + dwid + "]浙江省杭州市注册中学"), ("username", "admin"), ("password", "admin"), ("yzcode", "")));
-        Assert.Contains("location='Default.aspx'", s.Post("Admin/Login.aspx?act=login", ("logintype", "1"),
-            ("ShowText", "[" + dwid + "]浙江省杭州市注册中学"), ("username", "admin"), ("password", "zc123456"), ("yzcode", "")));
+        Assert.Contains("用户名或者密码错误，请重试！", s.PostCoded("Admin/Login.aspx?act=login", ("logintype", "1"),
+            ("ShowText", "[" + dwid + "]浙江省杭州市注册中学"), ("username", "admin"), ("password", "admin")));
+        Assert.Contains("location='Default.aspx'", s.PostCoded("Admin/Login.aspx?act=login", ("logintype", "1"),
+            ("ShowText", "[" + dwid + "]浙江省杭州市注册中学"), ("username", "admin"), ("password", "zc123456")));
         Assert.Contains("学校：注册中学", s.Get("Admin/Top.aspx"));
     }
 
@@ -60,10 +60,11 @@ public class DataCenterTests
         Register("重复中学");
         var s = new Site();
         (string, string)[] form(string diqu, string dwname, string phone) =>
-            new[] { ("diqu", diqu), ("dwname", dwname), ("phone", phone), ("mphone", ""), ("password", "x123456"), ("yzcode", "") };
-        Assert.Contains("地区或者学校名称不可以为空!", s.Post("Admin/Zhuche.aspx?act=logOK", form("浙江省杭州市", "", "1")));
-        Assert.Contains("至少需要一个联系电话!", s.Post("Admin/Zhuche.aspx?act=logOK", form("浙江省杭州市", "无电话中学", "")));
-        Assert.Contains("该学校已经存在！", s.Post("Admin/Zhuche.aspx?act=logOK", form("浙江省杭州市", "重复中学", "1")));
+            new[] { ("diqu", diqu), ("dwname", dwname), ("phone", phone), ("mphone", ""), ("password", "x123456") };
+        Assert.Contains("地区或者学校名称不可以为空!", s.PostCoded("Admin/Zhuche.aspx?act=logOK", form("浙江省杭州市", "", "1")));
+        Assert.Contains("至少需要一个联系电话!", s.PostCoded("Admin/Zhuche.aspx?act=logOK", form("浙江省杭州市", "无电话中学", "")));
+        Assert.Contains("该学校已经存在！", s.PostCoded("Admin/Zhuche.aspx?act=logOK", form("浙江省杭州市", "重复中学", "1")));
+        Assert.Contains("验证码错误！", new Site().Post("Admin/Zhuche.aspx?act=logOK", form("浙江省杭州市", "无电话中学", "1").Append(("yzcode", "")).ToArray()));
         Assert.Equal(1, Db.Int("select count(*) from yk_dw where dwname in ('重复中学','无电话中学')"));
     }
 
@@ -91,8 +92,8 @@ public class DataCenterTests
         s.Get("System/SchoolList.aspx");
         Assert.EndsWith("Admin/Login.aspx", s.Last.RequestMessage.RequestUri.AbsolutePath);
         var bad = new Site();
-        Assert.Contains("用户名或者密码错误，请重试！", bad.Post("Admin/Login.aspx?act=login", ("logintype", "1"), ("ShowText", ""),
-            ("username", "sysadmin"), ("password", "wrong"), ("yzcode", "")));
+        Assert.Contains("用户名或者密码错误，请重试！", bad.PostCoded("Admin/Login.aspx?act=login", ("logintype", "1"), ("ShowText", ""),
+            ("username", "sysadmin"), ("password", "wrong")));
         bad.Get("jwManage/Default.aspx");   // no system session: back to the login
         Assert.EndsWith("Admin/Login.aspx", bad.Last.RequestMessage.RequestUri.AbsolutePath);
     }

@@ -85,7 +85,7 @@ public class ReaderTests
         Assert.Contains("两次密码输入不一致", s.Post("Users/StudentInfo.aspx?act=savestu", Fields("a1", "b2")));
         Assert.Contains("保存成功！", s.Post("Users/StudentInfo.aspx?act=savestu", Fields("new3", "new3")));
         Assert.Equal("new3|12345|北京|XJ3|汉", Db.Scalar("select password||'|'||qq||'|'||address||'|'||xjcode||'|'||nation from bbt_students where id=$1", rid));
-        Assert.Contains("location='Users/Default.aspx'", new Site().Post("Login.aspx?act=login", ("username", "c3reader"), ("password", "new3"), ("yzcode", "")));
+        Assert.Contains("location='Users/Default.aspx'", new Site().PostCoded("Login.aspx?act=login", ("username", "c3reader"), ("password", "new3")));
         // the form keeps what it does not show: a save of the rendered fields leaves the student code
         var fields = System.Text.RegularExpressions.Regex.Matches(s.Get("Users/StudentInfo.aspx"), "name='(\\w+)' value='([^']*)'")
             .Select(m => (m.Groups[1].Value, m.Groups[2].Value)).Append(("sex", "女")).ToArray();

@@ -45,7 +45,7 @@ public class SettingsTests
         op.Get("Admin/AdminUser.aspx");
         Assert.EndsWith("AdminEdit.aspx", op.Last.RequestMessage.RequestUri.AbsolutePath);
         Assert.Contains("保存完毕！", SaveAdmin(op, "0", user, "", "secret9", "secret9"));
-        Assert.Contains("location='Default.aspx'", new Site().Post("Admin/Login.aspx?act=login", ("logintype", "1"), ("username", user), ("password", "secret9"), ("yzcode", "")));
+        Assert.Contains("location='Default.aspx'", new Site().PostCoded("Admin/Login.aspx?act=login", ("logintype", "1"), ("username", user), ("password", "secret9")));
 
         s.Get("Admin/AdminUser.aspx?act=del&id=" + id);
         Assert.DoesNotContain("<td>" + user + "</td>", s.Get("Admin/AdminUser.aspx"));

@@ -1,3 +1,4 @@
+using System.Diagnostics;
 using System.Net;
 using System.Net.Http;
 using System.Text;
@@ -12,6 +13,7 @@ public class Site
     public static readonly string Base = "http://127.0.0.1:" + (Environment.GetEnvironmentVariable("PORT") ?? "8080") + "/";
     readonly HttpClient client;
     public HttpResponseMessage Last;
+    public string LastCode;
 
     public Site()
     {
@@ -19,6 +21,13 @@ public class Site
     }
 
     public string Get(string path) => Text(client.GetAsync(path).Result);
+    // a link followed from another page of the site (the Referer a browser sends)
+    public string Get(string path, string from)
+    {
+        var m = new HttpRequestMessage(HttpMethod.Get, path);
+        m.Headers.Referrer = new Uri(Base + from);
+        return Text(client.SendAsync(m).Result);
+    }
     public byte[] GetBytes(string path) { Last = client.GetAsync(path).Result; return Last.Content.ReadAsByteArrayAsync().Result; }
 
     public string Post(string path, params (string, string)[] form) =>
@@ -31,6 +40,30 @@ public class Site
         foreach (var f in form) content.Add(new StringContent(f.Item2, Encoding.UTF8), f.Item1);
         foreach (var f in files) content.Add(new ByteArrayContent(f.Item3), f.Item1, f.Item2);
         return Text(client.PostAsync(path, content).Result);
+    }
+
+    // the captcha as a user reads it: GifCode.aspx draws a new code, Debian's tesseract-ocr reads the picture
+    public string Code()
+    {
+        var gif = GetBytes("GifCode.aspx?aa=2");
+        var ocr = Process.Start(new ProcessStartInfo("tesseract", "stdin stdout --psm 7 -c tessedit_char_whitelist=0123456789")
+            { RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true });
+        ocr.StandardInput.BaseStream.Write(gif);
+        ocr.StandardInput.Close();
+        string code = ocr.StandardOutput.ReadToEnd().Trim();
+        ocr.WaitForExit();
+        return code;
+    }
+
+    // posts a form that asks for the captcha (yzcode); a misread code is read again from a new picture
+    public string PostCoded(string path, params (string, string)[] form)
+    {
+        for (int i = 0; ; i++)
+        {
+            LastCode = Code();
+            string body = Post(path, form.Append(("yzcode", LastCode)).ToArray());
+            if (!body.Contains("验证码错误！") || i == 4) return body;
+        }
     }
 
     string Text(HttpResponseMessage r)
@@ -47,7 +80,7 @@ public class Site
     {
         var s = new Site();
         s.Get("Admin/Login.aspx");
-        s.Post("Admin/Login.aspx?act=login", ("logintype", "1"), ("username", user), ("password", password), ("yzcode", ""));
+        s.PostCoded("Admin/Login.aspx?act=login", ("logintype", "1"), ("username", user), ("password", password));
         return s;
     }
 
@@ -56,7 +89,7 @@ public class Site
     {
         var s = new Site();
         s.Get("Login.aspx");
-        s.Post("Login.aspx?act=login", ("username", user), ("password", password), ("yzcode", ""));
+        s.PostCoded("Login.aspx?act=login", ("username", user), ("password", password));
         return s;
     }
 }

@@ -22,9 +22,15 @@ public class SkeletonTests
         var s = new Site();
         Assert.Contains("<a href=\"Users/Default.aspx\">", s.Get("Default.aspx"));   // the reader centre from the home page
         s.Get("Login.aspx");
-        Assert.Contains("location='Users/Default.aspx'", s.Post("Login.aspx?act=login", ("username", "reader9"), ("password", "pw9"), ("yzcode", "")));
+        string login = s.PostCoded("Login.aspx?act=login", ("username", "reader9"), ("password", "pw9"));
+        Assert.Contains("location='Users/Default.aspx'", login);
+        Assert.DoesNotContain("parent.window.location='Default.aspx'", login);   // no later script sends him home instead
         Assert.Contains("name=\"main\"", s.Get("Users/Default.aspx"));
         Assert.Contains("读者九", s.Get("Users/Left.aspx"));
+        // back to the page he came from: a quote in its address stays inside the script's string
+        Assert.Contains("parent.window.location='/BookList.aspx?bookname=O\\u0027Brien'", s.Get("Login.aspx?act=logout", "BookList.aspx?bookname=O'Brien"));
+        s.Get("Login.aspx", "BookList.aspx?bookname=O'Brien");
+        Assert.Contains("location='/BookList.aspx?bookname=O\\u0027Brien'", s.PostCoded("Login.aspx?act=login", ("username", "reader9"), ("password", "pw9")));
         s.Get("Login.aspx?act=logout");
         Assert.Contains("name=\"username\"", s.Get("Login.aspx"));
     }
@@ -35,15 +41,20 @@ public class SkeletonTests
         Db.NewStudent(Db.School(), "reader8", "pw8");
         var s = new Site();
         s.Get("Login.aspx");
-        Assert.Contains("用户名或者密码不可以为空！", s.Post("Login.aspx?act=login", ("username", ""), ("password", ""), ("yzcode", "")));
-        Assert.Contains("用户名或者密码错误，请重试！", s.Post("Login.aspx?act=login", ("username", "reader8"), ("password", "bad"), ("yzcode", "")));
+        Assert.Contains("用户名或者密码不可以为空！", s.PostCoded("Login.aspx?act=login", ("username", ""), ("password", "")));
+        Assert.Contains("用户名或者密码错误，请重试！", s.PostCoded("Login.aspx?act=login", ("username", "reader8"), ("password", "bad")));
+        // a code serves one post only
+        Assert.Contains("验证码错误！", s.Post("Login.aspx?act=login", ("username", "reader8"), ("password", "pw8"), ("yzcode", s.LastCode)));
         var admin = new Site();
-        Assert.Contains("用户名或者密码错误，请重试！", admin.Post("Admin/Login.aspx?act=login", ("logintype", "1"), ("username", "admin"), ("password", "bad"), ("yzcode", "")));
+        Assert.Contains("用户名或者密码错误，请重试！", admin.PostCoded("Admin/Login.aspx?act=login", ("logintype", "1"), ("username", "admin"), ("password", "bad")));
         // once a session has asked for a captcha picture, a wrong code is refused
         var gif = s.GetBytes("GifCode.aspx?aa=2");
         Assert.Equal("GIF", System.Text.Encoding.ASCII.GetString(gif, 0, 3));
         Assert.Contains("验证码错误！", s.Post("Login.aspx?act=login", ("username", "reader8"), ("password", "pw8"), ("yzcode", "x")));
         Assert.Contains("验证码错误！", s.Post("Admin/Login.aspx?act=login", ("logintype", "1"), ("username", "admin"), ("password", "admin"), ("yzcode", "x")));
+        // a session that never asked for a picture has no code to match
+        Assert.Contains("验证码错误！", new Site().Post("Login.aspx?act=login", ("username", "reader8"), ("password", "pw8"), ("yzcode", "")));
+        Assert.Contains("验证码错误！", new Site().Post("Admin/Login.aspx?act=login", ("logintype", "1"), ("username", "admin"), ("password", "admin"), ("yzcode", "")));
     }
 
     [Fact]
@@ -67,6 +78,12 @@ public class SkeletonTests
         Db.NewStudent(Db.School(), "reader7", "pw7");
         var s = new Site();
         s.Get("Admin/Login.aspx");
-        Assert.Contains("../Users/Default.aspx", s.Post("Admin/Login.aspx?act=login", ("logintype", "0"), ("username", "reader7"), ("password", "pw7"), ("yzcode", "")));
+        string login = s.PostCoded("Admin/Login.aspx?act=login", ("logintype", "0"), ("username", "reader7"), ("password", "pw7"));
+        Assert.Contains("../Users/Default.aspx", login);
+        Assert.DoesNotContain("parent.window.location='../Default.aspx'", login);
+        // to and from a page whose address holds a quote
+        Assert.Contains("parent.window.location='/BookList.aspx?bookname=O\\u0027Brien'", s.Get("Admin/Login.aspx?act=logout", "BookList.aspx?bookname=O'Brien"));
+        s.Get("Admin/Login.aspx", "BookList.aspx?bookname=O'Brien");
+        Assert.Contains("location='/BookList.aspx?bookname=O\\u0027Brien'", s.PostCoded("Admin/Login.aspx?act=login", ("logintype", "0"), ("username", "reader7"), ("password", "pw7")));
     }
 }

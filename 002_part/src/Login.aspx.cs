@@ -72,7 +72,7 @@ public partial class Login : System.Web.UI.Page
         {
             PgTxt += showinputBox();
         }
-        else
+        else if (Convert.ToString(Request["act"]) != "login")
         {
             PgTxt += "<script>parent.window.location='Default.aspx';</script>\r\n";
         }
@@ -123,7 +123,7 @@ public partial class Login : System.Web.UI.Page
 
         if (oldurl != "")
         {
-            txt = "<script>parent.window.location='" + oldurl + "';</script>\r\n";
+            txt = "<script>parent.window.location='" + HttpUtility.JavaScriptStringEncode(oldurl) + "';</script>\r\n";
         }
         else
         {
@@ -144,8 +144,9 @@ public partial class Login : System.Web.UI.Page
         {
             txt = "用户名或者密码不可以为空！";
         }
-        if ((Convert.ToString(Session["gif"]) + "").Trim() != mycode)
+        if (Convert.ToString(Session["gif"]) == "" || (Convert.ToString(Session["gif"]) + "").Trim() != mycode)
         { txt = "验证码错误！"; }
+        Session["gif"] = "";
         if (sdwid <= 0)
         {
             txt = "请选择一个学校!";
@@ -180,7 +181,7 @@ public partial class Login : System.Web.UI.Page
                 Session["oldurl"] = "";
                 if (oldurl != "")
                 {
-                    Response.Write("<script>location='" + oldurl + "';</script>");
+                    Response.Write("<script>location='" + HttpUtility.JavaScriptStringEncode(oldurl) + "';</script>");
                 }
                 else
                 {

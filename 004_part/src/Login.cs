@@ -62,7 +62,7 @@ public partial class Login : System.Web.UI.Page
         {
             PgTxt += showinputBox();
         }
-        else
+        else if (Convert.ToString(Request["act"]) != "login")
         {
             PgTxt += "<script>parent.window.location='../Default.aspx';</script>\r\n";
         }
@@ -139,7 +139,7 @@ public partial class Login : System.Web.UI.Page
             Session["s_userid"] = 0;
             if (oldurl != "") {
                 Session["oldurl"] = "";
-                back = "<script>parent.window.location='" + oldurl + "';</script>\r\n";
+                back = "<script>parent.window.location='" + HttpUtility.JavaScriptStringEncode(oldurl) + "';</script>\r\n";
 
             }
             else
@@ -172,10 +172,11 @@ public partial class Login : System.Web.UI.Page
         {
             back = "用户名或者密码不可以为空！";
         }
-        if (Convert.ToString("" + Session["gif"]).Trim() != vcode)
+        if (Convert.ToString(Session["gif"]) == "" || Convert.ToString("" + Session["gif"]).Trim() != vcode)
         {
             back = "验证码错误！";
         }
+        Session["gif"] = "";
         if (back == "")
         {
             DataSet myReader;
@@ -202,7 +203,7 @@ public partial class Login : System.Web.UI.Page
                 Session["oldurl"] = "";
                 if (oldurl != "")
                 {
-                    Response.Write("<script>location='" + oldurl + "';</script>");
+                    Response.Write("<script>location='" + HttpUtility.JavaScriptStringEncode(oldurl) + "';</script>");
                 }
                 else
                 {
@@ -252,10 +253,11 @@ public partial class Login : System.Web.UI.Page
         {
             back = "用户名或者密码不可以为空！";
         }
-        if (Convert.ToString("" + Session["gif"]).Trim() != vcode)
+        if (Convert.ToString(Session["gif"]) == "" || Convert.ToString("" + Session["gif"]).Trim() != vcode)
         {
             back = "验证码错误！";
         }
+        Session["gif"] = "";
 
 
         if (back == "")

@@ -64,10 +64,11 @@ public partial class Login : System.Web.UI.Page
         string email = PublicFun.Options.CheckInput(Request["email"]);
         string password = PublicFun.Options.CheckInput(Request["password"]);
         string yzcode = Convert.ToString(Request["yzcode"]);
-        if (Convert.ToString(Session["gif"] + "").Trim() != yzcode)
+        if (Convert.ToString(Session["gif"]) == "" || Convert.ToString(Session["gif"] + "").Trim() != yzcode)
         {
             str = "验证码错误！";
         }
+        Session["gif"] = "";
         if (diqu == "" || dwname == "")
         {
             str = "地区或者学校名称不可以为空!";
