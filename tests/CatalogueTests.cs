@@ -54,7 +54,7 @@ public class CatalogueTests
         var editor = (string)Db.Scalar("select editor from bookinfo where id=$1", info);
         Assert.Contains(name, s.Get("BookList.aspx?searchtype=bookwriter&thekey=" + Uri.EscapeDataString(editor)));
         var isbn = Db.Scalar("select barcode from bookinfo where id=$1", info);
-        string byIsbn = s.Get("BookList.aspx?bookisbn=" + isbn);
+        string byIsbn = s.Get("BookList.aspx?page=x&bookisbn=" + isbn);   // a page box holding no number: the first page
         Assert.Contains(name, byIsbn);
         Assert.Contains("?page=1&bookclass=&bookname=&bookisbn=" + isbn + "&bookwriter=\">尾页", byIsbn);   // pages of titles, not copies
         string page = s.Get("BookList.aspx?bookclass=" + Db.Scalar("select bookclass from bookinfo where id=$1", info));
@@ -71,10 +71,14 @@ public class CatalogueTests
         int info = Cat.Book("详情书", Cat.ReaderId(), 5, 1);
         var anon = new Site();
         Assert.Contains("简介详情书" + Cat.U, anon.Get("BookInfo.aspx?infoid=" + info + "&stype=0"));
+        // a copy of the same title at another school is not in this school's holdings
+        int other = Db.Int("insert into yk_dw(diqu,dwname) values('测试区',$1) returning id", "他校" + Cat.U);
+        Db.Scalar("insert into books(dwid,infoid,tcode,thetime) values($1,$2,$3,now())", other, info, "O" + Cat.U + info);
         string holdings = anon.Get("BookInfo.aspx?infoid=" + info + "&stype=1");
         Assert.Contains("C" + Cat.U + info + "-0", holdings);
         Assert.Contains("库存", holdings);
         Assert.Contains("借出", holdings);
+        Assert.DoesNotContain("O" + Cat.U + info, holdings);
         Assert.DoesNotContain("name='content'", anon.Get("BookInfo.aspx?infoid=" + info + "&stype=2"));
         Assert.Contains("name='content'", Cat.Reader().Get("BookInfo.aspx?infoid=" + info + "&stype=2"));
         Assert.Contains("没有找到这本书。", anon.Get("BookInfo.aspx?infoid=0"));
@@ -131,7 +135,7 @@ public class CatalogueTests
     {
         int id = Db.Int("insert into news(title,dwid,ncontent) values($1,$2,'<p>周一开馆</p>') returning id", "通知" + Cat.U, Db.School());
         var s = new Site();   // a visitor: the single school, no cookie sdwid
-        Assert.Contains("newscontent.aspx?id=" + id + "'", s.Get("NewsList.aspx"));
+        Assert.Contains("newscontent.aspx?id=" + id + "'", s.Get("NewsList.aspx?page=x"));
         string page = s.Get("newscontent.aspx?id=" + id);
         Assert.Contains("<h2>通知" + Cat.U + "</h2>", page);
         Assert.Contains("<p>周一开馆</p>", page);
@@ -151,6 +155,9 @@ public class CatalogueTests
         Assert.Contains("eSourceInfo.aspx?id=" + sid, list);
         Assert.Contains("Upfile/eSource/pics/pic" + sid + ".gif", list);
         Assert.DoesNotContain("公开'资源" + Cat.U, anon.Get("eSourceList.aspx?sName=none" + Cat.U));
+        // a page box holding no number shows the first page; a word such as "select" is searched as typed
+        int sel = Db.Int("insert into esource(title,upuserid,upuserxz,passed) values($1,0,0,1) returning id", "selected works " + Cat.U);
+        Assert.Contains("eSourceInfo.aspx?id=" + sel, anon.Get("eSourceList.aspx?page=x&sName=" + Uri.EscapeDataString("selected works " + Cat.U)));
         Assert.Contains("请在<a href='Login.aspx'>登录</a>后下载。", anon.Get("eSourceInfo.aspx?id=" + sid + "&stype=1"));
         Assert.Contains("请在<a href='Login.aspx'>登录</a>后下载。", anon.Get("eSourceDown.aspx?sid=" + sid + "&fid=0"));
 

@@ -181,11 +181,11 @@ namespace PublicFun
             {
                 if (sqlstr.IndexOf("distinct") > 0)
                 {
-                    sqlstr = sqlstr.Replace("select distinct", "select distinct top " + Convert.ToString(PageSize * DQpage));
+                    sqlstr = new System.Text.RegularExpressions.Regex("select distinct").Replace(sqlstr, "select distinct top " + Convert.ToString(PageSize * DQpage), 1);
                 }
                 else
                 {
-                    sqlstr = sqlstr.Replace("select", "select top " + Convert.ToString(PageSize * DQpage));
+                    sqlstr = new System.Text.RegularExpressions.Regex("select").Replace(sqlstr, "select top " + Convert.ToString(PageSize * DQpage), 1);
                 }
             }
             OleDbConnection con;

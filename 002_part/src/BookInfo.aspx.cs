@@ -122,7 +122,7 @@ public partial class BookInfo : System.Web.UI.Page
         }
         else
         {
-            cmdText = "select * from schoolbook where infoid=" + infoid;
+            cmdText = "select * from schoolbook where infoid=" + infoid + " and dwid=" + dwid;
 
             if (PublicFun.DataBase.GetVerSchools() == 0)
             {

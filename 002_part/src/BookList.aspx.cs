@@ -76,7 +76,7 @@ public partial class BookList : System.Web.UI.Page
         int curpage = 0;
 
         linkstr = "&sClass=" + Uri.EscapeUriString(sClass).Replace("'", "%27") + "&sName=" + Uri.EscapeUriString(sName).Replace("'", "%27");
-        curpage = Convert.ToInt32(Request["page"]);
+        int.TryParse(Request["page"], out curpage);
         if (curpage <= 0) { curpage = 1; }
 
         string myListStr = "";
@@ -98,7 +98,7 @@ public partial class BookList : System.Web.UI.Page
         }
 
         int n = Convert.ToInt32(PublicFun.DataBase.DoSqlCommandFirst("select count(*) from eSource "+sqlstr));
-        maxpage = n / thePageSize + 1; //获取总页数
+        maxpage = (n + thePageSize - 1) / thePageSize; //获取总页数
         sqlstr = "select eSource.*,yk_dw.dwname from eSource left join yk_dw on eSource.updwid=yk_dw.id"
             +sqlstr + " order by eSource.id desc";
 

@@ -32,7 +32,7 @@ public partial class NewsList : System.Web.UI.Page
     {
         string bkTxt = "<br>";
         int pagesize = 20;
-        int ipage = Convert.ToInt32(Request["page"]);
+        int.TryParse(Request["page"], out int ipage);
         if (ipage < 1) { ipage = 1; }
         int zcount = Convert.ToInt32(PublicFun.DataBase.DoSqlCommandFirst("select count(*) from news where dwid=" + sdwid + " or dwid=0"));
         DataSet ds = PublicFun.DataBase.DoSqlCommandData("select id,title,thetime,dwid,dwname,usertruename from newsview where dwid=" + sdwid + " or dwid=0 order by id desc", ipage, pagesize);
@@ -49,7 +49,7 @@ public partial class NewsList : System.Web.UI.Page
             bkTxt += "</tr>\r\n";
         }
         bkTxt += "</table></div>\r\n";
-        int countPage = zcount / pagesize + 1;
+        int countPage = (zcount + pagesize - 1) / pagesize;
         bkTxt += "<div style='text-align:center'>\r\n";
 
         bkTxt += "<a href=\"?page=1\">首页</a>";

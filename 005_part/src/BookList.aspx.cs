@@ -119,7 +119,7 @@ public partial class BookList : System.Web.UI.Page
         int bookss;
         string inputDisable;
         string searchParam = "&bookclass=" + Uri.EscapeUriString(bookClass) + "&bookname=" + Uri.EscapeUriString(bookName) + "&bookisbn=" + Uri.EscapeUriString(bookISBN) + "&bookwriter=" + Uri.EscapeUriString(bookWriter);
-        page = Convert.ToInt32(Request["page"]);
+        int.TryParse(Request["page"], out page);
         if (page <= 0)
         {
             page = 1;
