@@ -136,6 +136,8 @@ public class ReaderAdminTests
         Assert.Contains("action='?act=save&id=" + nj + "'", s.Get("Users/LjEdit.aspx?act=edit&id=" + nj));
         string year = DateTime.Now.Year.ToString();
         Assert.Contains("年级名称不可以为空!", s.Post("Users/LjEdit.aspx?act=save&id=" + nj, ("ljxz", "其它"), ("ljname", ""), ("nian", year)));
+        // the same grade name at another school is no clash
+        Db.Scalar("insert into yk_lj(ljxz,ljname,nian,dw) values('其它',$1,2026,$2)", "改" + dept, Db.Int("insert into yk_dw(diqu,dwname) values('测试区',$1) returning id", "他校" + dept));
         string edited = s.Post("Users/LjEdit.aspx?act=save&id=" + nj, ("ljxz", "其它"), ("ljname", "改" + dept), ("nian", year));
         Assert.Contains($"<td>其它</td><td>改{dept}</td><td>{year}</td><td><a href=\"?act=edit&id={nj}\"", edited);
         Assert.DoesNotContain("<td>" + dept + "</td>", edited);

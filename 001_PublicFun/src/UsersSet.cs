@@ -267,7 +267,7 @@ namespace PublicFun
                 return "请先登录系统!";
             }
             //不允许添加相同的name
-            if (Convert.ToInt32(DataBase.DoSqlCommandFirst("select count(*) from yk_lj where id<>" + id + " and ljname='" + SqlStr(NjName)+"' and ljxz='"+SqlStr(NjXz) +"'")) > 0)
+            if (Convert.ToInt32(DataBase.DoSqlCommandFirst("select count(*) from yk_lj where id<>" + id + " and dw=" + dwid + " and ljname='" + SqlStr(NjName)+"' and ljxz='"+SqlStr(NjXz) +"'")) > 0)
             {
                 return "这个年级名已经存在!";
             }         
