@@ -237,11 +237,13 @@ public class CatalogingTests
                 ("200", "1 " + sf("a马克一" + U) + sf("f赵六著")), ("210", "  " + sf("a北京") + sf("c马克出版社") + sf("d2019")),
                 ("215", "  " + sf("a256页") + sf("d26cm")), ("606", "0 " + sf("a小说")), ("690", "  " + sf("aI247")))
             .Concat(Marc(("001", "0002"), ("010", "  " + sf("a" + isbn2) + sf("dCNY18.50")), ("200", "1 " + sf("a马克二" + U) + sf("f钱七著")),
-                ("210", "  " + sf("a上海") + sf("c马克出版社") + sf("d2020")), ("215", "  " + sf("a120页")))).ToArray();
+                ("210", "  " + sf("a上海") + sf("c马克出版社") + sf("d2020")), ("215", "  " + sf("a120页"))))
+            .Concat(Marc(("001", "0003"), ("010", "  " + sf("a97875076" + U)), ("200", "1 " + sf("a马克三" + U)), ("215", "  " + sf("axii, 98页")))).ToArray();
         Assert.Contains("name=\"f\" type=\"file\"", s.Get("Admin/ReadMARCdata.aspx"));
         string page = s.PostFiles("Admin/ReadMARCdata.aspx?act=upfile", new (string, string)[0], ("f", "two.iso", file));
         Assert.Contains(">马克一" + U + "</a>", page);
         Assert.Contains(">马克二" + U + "</a>", page);
+        Assert.Contains(">马克三" + U + "</a>", page);   // preface pages in the page count: read as no count
         Assert.Equal("马克出版社|2019|赵六著|小说|I247|256|26cm|25.00", Db.Scalar(
             "select press||'|'||pressdate||'|'||editor||'|'||subject||'|'||bookclass||'|'||pages||'|'||booksize||'|'||price from bookinfo where barcode=$1", isbn1));
         Assert.Equal("2020|120|18.50", Db.Scalar("select pressdate||'|'||pages||'|'||price from bookinfo where barcode=$1", isbn2));

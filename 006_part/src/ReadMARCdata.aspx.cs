@@ -268,7 +268,7 @@ public partial class Admin_ReadMARCdata : System.Web.UI.Page
                             {
                                 //页数
                                 case "a":
-                                    bksInfo[index].pages = Convert.ToInt32(temp.Replace(",", "").Replace("页", ""));
+                                    int.TryParse(temp.Replace(",", "").Replace("页", ""), out bksInfo[index].pages);
                                     break;
                                 //大小规格
                                 case "d":
