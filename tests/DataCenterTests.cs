@@ -133,6 +133,19 @@ public class DataCenterTests
             ("username", "helper1"), ("newpassword1", "abc"), ("newpassword2", "abc"), ("room", "1"), ("userpower", "4")));
         Assert.DoesNotContain("helper1", s.Get("jwManage/AdminUser.aspx?act=del&id=" + helper));
         Assert.Equal(0, Db.Int("select count(*) from adminuser where id=$1", helper));
+        // a system admin of power 6 gives no one more than his own power, and leaves a higher admin's account alone
+        int top = Db.Int("insert into adminuser(dwid,username,password,userpower,usertruename) values(0,'sys9','nine123456',9,'中心主任') returning id");
+        int mate = Db.Int("insert into adminuser(dwid,username,password,userpower,usertruename) values(0,'sys6','six123456',6,'中心助理') returning id");
+        Db.Scalar("update adminuser set userpower=6 where username='sysadmin' and dwid=0");
+        var low = SysAdmin();
+        Db.Scalar("update adminuser set userpower=9 where username='sysadmin' and dwid=0");
+        Assert.Contains("保存完毕！", low.Post("jwManage/AdminUser.aspx?act=save&id=" + mate + "&dwid=0", ("usertruename", "中心助理"),
+            ("username", "sys6"), ("newpassword1", ""), ("newpassword2", ""), ("room", "1"), ("userpower", "9")));
+        Assert.Equal(6, Db.Int("select userpower from adminuser where id=$1", mate));
+        Assert.Contains("不可以修改权限比自己高的管理员！", low.Post("jwManage/AdminUser.aspx?act=save&id=" + top + "&dwid=0", ("usertruename", "中心主任"),
+            ("username", "sys9"), ("newpassword1", "abc123456"), ("newpassword2", "abc123456"), ("room", "1"), ("userpower", "6")));
+        low.Get("jwManage/AdminUser.aspx?act=del&id=" + top);
+        Assert.Equal(1, Db.Int("select count(*) from adminuser where id=$1 and password='nine123456' and userpower=9", top));
     }
 
     [Fact]

@@ -32,7 +32,7 @@ public partial class jwManage_AdminUser : System.Web.UI.Page
              }
              if (act == "del")
              {
-                 DataBase.DoSqlCommand("delete adminuser where id=" + id);
+                 DataBase.DoSqlCommand("delete adminuser where id=" + id + " and userpower<=" + uPower);
              }
              if (act == "edit")
              {
@@ -96,6 +96,7 @@ public partial class jwManage_AdminUser : System.Web.UI.Page
         int po = Convert.ToInt32(Request["userpower"]);
         int rm = Convert.ToInt32(Request["room"]);
         if (po > 9) po = 9;
+        if (po > uPower) po = uPower;
         if (po > 5) dwid = 0;
        
         if (id <= 0 && pw1 == "")
@@ -117,6 +118,10 @@ public partial class jwManage_AdminUser : System.Web.UI.Page
         if (Convert.ToInt32(DataBase.DoSqlCommandFirst("select count(*) from adminuser where usertruename='" + utn + "' and id<>" + id+" and dwid="+dwid)) > 0)
         {
             s = "这个名字已经有人使用！";
+        }
+        if (Convert.ToInt32(DataBase.DoSqlCommandFirst("select count(*) from adminuser where id=" + id + " and userpower>" + uPower)) > 0)
+        {
+            s = "不可以修改权限比自己高的管理员！";
         }
         if (s == "")
         {
