@@ -96,11 +96,13 @@ public partial class Users_StudentInputAll : System.Web.UI.Page
          sqlin="";
          //防止重复，如果重复就是更新
 
-         ds=PublicFun.DataBase.DoSqlCommandData("select id from bbt_Students where banid="+banid+" and usertruename='"+
+         ds=PublicFun.DataBase.DoSqlCommandData("select id,username,password from bbt_Students where banid="+banid+" and usertruename='"+
                 xm+"' and sfz='"+sfz+"'",true);
          if(ds.Tables[0].Rows.Count>0)
          {
            userid=Convert.ToInt32(ds.Tables[0].Rows[0]["id"]);
+           username=Convert.ToString(ds.Tables[0].Rows[0]["username"]);
+           pwd=Convert.ToString(ds.Tables[0].Rows[0]["password"]);
          }
 
          if(userid==0)  //不存在这个用户，就进行添加
