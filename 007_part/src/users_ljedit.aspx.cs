@@ -16,6 +16,11 @@ public partial class Users_LjEdit : System.Web.UI.Page
         }
         act = Convert.ToString(Request["act"]) + "";
         PgTxt += "<h1>年级管理</h1>\r\n";
+        if (act == "del")
+        {
+            PgTxt += PublicFun.Options.AlertTxt(PublicFun.UsersSet.GradeDelete(id));
+            act = "";
+        }
         if (act == "edit")
         {
             PgTxt += showLjEdit();
@@ -50,6 +55,7 @@ public partial class Users_LjEdit : System.Web.UI.Page
         fStr += "<tr><td align='left'>年级名:</td><td><input type='text' name='ljname' value='" + ljname + "'></td></tr>\r\n";
         fStr += "<tr><td align='left'>毕业时间:</td><td>";
         fStr += "<select name='nian'>\r\n";
+        fStr += "<option value='" + nian + "' selected>" + nian + "</option>\r\n";
         fStr += "</select>\r\n";
         fStr += "</td></tr>\r\n";
         fStr += "<tr><td align='left'></td><td><input type='submit' value='保存' name='inputok'><input type='button' name='rebutton' value='返回' onclick=\"history.go(-1);\"></td></tr>\r\n";
