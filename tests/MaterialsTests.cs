@@ -79,6 +79,14 @@ public class MaterialsTests
             ("editor", "王"), ("textjie", "简介"), ("mvid", title.ToString()), ("mvunitid", copy.ToString()));
         Assert.Equal("新社", Db.Scalar("select press from mvjb where id=$1", title));
         Assert.Equal("G5", Db.Scalar("select mvshelf from mvunit where id=$1", copy));
+        // another school's copy and title are neither reported lost nor edited
+        int other = Db.Int("insert into mvjb(isrc,mvname,press) values($1,'别校音像','别社') returning id", "CNX03" + U);
+        int otherCopy = Db.Int("insert into mvunit(dwid,mvid,tcode,state,mvshelf) values($1,$2,$3,5,'Z9') returning id", Db.School() + 1, other, "AVX" + U);
+        s.Get("Admin/SVgl.aspx?modi=guashi&id=" + otherCopy);
+        s.Post("Admin/SVgl.aspx?editlist=true&order=id&dqpage=1", ("mvshelf", "G5"), ("press", "新社"), ("pressdate", "2021"), ("price", "20"),
+            ("editor", "王"), ("textjie", "简介"), ("mvid", other.ToString()), ("mvunitid", otherCopy.ToString()));
+        Assert.Equal(5, Db.Int("select state from mvunit where id=$1 and mvshelf='Z9'", otherCopy));
+        Assert.Equal("别社", Db.Scalar("select press from mvjb where id=$1", other));
     }
 
     // J40: a periodical subscribed, returns its id

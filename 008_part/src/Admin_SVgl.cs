@@ -348,19 +348,19 @@ public partial class Admin_SVgl : System.Web.UI.Page
         switch (modi)
         {
             case "guashi":
-                sqlStr = "update mvunit set State=4 ,theTime='" + System.DateTime.Now + "' where id=" + id;
+                sqlStr = "update mvunit set State=4 ,theTime='" + System.DateTime.Now + "' where id=" + id + " and dwid=" + dwid;
                 PublicFun.DataBase.DoSqlCommand(sqlStr);
                 PublicFun.DataBase.BookLog(userid, id, 4, 0, "挂失此音像");
                  Response.Redirect("SVgl.aspx?order=" + orderby + "&dqpage=" + dqpage + findstr);
                 break;
             case "zhuxiao":
-                sqlStr = "update mvunit set State=8 ,theTime='" + System.DateTime.Now + "' where id=" + id;
+                sqlStr = "update mvunit set State=8 ,theTime='" + System.DateTime.Now + "' where id=" + id + " and dwid=" + dwid;
                 PublicFun.DataBase.DoSqlCommand(sqlStr);
                 PublicFun.DataBase.BookLog(userid, id, 8, 0, "注销此音像");
                  Response.Redirect("SVgl.aspx?order=" + orderby + "&dqpage=" + dqpage + findstr);
                 break;
             case "huifu":
-                sqlStr = "update mvunit set State=5 ,theTime='" + System.DateTime.Now + "' where id=" + id;
+                sqlStr = "update mvunit set State=5 ,theTime='" + System.DateTime.Now + "' where id=" + id + " and dwid=" + dwid;
                 PublicFun.DataBase.DoSqlCommand(sqlStr);
                 PublicFun.DataBase.BookLog(userid, id, 2, 0, "恢复正常音像");
                 Response.Redirect("SVgl.aspx?order=" + orderby + "&dqpage=" + dqpage + findstr);
@@ -382,9 +382,9 @@ public partial class Admin_SVgl : System.Web.UI.Page
         id = Convert.ToInt32(Request["mvunitid"]);
         dqpage = Convert.ToInt32(Request["dqpage"]);
         string sqlStr;
-        sqlStr = "update mvjb set price=" + price + ",press='" + press + "',pressdate='" + pressdate + "',editor='" + editor + "',mvcontent='" + mls + "' where id=" + infoid;
+        sqlStr = "update mvjb set price=" + price + ",press='" + press + "',pressdate='" + pressdate + "',editor='" + editor + "',mvcontent='" + mls + "' where id=" + infoid + " and id in (select mvid from mvunit where dwid=" + dwid + ")";
         PublicFun.DataBase.DoSqlCommand(sqlStr);
-        sqlStr = "update mvunit set mvshelf='" + mvshelf + "' where id=" + this.id;
+        sqlStr = "update mvunit set mvshelf='" + mvshelf + "' where id=" + this.id + " and dwid=" + dwid;
         PublicFun.DataBase.DoSqlCommand(sqlStr);
         Response.Redirect("SVgl.aspx?order=" + orderby + "&dqpage=" + dqpage + findstr);
         return press;
