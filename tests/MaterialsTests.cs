@@ -79,6 +79,9 @@ public class MaterialsTests
             ("editor", "王"), ("textjie", "简介"), ("mvid", title.ToString()), ("mvunitid", copy.ToString()));
         Assert.Equal("新社", Db.Scalar("select press from mvjb where id=$1", title));
         Assert.Equal("G5", Db.Scalar("select mvshelf from mvunit where id=$1", copy));
+        Db.Scalar("update mvjb set price=null where id=$1", title);   // a title with no price is listed
+        Assert.Contains("总计1本书", s.Post("Admin/SVgl.aspx", ("ftxt", isrc), ("fziduan", "isrc"), ("fstate", "9")));
+        Db.Scalar("update mvjb set price=20 where id=$1", title);   // priced again: Zwout's ledger reads every price
         // another school's copy and title are neither reported lost nor edited
         int other = Db.Int("insert into mvjb(isrc,mvname,press) values($1,'别校音像','别社') returning id", "CNX03" + U);
         int otherCopy = Db.Int("insert into mvunit(dwid,mvid,tcode,state,mvshelf) values($1,$2,$3,5,'Z9') returning id", Db.School() + 1, other, "AVX" + U);

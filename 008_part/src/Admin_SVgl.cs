@@ -172,7 +172,8 @@ public partial class Admin_SVgl : System.Web.UI.Page
                 d = System.Convert.ToString(dr["mvname"]);
                 z = System.Convert.ToString(dr["press"]);
                 b = System.Convert.ToString(dr["pressdate"]);
-                if (dr["price"] != "" || dr["price"] != null)
+                price = 0;
+                if (dr["price"] != DBNull.Value)
                 {
                     price = Convert.ToDouble(dr["price"]);
                 }
