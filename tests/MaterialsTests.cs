@@ -79,6 +79,9 @@ public class MaterialsTests
             ("editor", "王"), ("textjie", "简介"), ("mvid", title.ToString()), ("mvunitid", copy.ToString()));
         Assert.Equal("新社", Db.Scalar("select press from mvjb where id=$1", title));
         Assert.Equal("G5", Db.Scalar("select mvshelf from mvunit where id=$1", copy));
+        Assert.Contains("单价不合法", s.Post("Admin/SVgl.aspx?editlist=true&order=id&dqpage=1", ("mvshelf", "G6"), ("press", "又改"), ("pressdate", "2021"),
+            ("price", "12元"), ("editor", "王"), ("textjie", "简介"), ("mvid", title.ToString()), ("mvunitid", copy.ToString())));
+        Assert.Equal("新社", Db.Scalar("select press from mvjb where id=$1", title));
         Db.Scalar("update mvjb set price=null where id=$1", title);   // a title with no price is listed
         Assert.Contains("总计1本书", s.Post("Admin/SVgl.aspx", ("ftxt", isrc), ("fziduan", "isrc"), ("fstate", "9")));
         Db.Scalar("update mvjb set price=20 where id=$1", title);   // priced again: Zwout's ledger reads every price

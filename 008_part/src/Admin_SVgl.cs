@@ -373,7 +373,12 @@ public partial class Admin_SVgl : System.Web.UI.Page
     {
         string press = PublicFun.Options.CheckInput(Request["press"]);
         string pressdate = PublicFun.Options.CheckInput(Request["pressdate"]);
-        double  price = Convert.ToDouble(Request["price"]);
+        double  price;
+        if (!double.TryParse(Request["price"], out price))
+        {
+            this.PgTxt += "<script>alert('单价不合法，请重新输入！');history.go(-1);</script>\r\n";
+            return press;
+        }
         string  mvshelf, editor;
         mvshelf = PublicFun.Options.CheckInput(Request["mvshelf"]);
         editor = PublicFun.Options.CheckInput(Request["editor"]);
