@@ -209,6 +209,13 @@ public class CatalogingTests
         Assert.Equal(2, Db.Int("select ceng from books where tcode=$1", "K33B" + U));
         Assert.Equal("导入二" + U, Db.Scalar("select i.bookname from books b join bookinfo i on i.id=b.infoid where b.tcode=$1", "K33B" + U));
         Assert.Equal(0, Db.Int("select count(*) from bookinfo where barcode=$1", "97875073" + U));
+        // a blank layer is layer 0; a price that is no number refuses its row
+        page = s.Post("Admin/BookInputall.aspx?act=save", ("studentdata",
+            string.Join("\t", "97875076" + U, "导入四" + U, "导入出版社", "2021-3", "20.5", "K33D" + U, "G33" + U, "", full) + "\r\n"
+            + string.Join("\t", "97875077" + U, "导入五" + U, "导入出版社", "2021-3", "二十", "K33E" + U, "G33" + U, "2", full) + "\r\n"));
+        Assert.Contains("第3行基本信息为空或非法！", page);
+        Assert.Contains("成功添加学校图书信息1条。失败1条", page);
+        Assert.Equal(0, Db.Int("select ceng from books where tcode=$1", "K33D" + U));
     }
 
     // an ISO 2709 record (UTF-8): fields (tag, indicators + subfields)

@@ -47,7 +47,8 @@ public partial class BookInputall : System.Web.UI.Page
                 {
                     PgTxt += AddBookinfo(userdata[0], userdata[1], userdata[2], userdata[3], userdata[4], userdata[8], userdata[9], userdata[10], userdata[11], userdata[12], userdata[13], userdata[14], userdata[15], userdata[16], userdata[17], i);
                     string tCode = Options.CheckInput(userdata[5]), gui = Options.CheckInput(userdata[6]);
-                    int ceng = Convert.ToInt16(userdata[7]);
+                    int ceng;
+                    int.TryParse(userdata[7], out ceng);
                     if (AddBookschool(infoid, tCode, gui, ceng, i))
                     {
                         sucnum++;
@@ -89,7 +90,7 @@ public partial class BookInputall : System.Web.UI.Page
         else
         {   
             press = Options.CheckInput(press).Trim();
-            price = Convert.ToDouble(price1);
+            bool priceok = double.TryParse(price1, out price);
 
             pressdate = Options.CheckInput(pressdate).Trim();
             editor = Options.CheckInput(editor).Trim();
@@ -104,7 +105,7 @@ public partial class BookInputall : System.Web.UI.Page
             other = Options.CheckInput(other).Trim();
             string strSql = "";
 
-            if (barcode.Length > 9 && bookname.Length > 1 && press.Length > 1 && editor.Length > 0 && subject.Length > 0 && booksize.Length > 0 && bookclass.Length > 0 && pages.Length > 0 && wordcount.Length > 0 && packaging.Length > 0 && bookcontent.Length > 0 && revision.Length > 0 && other.Length > 0)
+            if (priceok && barcode.Length > 9 && bookname.Length > 1 && press.Length > 1 && editor.Length > 0 && subject.Length > 0 && booksize.Length > 0 && bookclass.Length > 0 && pages.Length > 0 && wordcount.Length > 0 && packaging.Length > 0 && bookcontent.Length > 0 && revision.Length > 0 && other.Length > 0)
             {
                 strSql = "insert bookinfo (barcode,bookname,press,pressdate,price,editor,subject,booksize,bookclass,pages,wordcount,packaging,bookcontent,revision,other) values('" + barcode + "','" + bookname + "','" + press + "','" + pressdate + "'," + price + ",'" + editor + "','" + subject + "','" + booksize + "','" + bookclass + "','" + pages + "','" + wordcount + "','" + packaging + "','" + bookcontent + "','" + revision + "','" + other + "')";
 
