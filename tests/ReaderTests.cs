@@ -113,6 +113,13 @@ public class ReaderTests
             ("file0", "empty.gif", new byte[0])));
         Assert.Contains("handout.txt|", Convert.ToString(Db.Scalar("select files from esource where id=$1", sid)));
         Assert.Contains("pic" + sid, Convert.ToString(Db.Scalar("select picurl from esource where title=$1", "改过" + Cat.U)));
+        // another reader's save under this id leaves its cover alone; his attachment's name is shown as text
+        Db.NewStudent(Db.School(), "c3other" + Cat.U, "pw4");
+        var other = Site.Reader("c3other" + Cat.U, "pw4");
+        Assert.Contains("保存完毕!", other.PostFiles("Users/eSourceUp.aspx?act=save&id=" + sid, new[] { ("title", "别人的" + Cat.U), ("content", "z"), ("sClass", "G4") },
+            ("file0", "other.gif", System.Text.Encoding.ASCII.GetBytes("GIF89a other")), ("file1", "a<b>&c.txt", System.Text.Encoding.UTF8.GetBytes("x"))));
+        Assert.Equal("GIF89a", System.Text.Encoding.ASCII.GetString(s.GetBytes("Upfile/eSource/pics/pic" + sid + ".gif")));
+        Assert.Contains(">a&lt;b&gt;&amp;c.txt</a>", other.Get("Users/eSourceList.aspx?stype=1"));
     }
 
     [Fact]

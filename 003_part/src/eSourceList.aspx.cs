@@ -128,7 +128,7 @@ public partial class Users_eSourceList : System.Web.UI.Page
                 s[i] = s[i].Trim() + "|";
                 string[] d = s[i].Split('|');
 
-                TxtInfo += "<a href='../eSourceDown.aspx?sid=" + sid + "&fid=" + i + "' target='_blank'>" + d[0].Trim() + "</a><br/>";
+                TxtInfo += "<a href='../eSourceDown.aspx?sid=" + sid + "&fid=" + i + "' target='_blank'>" + HttpUtility.HtmlEncode(d[0].Trim()) + "</a><br/>";
             }
         }
         if (TxtInfo.EndsWith("<br/>"))

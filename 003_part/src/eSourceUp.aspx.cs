@@ -47,6 +47,8 @@ public partial class Users_eSourceUp : System.Web.UI.Page
         }
         if (re == "")
         {
+            //不是自己上传的资源，当作新增，不改动别人的资源和图片
+            if (id > 0 && DataBase.DoSqlCommandFirst("select count(*) from eSource where upuserid=" + uid + " and upuserxz=0 and id=" + id) == "0") { id = 0; }
             if (id <= 0)
             {
                 //新增
