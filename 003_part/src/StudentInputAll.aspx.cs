@@ -98,7 +98,8 @@ public partial class Users_StudentInputAll : System.Web.UI.Page
         username=username.Replace("'","''");
         pw=pw.Replace("'","''");
         if(xb!="男")xb="女";
-        nextTime=Convert.ToDateTime(csrq.Substring(0,4)+"-"+csrq.Substring(4,2)+"-"+csrq.Substring(6,2));
+        //出生年月可以是20120101、201201或2012-1-1，认不出的用默认日期
+        if(!DateTime.TryParseExact(csrq,new string[]{"yyyyMMdd","yyyyMM"},null,System.Globalization.DateTimeStyles.None,out nextTime)&&!DateTime.TryParse(csrq,out nextTime))nextTime=DateTime.Now;
         DataSet ds;
         string sqlc="";
         int tempid=0;
