@@ -106,10 +106,11 @@ public class ReaderAdminTests
         Assert.Contains("周二" + U, list);
         // a long id card number is the user name, its last six digits the password
         Assert.Equal(pw, Db.Scalar("select password from bbt_students where username=$1", "110101201201" + pw));
-        // a birth of year and month only, or with dashes, is read too
+        // a birth of year and month only, or with dashes, is read too; a name with < and & is listed as text
         Assert.Contains("成功添加（或者修改）2条。", s.Post("Users/StudentInputAll.aspx?act=save", ("ban", ban.ToString()),
             ("studentdata", $"X5\t周<五>&{U}\t\t\t男\t汉\t201205\t\r\nX6\t周六{U}\t\t\t女\t汉\t2012-06-07\t\r\n")));
         Assert.Equal("2012-05-01|2012-06-07", Db.Scalar("select string_agg(to_char(birthday,'YYYY-MM-DD'),'|' order by xjcode) from bbt_students where xjcode in ('X5','X6') and banid=$1", ban));
+        Assert.Contains("<td>周&lt;五&gt;&amp;" + U + "</td>", Find(s, banid: ban));
     }
 
     [Fact]

@@ -100,11 +100,11 @@ public partial class Users_JieShuZheng : System.Web.UI.Page
         {
             if (banid == Convert.ToInt32(dr["id"]))
             {
-                TxtInfo += "<option value=\"" + dr["id"] + "\" selected>" + Convert.ToString(dr["lj"]).Trim() + dr["ban"] + "</option>\r\n";
+                TxtInfo += "<option value=\"" + dr["id"] + "\" selected>" + HttpUtility.HtmlEncode(Convert.ToString(dr["lj"]).Trim() + dr["ban"]) + "</option>\r\n";
             }
             else
             {
-                TxtInfo += "<option value=\"" + dr["id"] + "\">" + Convert.ToString(dr["lj"]).Trim() + dr["ban"] + "</option>\r\n";
+                TxtInfo += "<option value=\"" + dr["id"] + "\">" + HttpUtility.HtmlEncode(Convert.ToString(dr["lj"]).Trim() + dr["ban"]) + "</option>\r\n";
             }
         }
         TxtInfo += "</select>\r\n";
@@ -176,8 +176,8 @@ public partial class Users_JieShuZheng : System.Web.UI.Page
                 editTxt = Convert.ToString(dr["jieshuCard"]) + "";
             }
             TxtInfo += "<tr>";
-            TxtInfo += "<td>" + dr["bj"].ToString().Trim() + "</td>";
-            TxtInfo += "<td>" + dr["usertruename"].ToString().Trim() + "</td>";
+            TxtInfo += "<td>" + HttpUtility.HtmlEncode(dr["bj"].ToString().Trim()) + "</td>";
+            TxtInfo += "<td>" + HttpUtility.HtmlEncode(dr["usertruename"].ToString().Trim()) + "</td>";
             TxtInfo += "<td><a href=\"?act=find&act2=edit&xm=" + System.Uri.EscapeUriString(xm) + "&jsz=" + jsz + "&banid=" + banid + "&userid=" + dr["userid"] +
                 "&userxz=" + dr["userxz"] + "\" title=\"编辑借书证\">" + t + "</a></td>";
             TxtInfo += "<td>";
@@ -206,8 +206,8 @@ public partial class Users_JieShuZheng : System.Web.UI.Page
             if (Convert.ToInt32(dr["userid"]) == userid && Convert.ToInt32(dr["userxz"]) == userxz && act2 == "edit")
             {
                 vipTxt = vipTxt + "<table>\r\n";
-                vipTxt = vipTxt + "<tr><td align=\"right\">班级：</td><td>" + dr["bj"].ToString().Trim() + "</td></tr>";
-                vipTxt = vipTxt + "<tr><td align=\"right\">姓名：</td><td>" + dr["usertruename"] + "</td></tr>";
+                vipTxt = vipTxt + "<tr><td align=\"right\">班级：</td><td>" + HttpUtility.HtmlEncode(dr["bj"].ToString().Trim()) + "</td></tr>";
+                vipTxt = vipTxt + "<tr><td align=\"right\">姓名：</td><td>" + HttpUtility.HtmlEncode(dr["usertruename"]) + "</td></tr>";
                 vipTxt = vipTxt + "<tr><td align=\"right\">借书证：</td><td><input type=\"text\" id=\"newjsz\" name=\"newjsz\" value=\"" + t + "\"/></td></tr>";
                 vipTxt = vipTxt + "</table>\r\n";
                 vipTxt = vipTxt + "<script>\r\n";

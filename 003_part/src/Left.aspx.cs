@@ -17,6 +17,6 @@ public partial class Users_Left : System.Web.UI.Page
         {
              Response.Redirect("../Login.aspx");
         }
-        WellcomeTxt="欢迎你，来自"+Session["readerdwname"]+"的"+Session["readername"];
+        WellcomeTxt="欢迎你，来自"+HttpUtility.HtmlEncode(Session["readerdwname"]+"的"+Session["readername"]);
     }
 }

@@ -196,11 +196,11 @@ public partial class Users_StudentInputAll : System.Web.UI.Page
         {
             if (ban==Convert.ToInt32(dr["id"]))
             {
-                resultstring = resultstring + "<option value='" + dr["id"] + "' selected>" + dr["lj"].ToString().Trim() + dr["ban"].ToString().Trim() + "</option>\r\n";
+                resultstring = resultstring + "<option value='" + dr["id"] + "' selected>" + HttpUtility.HtmlEncode(dr["lj"].ToString().Trim() + dr["ban"].ToString().Trim()) + "</option>\r\n";
             }
             else
             {
-                resultstring = resultstring + "<option value='" + dr["id"] + "'>" + dr["lj"].ToString().Trim() + dr["ban"].ToString().Trim() + "</option>\r\n";
+                resultstring = resultstring + "<option value='" + dr["id"] + "'>" + HttpUtility.HtmlEncode(dr["lj"].ToString().Trim() + dr["ban"].ToString().Trim()) + "</option>\r\n";
             }
         }
         resultstring=resultstring+"</select>\r\n";

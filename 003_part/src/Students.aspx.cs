@@ -103,11 +103,11 @@ public partial class Users_Students : System.Web.UI.Page
             {
                 resultstring=resultstring+" selected";
             }
-            resultstring=resultstring+">"+dr["ljname"]+"</option>";
+            resultstring=resultstring+">"+HttpUtility.HtmlEncode(dr["ljname"])+"</option>";
         }
         resultstring=resultstring+@"</select><a href='?act=newlj' title='新建部门'><img src='../images/yknew.gif' border=0/></a>";
         resultstring=resultstring+@"</td><td>选择部门</td></tr>";
-        resultstring=resultstring+@"<tr><td align=""right"">子部门：</td><td><input type=""text"" name=""banname"" value="""+banname+@"""></td><td>与学籍库一致的班名，如1班，2班</td></tr>";
+        resultstring=resultstring+@"<tr><td align=""right"">子部门：</td><td><input type=""text"" name=""banname"" value="""+HttpUtility.HtmlEncode(banname)+@"""></td><td>与学籍库一致的班名，如1班，2班</td></tr>";
         resultstring=resultstring+@"<tr><td></td><td><input type=""submit"" name=""njOK"" value=""提交""></td><td></td></tr>";
         resultstring=resultstring+@"</table>
 ";
@@ -154,7 +154,7 @@ public partial class Users_Students : System.Web.UI.Page
         {
             if( defaultStr == "0")defaultStr = Convert.ToString(dr["jieshuCard"])+"";
             resultstring=resultstring+@"<tr>";
-            resultstring=resultstring+@"<td>"+dr["usertruename"].ToString().Trim()+"</td>";
+            resultstring=resultstring+@"<td>"+HttpUtility.HtmlEncode(dr["usertruename"].ToString().Trim())+"</td>";
             resultstring=resultstring+@"<td>"+dr["sex"].ToString().Trim()+"</td>";
             resultstring=resultstring+@"<td>"+Convert.ToDateTime(dr["birthday"]).ToString("yyyy-MM")+"</td>";
             resultstring=resultstring+@"<td>"+dr["jieshuCard"].ToString().Trim()+"</td>";
@@ -171,7 +171,7 @@ public partial class Users_Students : System.Web.UI.Page
         ds=PublicFun.DataBase.DoSqlCommandData("select * from v_ban where id="+ban);
         if(ds.Tables[0].Rows.Count>0)
         {
-            banName=@"<a href=""../Admin/Main.aspx"">"+ds.Tables[0].Rows[0]["dwname"].ToString().Trim()+@"</a> >> <a href=""?ban=0"">所有部门</a> >> "+ds.Tables[0].Rows[0]["nianji"].ToString().Trim()+ds.Tables[0].Rows[0]["ban"].ToString().Trim();
+            banName=@"<a href=""../Admin/Main.aspx"">"+ds.Tables[0].Rows[0]["dwname"].ToString().Trim()+@"</a> >> <a href=""?ban=0"">所有部门</a> >> "+HttpUtility.HtmlEncode(ds.Tables[0].Rows[0]["nianji"].ToString().Trim()+ds.Tables[0].Rows[0]["ban"].ToString().Trim());
         }
         resultstring=@"<br/>
 "+
@@ -197,8 +197,8 @@ public partial class Users_Students : System.Web.UI.Page
         foreach (DataRow dr in ds.Tables[0].Rows) 
         {
             resultstring=resultstring+@"<tr>";
-            resultstring=resultstring+@"<td>"+dr["lj"].ToString().Trim()+"</a></td>";
-            resultstring=resultstring+@"<td><a href=""JieShuZheng.aspx?act=find&banid="+dr["id"]+@""">"+dr["ban"].ToString().Trim()+@"</a></td>";
+            resultstring=resultstring+@"<td>"+HttpUtility.HtmlEncode(dr["lj"].ToString().Trim())+"</a></td>";
+            resultstring=resultstring+@"<td><a href=""JieShuZheng.aspx?act=find&banid="+dr["id"]+@""">"+HttpUtility.HtmlEncode(dr["ban"].ToString().Trim())+@"</a></td>";
             resultstring=resultstring+@"<td>";
             if (PublicFun.Options.DZ_DWNAME=="" )
             {

@@ -25,7 +25,7 @@ public partial class Users_yybook : System.Web.UI.Page
         }
         dwid = Convert.ToInt32(Session["readerdwid"]);
         userid = Convert.ToInt32(Session["readerid"]);
-        userinfo = Session["readerdwname"] + "的" + Session["readername"];
+        userinfo = HttpUtility.HtmlEncode(Session["readerdwname"] + "的" + Session["readername"]);
         this.PgTxt += this.YuyueBook();
 
     }
