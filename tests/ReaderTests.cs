@@ -87,10 +87,12 @@ public class ReaderTests
         Assert.Equal("new3|12345|北京|XJ3|汉", Db.Scalar("select password||'|'||qq||'|'||address||'|'||xjcode||'|'||nation from bbt_students where id=$1", rid));
         Assert.Contains("location='Users/Default.aspx'", new Site().PostCoded("Login.aspx?act=login", ("username", "c3reader"), ("password", "new3")));
         // the form keeps what it does not show: a save of the rendered fields leaves the student code
+        Db.Scalar("update bbt_students set address='St John''s Rd' where id=$1", rid);
         var fields = System.Text.RegularExpressions.Regex.Matches(s.Get("Users/StudentInfo.aspx"), "name='(\\w+)' value='([^']*)'")
-            .Select(m => (m.Groups[1].Value, m.Groups[2].Value)).Append(("sex", "女")).ToArray();
+            .Select(m => (m.Groups[1].Value, System.Net.WebUtility.HtmlDecode(m.Groups[2].Value))).Append(("sex", "女")).ToArray();
         Assert.Contains("保存成功！", s.Post("Users/StudentInfo.aspx?act=savestu", fields));
         Assert.Equal("XJ3", Db.Scalar("select xjcode from bbt_students where id=$1", rid));
+        Assert.Equal("St John's Rd", Db.Scalar("select address from bbt_students where id=$1", rid));   // an apostrophe is kept
         Assert.Equal("new3", Db.Scalar("select password from bbt_students where id=$1", rid));
         Cat.ReaderId();
     }

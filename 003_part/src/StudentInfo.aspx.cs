@@ -56,18 +56,20 @@ public partial class Users_StudentInfo : System.Web.UI.Page
         string re = "";
         int ban = Convert.ToInt32(Request["ban"]);
         #region 条件判断
+        //StudentEdit会转义单引号，姓名等不再CheckInput（登录名、密码照旧，登录时按此比较）
         string username = PublicFun.Options.CheckInput(Request["username"]);
-        string truename = PublicFun.Options.CheckInput(Request["truename"]);
+        string truename = PublicFun.Options.GetTxt(Request["truename"]);
         string password = PublicFun.Options.CheckInput(Request["password"]);
         string password2 = PublicFun.Options.CheckInput(Request["password2"]);
-        string sfz = PublicFun.Options.CheckInput(Request["sfz"]);
-        string qq = PublicFun.Options.CheckInput(Request["qq"]);
-        string phone = PublicFun.Options.CheckInput(Request["phone"]);
-        string address = PublicFun.Options.CheckInput(Request["address"]);
+        string sfz = PublicFun.Options.GetTxt(Request["sfz"]);
+        string qq = PublicFun.Options.GetTxt(Request["qq"]);
+        string phone = PublicFun.Options.GetTxt(Request["phone"]);
+        string address = PublicFun.Options.GetTxt(Request["address"]);
         string sex = PublicFun.Options.CheckInput(Request["sex"]);
-        DateTime birthday = Convert.ToDateTime(Request["birthday"]);
-        string xjCode = PublicFun.Options.CheckInput(Request["xjCode"]);
-        string nation = PublicFun.Options.CheckInput(Request["nation"]);
+        DateTime birthday;
+        if (!DateTime.TryParse(Request["birthday"], out birthday)) { birthday = DateTime.Now; }
+        string xjCode = PublicFun.Options.GetTxt(Request["xjCode"]);
+        string nation = PublicFun.Options.GetTxt(Request["nation"]);
         #endregion
         if (password == password2)//判断输入密码
         {
@@ -147,15 +149,15 @@ public partial class Users_StudentInfo : System.Web.UI.Page
         if (upower >= 5)
         {
             re += "<tr><td align='right'>所在部门:</td><td>" + SelectBan(ban, "ban") + "</td><td style='color:#CCC;font-size:11px'></td></tr>\r\n";
-            re += "<tr><td align='right'>姓名:</td><td><input type='text' name='truename' value='" + truename + "'></td><td style='color:#CCC;font-size:11px'></td></tr>\r\n";
+            re += "<tr><td align='right'>姓名:</td><td><input type='text' name='truename' value='" + HttpUtility.HtmlEncode(truename) + "'></td><td style='color:#CCC;font-size:11px'></td></tr>\r\n";
         }
         else
         {
-            re += "<tr><td align='right'>所在部门:</td><td>" + classstr + "</td><td style='color:#CCC;font-size:11px'></td></tr>\r\n";
-            re += "<tr><td align='right'>姓名:</td><td>" + truename + "</td><td style='color:#CCC;font-size:11px'></td></tr>\r\n";
+            re += "<tr><td align='right'>所在部门:</td><td>" + HttpUtility.HtmlEncode(classstr) + "</td><td style='color:#CCC;font-size:11px'></td></tr>\r\n";
+            re += "<tr><td align='right'>姓名:</td><td>" + HttpUtility.HtmlEncode(truename) + "</td><td style='color:#CCC;font-size:11px'></td></tr>\r\n";
 
         }
-        re += "<tr><td align='right'>登录名:</td><td><input type='text' name='username' value='" + username + "'></td><td style='color:#CCC;font-size:11px'></td></tr>\r\n";
+        re += "<tr><td align='right'>登录名:</td><td><input type='text' name='username' value='" + HttpUtility.HtmlEncode(username) + "'></td><td style='color:#CCC;font-size:11px'></td></tr>\r\n";
         re += "<tr><td align='right'>密码:</td><td><input type='password' name='password' value=''></td><td style='color:#CCC;font-size:11px'>空表示不修改原来的密码</td></tr>\r\n";
         re += "<tr><td align='right'>确认密码:</td><td><input type='password' name='password2' value=''></td><td style='color:#CCC;font-size:11px'></td></tr>\r\n";
         re += "<tr><td align='right'>性别:</td><td>";
@@ -171,12 +173,12 @@ public partial class Users_StudentInfo : System.Web.UI.Page
         }
         re += "</td><td style='color:#CCC;font-size:11px'></td></tr>\r\n";
         re += "<tr><td align='right'>出生日期:</td><td><input type='text' name='birthday' value='" + bir.ToString("yyyy-M-d") + "'></td><td style='color:#CCC;font-size:11px'></td></tr>\r\n";
-        re += "<tr><td align='right'>身份证:</td><td><input type='text' name='sfz' value='" + sfz + "'></td><td style='color:#CCC;font-size:11px'></td></tr>\r\n";
-        re += "<tr><td align='right'>QQ:</td><td><input type='text' name='qq' value='" + qq + "'></td><td style='color:#CCC;font-size:11px'></td></tr>\r\n";
-        re += "<tr><td align='right'>联系电话:</td><td><input type='text' name='phone' value='" + phone + "'></td><td style='color:#CCC;font-size:11px'></td></tr>\r\n";
-        re += "<tr><td align='right'>住址:</td><td><input type='text' name='address' value='" + address + "'></td><td style='color:#CCC;font-size:11px'></td></tr>\r\n";
+        re += "<tr><td align='right'>身份证:</td><td><input type='text' name='sfz' value='" + HttpUtility.HtmlEncode(sfz) + "'></td><td style='color:#CCC;font-size:11px'></td></tr>\r\n";
+        re += "<tr><td align='right'>QQ:</td><td><input type='text' name='qq' value='" + HttpUtility.HtmlEncode(qq) + "'></td><td style='color:#CCC;font-size:11px'></td></tr>\r\n";
+        re += "<tr><td align='right'>联系电话:</td><td><input type='text' name='phone' value='" + HttpUtility.HtmlEncode(phone) + "'></td><td style='color:#CCC;font-size:11px'></td></tr>\r\n";
+        re += "<tr><td align='right'>住址:</td><td><input type='text' name='address' value='" + HttpUtility.HtmlEncode(address) + "'></td><td style='color:#CCC;font-size:11px'></td></tr>\r\n";
 
-        re += "<tr><td align='right'></td><td><input type='hidden' name='id' value='" + id + "'><input type='hidden' name='xjCode' value='" + xjcode + "'><input type='hidden' name='nation' value='" + nation + "'><input type='submit' name='inputok' value='保存'>";
+        re += "<tr><td align='right'></td><td><input type='hidden' name='id' value='" + id + "'><input type='hidden' name='xjCode' value='" + HttpUtility.HtmlEncode(xjcode) + "'><input type='hidden' name='nation' value='" + HttpUtility.HtmlEncode(nation) + "'><input type='submit' name='inputok' value='保存'>";
         if (upower >= 5)
         {
             re += "<input type='button' name='returnban' value='返回' onclick='location=\"JieShuZheng.aspx?act=find&banid=" + ban + "\"'>";
@@ -198,11 +200,11 @@ public partial class Users_StudentInfo : System.Web.UI.Page
         {
             if (Convert.ToInt32(r["id"]) == bid)
             {
-                str += "<option value='" + r["id"] + "' selected>" + r["ljname"].ToString().Trim() + r["ban"].ToString().Trim() + "</option>\r\n";
+                str += "<option value='" + r["id"] + "' selected>" + HttpUtility.HtmlEncode(r["ljname"].ToString().Trim() + r["ban"].ToString().Trim()) + "</option>\r\n";
             }
             else
             {
-                str += "<option value='" + r["id"] + "'>" + r["ljname"].ToString().Trim() + r["ban"].ToString().Trim() + "</option>\r\n";
+                str += "<option value='" + r["id"] + "'>" + HttpUtility.HtmlEncode(r["ljname"].ToString().Trim() + r["ban"].ToString().Trim()) + "</option>\r\n";
             }
         }
         str += "</select>\r\n";
