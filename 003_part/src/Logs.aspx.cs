@@ -36,7 +36,8 @@ public partial class Users_Logs : System.Web.UI.Page
     {
         
         string TxtInfo = "";
-        int pg = Convert.ToInt32(Request["page"]);
+        int pg;
+        int.TryParse(Request["page"], out pg);
         if (pg <= 0)
         {
             pg = 1;

@@ -33,7 +33,8 @@ public partial class Users_PinLun : System.Web.UI.Page
     {
 
         string re = "";
-        int page = Convert.ToInt32(Request["page"]);
+        int page;
+        int.TryParse(Request["page"], out page);
         if (page <= 0) page = 1;
         int pagecount = 0;//总页数
         int pagecrow = 0;//总记录

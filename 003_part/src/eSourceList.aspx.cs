@@ -37,7 +37,8 @@ public partial class Users_eSourceList : System.Web.UI.Page
 
         string TxtInfo = "";
         int stype = Convert.ToInt32(Request["stype"]);
-        int pg = Convert.ToInt32(Request["page"]);
+        int pg;
+        int.TryParse(Request["page"], out pg);
         if (pg <= 0)
         {
             pg = 1;
