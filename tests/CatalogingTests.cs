@@ -158,6 +158,20 @@ public class CatalogingTests
 
         Assert.Equal("4,8,3,8,8,3", Db.Scalar("select string_agg(action::text, ',' order by id) from booklog where bookid in ($1,$2)", a, b));
         Assert.Equal(0, Db.Int("select count(*) from books where id=$1", c));
+
+        // another school's copy is neither lost, written off, restored, logged nor deleted from this school's pages
+        int other = Db.Int("insert into yk_dw(diqu,dwname) values('测试区',$1) returning id", "他校" + U);
+        int d = Db.Int("insert into books(dwid,infoid,tcode,thetime) values($1,$2,$3,now()) returning id", other, id, "K30D" + U);
+        Db.Scalar("insert into booklog(thetime,userid,bookid,action,reader,readerxz,thecontent) values(now(),0,$1,0,0,0,'他校')", d);
+        s.Get("Admin/bookinput.aspx?act=delbook&barcode=" + isbn + "&id=" + id + "&bookid=" + d);
+        foreach (string m in new[] { "guashi", "zhuxiao", "ondel" })
+            s.Get("Admin/bookinput.aspx?act=schsave&barcode=" + isbn + "&id=" + id + "&modi=" + m + "&bookid=" + d + "&Reader=1");
+        foreach (string m in new[] { "guashi", "zhuxiao", "huifu" })
+            s.Get("Admin/bookshow.aspx?modi=" + m + "&id=" + d + "&Reader=1");
+        foreach (string m in new[] { "plgs", "plzx", "plhf" })
+            s.Post("Admin/bookshow.aspx?plmod=true&plact=" + m, ("sebookid", "+" + d + "|1,"));
+        Assert.Equal(5, Db.Int("select state from books where id=$1", d));
+        Assert.Equal("他校", Db.Scalar("select string_agg(thecontent, ',') from booklog where bookid=$1", d));
     }
 
     [Fact]

@@ -386,22 +386,22 @@ public partial class BookInput : System.Web.UI.Page
         switch (modi)
         {
             case "zhuxiao":
-                strSql = "update books set State=8 ,theTime='" + DateTime.Now + "' where id=" + bookid + "";
-                PublicFun.DataBase.DoSqlCommand(strSql);
-                PublicFun.DataBase.BookLog(userid, bookid, 8, 0, "注销此书");
+                strSql = "update books set State=8 ,theTime='" + DateTime.Now + "' where id=" + bookid + " and dwid=" + dwid;
+                if (PublicFun.DataBase.DoSqlCommand(strSql) > 0)
+                    PublicFun.DataBase.BookLog(userid, bookid, 8, 0, "注销此书");
                 Response.Write("<script>alert(\"注销成功！\")</script>");
                 break;
             case "guashi":
-                strSql = "update books set State=4 ,theTime='" + DateTime.Now + "' where id=" + bookid + "";
-                PublicFun.DataBase.DoSqlCommand(strSql);
-                PublicFun.DataBase.BookLog(userid, bookid, 4, 0, "挂失此书");
+                strSql = "update books set State=4 ,theTime='" + DateTime.Now + "' where id=" + bookid + " and dwid=" + dwid;
+                if (PublicFun.DataBase.DoSqlCommand(strSql) > 0)
+                    PublicFun.DataBase.BookLog(userid, bookid, 4, 0, "挂失此书");
                 Response.Write("<script>alert(\"挂失成功！\")</script>");
                 break;
             case "ondel":
                 if(Reader==0){Reader=5;}else{Reader=1;}
-                strSql = "update books set State="+Reader+" ,theTime='" + DateTime.Now + "' where id=" + bookid + "";
-                PublicFun.DataBase.DoSqlCommand(strSql);
-                PublicFun.DataBase.BookLog(userid, bookid, 3, 0, "恢复正常");
+                strSql = "update books set State="+Reader+" ,theTime='" + DateTime.Now + "' where id=" + bookid + " and dwid=" + dwid;
+                if (PublicFun.DataBase.DoSqlCommand(strSql) > 0)
+                    PublicFun.DataBase.BookLog(userid, bookid, 3, 0, "恢复正常");
                 Response.Write("<script>alert(\"恢复正常！\")</script>");
                 break;
             case "true":
@@ -442,9 +442,9 @@ public partial class BookInput : System.Web.UI.Page
         string showmsg = "";
         string strSql = "";
         showmsg += "<script>alert(\"" + bookid + "\")</script>";
-        strSql = "delete from bookLog where bookid=" + bookid + "";
+        strSql = "delete from bookLog where bookid=" + bookid + " and bookid in (select id from books where dwid=" + dwid + ")";
         PublicFun.DataBase.DoSqlCommand(strSql);
-        strSql = "delete from books where id=" + bookid + "";
+        strSql = "delete from books where id=" + bookid + " and dwid=" + dwid;
         PublicFun.DataBase.DoSqlCommand(strSql);
         showmsg += "<script>alert(\"删除成功！\")</script>";
         return showmsg;

@@ -355,15 +355,15 @@ public partial class bookshow : System.Web.UI.Page
         int stateint = Convert.ToInt16(Request["Reader"]);
         switch(modstr){
             case "guashi":
-                sqlstr = "update books set State=4 ,theTime='" + DateTime.Now + "' where id=" + bookid + "";
-                DataBase.DoSqlCommand(sqlstr);
-                DataBase.BookLog(userid, bookid, 4,  0, "挂失此书");
+                sqlstr = "update books set State=4 ,theTime='" + DateTime.Now + "' where id=" + bookid + " and dwid=" + dwid;
+                if (DataBase.DoSqlCommand(sqlstr) > 0)
+                    DataBase.BookLog(userid, bookid, 4,  0, "挂失此书");
                 Response.Redirect("bookshow.aspx?order=" + orderby + "&dqpage=" + dqpage + this.findstr);
                 break;
             case "zhuxiao":
-                sqlstr = "update books set State=8 ,theTime='" + DateTime.Now + "' where id=" + bookid + "";
-                DataBase.DoSqlCommand(sqlstr);
-                DataBase.BookLog(userid, bookid, 8,  0, "注销此书");
+                sqlstr = "update books set State=8 ,theTime='" + DateTime.Now + "' where id=" + bookid + " and dwid=" + dwid;
+                if (DataBase.DoSqlCommand(sqlstr) > 0)
+                    DataBase.BookLog(userid, bookid, 8,  0, "注销此书");
                 Response.Redirect("bookshow.aspx?order=" + orderby + "&dqpage=" + dqpage + this.findstr);
                 break;
             case "huifu":
@@ -375,9 +375,9 @@ public partial class bookshow : System.Web.UI.Page
                 {
                     stateint = 1;
                 }
-                sqlstr = "update books set State=" + stateint + " ,theTime='" + DateTime.Now + "' where id=" + bookid + "";
-                DataBase.DoSqlCommand(sqlstr);
-                DataBase.BookLog(userid, bookid, 3,  0, "恢复正常");
+                sqlstr = "update books set State=" + stateint + " ,theTime='" + DateTime.Now + "' where id=" + bookid + " and dwid=" + dwid;
+                if (DataBase.DoSqlCommand(sqlstr) > 0)
+                    DataBase.BookLog(userid, bookid, 3,  0, "恢复正常");
                 Response.Redirect("bookshow.aspx?order=" + orderby + "&dqpage=" + dqpage + this.findstr);
                 break;
         }
@@ -392,14 +392,14 @@ public partial class bookshow : System.Web.UI.Page
         switch(modi)
         {
             case "plgs":
-                sqlstr = "update books set State=4 ,theTime='" + DateTime.Now + "' where id=" + sid1 + "";
-                DataBase.DoSqlCommand(sqlstr);
-                DataBase.BookLog(userid, sid1, 4,  0, "挂失此书");
+                sqlstr = "update books set State=4 ,theTime='" + DateTime.Now + "' where id=" + sid1 + " and dwid=" + dwid;
+                if (DataBase.DoSqlCommand(sqlstr) > 0)
+                    DataBase.BookLog(userid, sid1, 4,  0, "挂失此书");
                 break;
             case "plzx":
-                sqlstr = "update books set State=8 ,theTime='" + DateTime.Now + "' where id=" + sid1 + "";
-                DataBase.DoSqlCommand(sqlstr);
-                DataBase.BookLog(userid, sid1, 8,  0, "注销此书");
+                sqlstr = "update books set State=8 ,theTime='" + DateTime.Now + "' where id=" + sid1 + " and dwid=" + dwid;
+                if (DataBase.DoSqlCommand(sqlstr) > 0)
+                    DataBase.BookLog(userid, sid1, 8,  0, "注销此书");
                 break;
             case "plhf":
                 if (readerid == 0)
@@ -410,9 +410,9 @@ public partial class bookshow : System.Web.UI.Page
                 {
                     readerid = 1;
                 }
-                sqlstr = "update books set State=" + readerid + " ,theTime='" + DateTime.Now + "' where id=" + sid1 + "";
-                DataBase.DoSqlCommand(sqlstr);
-                DataBase.BookLog(userid, sid1, 3,  0, "恢复正常");
+                sqlstr = "update books set State=" + readerid + " ,theTime='" + DateTime.Now + "' where id=" + sid1 + " and dwid=" + dwid;
+                if (DataBase.DoSqlCommand(sqlstr) > 0)
+                    DataBase.BookLog(userid, sid1, 3,  0, "恢复正常");
                 break;
         }
     }
