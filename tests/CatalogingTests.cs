@@ -54,6 +54,10 @@ public class CatalogingTests
         var pic = s.GetBytes("BookPics/" + id + ".jpg");
         Assert.Equal(0xFF, pic[0]);
         Assert.Equal(0xD8, pic[1]);
+        // a cover address on an internal host (the site's own) is not fetched: the cover stays
+        s.Post("Admin/bookinput.aspx?act=save&sid=" + id, ("barcode", isbn), ("bookname", "编目新书" + U), ("press", "编目出版社"),
+            ("price", "23.5"), ("pressdate", "2021-5"), ("editor", "编者"), ("bookclass", "I24"), ("picfrom", "1"), ("picfrominter", Site.Base + "images/ykfolder.gif"));
+        Assert.Equal(0xD8, s.GetBytes("BookPics/" + id + ".jpg")[1]);
 
         // finding it again selects the title; the edit form keeps the saved values
         Assert.Contains("<option value=\"" + id + "\">编目新书" + U, s.Post("Admin/bookinput.aspx?act=find", ("barcode", isbn)));

@@ -462,7 +462,7 @@ public partial class BookInput : System.Web.UI.Page
         if(picUrl==""){return picmsg;}
         if(bookid<=0){return picmsg;}
         Uri picUri;
-        if (!Uri.TryCreate(picUrl, UriKind.Absolute, out picUri) || (picUri.Scheme != Uri.UriSchemeHttp && picUri.Scheme != Uri.UriSchemeHttps))
+        if (!Uri.TryCreate(picUrl, UriKind.Absolute, out picUri) || (picUri.Scheme != Uri.UriSchemeHttp && picUri.Scheme != Uri.UriSchemeHttps) || !PicHostAllowed(picUri))
         {
             return picmsg;
         }
@@ -490,6 +490,24 @@ public partial class BookInput : System.Web.UI.Page
         }
         return picmsg;
       }
+    /// <summary>
+    /// 图片地址的主机：图书信息网站（welanimage）的，或互联网上的（不是本机、局域网等内网地址）
+    /// </summary>
+    private static bool PicHostAllowed(Uri picUri)
+    {
+        if (picUri.GetLeftPart(UriPartial.Authority) == new Uri(System.Configuration.ConfigurationManager.AppSettings["welanimage"]).GetLeftPart(UriPartial.Authority)) { return true; }
+        System.Net.IPAddress[] ips;
+        try { ips = System.Net.Dns.GetHostAddresses(picUri.DnsSafeHost); }
+        catch (Exception) { return false; }
+        foreach (System.Net.IPAddress ip in ips)
+        {
+            byte[] b = (ip.IsIPv4MappedToIPv6 ? ip.MapToIPv4() : ip).GetAddressBytes();
+            if (b.Length == 4 ? b[0] == 0 || b[0] == 10 || b[0] == 127 || (b[0] == 100 && b[1] >= 64 && b[1] < 128) || (b[0] == 169 && b[1] == 254) || (b[0] == 172 && b[1] >= 16 && b[1] < 32) || (b[0] == 192 && b[1] == 168)
+                : System.Net.IPAddress.IsLoopback(ip) || ip.Equals(System.Net.IPAddress.IPv6Any) || ip.IsIPv6LinkLocal || ip.IsIPv6SiteLocal || (b[0] & 0xFE) == 0xFC)
+            { return false; }
+        }
+        return true;
+    }
 
 
     /// <summary>
