@@ -58,6 +58,15 @@ public class CatalogingTests
         s.Post("Admin/bookinput.aspx?act=save&sid=" + id, ("barcode", isbn), ("bookname", "编目新书" + U), ("press", "编目出版社"),
             ("price", "23.5"), ("pressdate", "2021-5"), ("editor", "编者"), ("bookclass", "I24"), ("picfrom", "1"), ("picfrominter", Site.Base + "images/ykfolder.gif"));
         Assert.Equal(0xD8, s.GetBytes("BookPics/" + id + ".jpg")[1]);
+        // a cover address that answers an error, or a page, still saves the title, without a cover
+        foreach (var (name, bad) in new[] { ("无封面" + U, Stub + "/?99999"), ("网页封面" + U, Stub + "/10240") })
+        {
+            page = s.Post("Admin/bookinput.aspx?act=save&sid=0", ("barcode", isbn), ("bookname", name), ("press", "编目出版社"),
+                ("price", "8"), ("pressdate", "2021"), ("picfrom", "1"), ("picfrominter", bad));
+            Assert.Contains("保存成功！", page);
+            Assert.Contains("../BookPics/nopic.gif", page);
+            Assert.Equal("编目出版社", Db.Scalar("select press from bookinfo where bookname=$1", name));
+        }
 
         // finding it again selects the title; the edit form keeps the saved values
         Assert.Contains("<option value=\"" + id + "\">编目新书" + U, s.Post("Admin/bookinput.aspx?act=find", ("barcode", isbn)));

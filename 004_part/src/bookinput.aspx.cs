@@ -473,7 +473,8 @@ public partial class BookInput : System.Web.UI.Page
         System.Net.WebClient wc = new System.Net.WebClient();//构建WebClient对象
         wc.Headers.Add("User-Agent", "Chrome");
 
-        wc.DownloadFile(picUri, fileName);
+        try { wc.DownloadFile(picUri, fileName); }
+        catch (Exception) { }//地址出错或无法访问：不取图片，照样保存
         wc.Dispose();
         //小图处理
         if(System.IO.File.Exists(fileName)){
@@ -485,7 +486,8 @@ public partial class BookInput : System.Web.UI.Page
             }
             else
             {
-                PublicFun.Options.ImgToMini(fileName, 180, 180);
+                try { PublicFun.Options.ImgToMini(fileName, 180, 180); }
+                catch (Exception) { fi.Delete(); }//不是图片也删除
             }
         }
         return picmsg;
