@@ -67,6 +67,9 @@ public class CatalogingTests
             Assert.Contains("../BookPics/nopic.gif", page);
             Assert.Equal("编目出版社", Db.Scalar("select press from bookinfo where bookname=$1", name));
         }
+        // a price that is no number is refused, not a server error
+        Assert.Contains("单价必须是数字！", s.Post("Admin/bookinput.aspx?act=save&sid=0", ("barcode", isbn), ("bookname", "价格" + U), ("price", "12元"), ("picfrom", "0")));
+        Assert.Equal(0, Db.Int("select count(*) from bookinfo where bookname=$1", "价格" + U));
 
         // finding it again selects the title; the edit form keeps the saved values
         Assert.Contains("<option value=\"" + id + "\">编目新书" + U, s.Post("Admin/bookinput.aspx?act=find", ("barcode", isbn)));

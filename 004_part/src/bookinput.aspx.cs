@@ -322,7 +322,8 @@ public partial class BookInput : System.Web.UI.Page
         string showmsg = "";
         
         string bookname = PublicFun.Options.CheckInput(Request["bookname"]).Trim();
-        double price = Convert.ToDouble(Request["price"]);
+        double price;
+        if (!double.TryParse(Request["price"], out price)) { return "<script>alert(\"单价必须是数字！\")</script>"; }
         string press = PublicFun.Options.CheckInput(Request["press"]).Trim();
         string editor = PublicFun.Options.CheckInput(Request["editor"]).Trim();
         string revision = PublicFun.Options.CheckInput(Request["revision"]).Trim();
