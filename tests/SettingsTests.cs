@@ -76,6 +76,10 @@ public class SettingsTests
         Assert.Contains("name='tmPtm' value='ON' checked", set);
         Assert.DoesNotContain("name='tmPbookName' value='ON'checked", set);
         Assert.Contains("name='bqPfx' value='ON'checked", set);
+        // a number left blank is refused with a message, and nothing is saved
+        var blank = Form(set).Select(f => f.Item1 == "tmHs" ? (f.Item1, "") : f.Item1 == "maxdays_tea" ? (f.Item1, "33") : f).ToArray();
+        Assert.Contains("输入数据格式有误，请检查后提交", s.Post("Admin/BaseSet.aspx?act=save", blank));
+        Assert.NotEqual("33", Value(s.Get("Admin/BaseSet.aspx"), "maxdays_tea"));
     }
 
     [Fact]

@@ -41,6 +41,9 @@ public partial class Admin_BaseSet : System.Web.UI.Page
         string StrTxt = "";
         string sql = "";
         string dwnameshort= PublicFun.Options.CheckInput(Request["nameshort"]);
+        int n;//数字项空着或不是数字：提示，不保存
+        foreach (string k in new string[] { "maxdays_tea", "maxdays_stu", "maxbooks_tea", "maxbooks_stu", "tssgs", "tmHs", "tmLs", "tmFontSize", "bqHs", "bqLs", "bqFontSize" })
+            if (!int.TryParse(Request[k], out n)) return "<script>alert('输入数据格式有误，请检查后提交')</script>\r\n";
         int maxdays_tea = Convert.ToInt32(Request["maxdays_tea"]);
         int maxdays_stu = Convert.ToInt32(Request["maxdays_stu"]);
         int maxbooks_tea = Convert.ToInt32(Request["maxbooks_tea"]);
