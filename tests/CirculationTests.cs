@@ -86,6 +86,13 @@ public class CirculationTests
         Assert.Contains("超出最大借书数", Circ.Work(s, r1, "B2"));
         Assert.Contains("还书人</a>不对！", Circ.Work(s, r2, "B1"));
         Assert.Equal(r1, Db.Int("select reader from books where id=$1", b1));
+        // no reader chosen: nothing is lent
+        Assert.Contains("无效的借书人!", Circ.Work(s, 0, "B2"));
+        Assert.Equal(5, Db.Int("select state from books where tcode=$1", "B2" + U));
+        // another school's copy by its id is not this school's to lend
+        int other = Circ.Copy(Db.Int("insert into yk_dw(diqu,dwname) values('测试区',$1) returning id", "circbo" + U), "B3");
+        s.Get("Admin/BooksServicesBook.aspx?readerid=" + r2 + "&bookid=" + other);
+        Assert.Equal(5, Db.Int("select state from books where id=$1", other));
     }
 
     [Fact]

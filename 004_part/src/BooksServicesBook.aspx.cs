@@ -164,7 +164,7 @@ public partial class BookOutIn_1 : System.Web.UI.Page, System.Web.SessionState.I
         }
         else
         {
-            sqlstr = "select * from schoolbook where id=" + bookid; 
+            sqlstr = "select * from schoolbook where id=" + bookid + " and dwid=" + dwid + " and room=" + room; 
         }
         bookid = 0; infoid = 0; //置0 让新输入
         if (sqlstr != "")
@@ -223,7 +223,11 @@ public partial class BookOutIn_1 : System.Web.UI.Page, System.Web.SessionState.I
             if (State == 5)
             {
                 DataSet Maxbook = PublicFun.DataBase.DoSqlCommandData("select State,id from books where Reader=" + readerid + " and State=1");
-                if (Maxbook.Tables[0].Rows.Count >= tState)
+                if (readerid <= 0)
+                {
+                    TxtResult = "无效的借书人!";
+                }
+                else if (Maxbook.Tables[0].Rows.Count >= tState)
                 {
                     TxtResult = "超出最大借书数";
                 }                
