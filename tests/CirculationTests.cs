@@ -103,6 +103,10 @@ public class CirculationTests
         Circ.Reader(dwid, "CC2");
         int c1 = Circ.Copy(dwid, "C1"), c2 = Circ.Copy(dwid, "C2"), c3 = Circ.Copy(dwid, "C3");
         Db.Scalar("update books set state=1,reader=$1 where id=$2 or id=$3", r, c2, c3);
+        // another school's copies under the same codes, one of them written off
+        int other = Db.Int("insert into yk_dw(diqu,dwname) values('测试区',$1) returning id", "circco" + U);
+        int o1 = Circ.Copy(other, "C1"), o2 = Circ.Copy(other, "C2");
+        Db.Scalar("update books set state=8 where id=$1", o2);
         string Row(string card, string code, string op) => card + "\t" + code + "\t" + op + "\t\r\n";
         string page = s.Post("Admin/BookOutInLX.aspx?act=saveup", ("studentdata",
             Row("CC1" + U, "C1" + U, "借") + Row("CC1" + U, "C2" + U, "还") + Row("NOCARD" + U, "C2" + U, "借")
@@ -116,6 +120,8 @@ public class CirculationTests
         Assert.Equal(r, Db.Int("select reader from books where id=$1 and state=1", c1));
         Assert.Equal(5, Db.Int("select state from books where id=$1", c2));
         Assert.Equal(r, Db.Int("select reader from books where id=$1 and state=1", c3));
+        Assert.Equal(5, Db.Int("select state from books where id=$1 and reader=0", o1));
+        Assert.Equal(8, Db.Int("select state from books where id=$1", o2));
     }
 
     [Fact]

@@ -50,11 +50,17 @@ public class MaterialsTests
     {
         var s = Site.Admin();
         string card = Card("影"), code = "AVL" + U;
-        AvTitle(s, "CNB02" + U + "/V", code, code + "X");
+        int title = AvTitle(s, "CNB02" + U + "/V", code, code + "X");
+        // the same code on another unit's copy and on a written-off copy of this unit
+        int other = Db.Int("insert into yk_dw(diqu,dwname) values('测试区',$1) returning id", "mav" + U);
+        Db.Scalar("insert into mvunit(dwid,mvid,tcode,reader,state,mvshelf,thetime) values($1,$3,$4,0,5,'G1',now()),($2,$3,$4,0,8,'G1',now())", other, Db.School(), title, code);
+        int gone = Db.Int("select id from mvunit where tcode=$1 and state=8", code);
         Assert.Contains("借音像资料成功", s.Post("Admin/SVout.aspx?act=find", ("readcode", card), ("schcode", code)));
+        Assert.Equal(1, Db.Int("select count(*) from mvunit where tcode=$1 and state=1", code));
         Assert.Contains("当前借音像", s.Get("Admin/SVout.aspx?act=find&readcode=" + card + "&sb=" + code));
         Assert.Contains("还音像资料成功", s.Post("Admin/SVout.aspx?act=find", ("readcode", card), ("schcode", code)));
         Assert.Equal(0, Db.Int("select reader from mvunit where tcode=$1 and state=5", code));
+        Assert.Equal(8, Db.Int("select state from mvunit where id=$1", gone));
         Assert.Contains("无效的借阅人", s.Post("Admin/SVout.aspx?act=find", ("readcode", "NO" + card), ("schcode", code)));
         Db.Int("update mvunit set state=8 where tcode=$1 returning id", code + "X");
         Assert.Contains("学校无此音像资料！或已注销！", s.Post("Admin/SVout.aspx?act=find", ("readcode", card), ("schcode", code + "X")));

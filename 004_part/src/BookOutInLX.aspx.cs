@@ -110,7 +110,7 @@ public partial class Admin_BookOutInLX : System.Web.UI.Page
                 }
                 else
                 {
-                    engstr = "update books set Reader=" + userid + ",State=1,theTime='" + ReNow + "',Readerxz=" + userxz + " where tCode='" + tCode + "'";
+                    engstr = "update books set Reader=" + userid + ",State=1,theTime='" + ReNow + "',Readerxz=" + userxz + " where id=" + bkid;
                     PublicFun.DataBase.DoSqlCommand(engstr);
                     engstr = "delete from bookwant where bookinfo=" + infoid + " and readerid=" + userid;
                     PublicFun.DataBase.DoSqlCommand(engstr);
@@ -131,7 +131,7 @@ public partial class Admin_BookOutInLX : System.Web.UI.Page
                 OKReader2 = PublicFun.DataBase.DoSqlCommandData("select  State,id from books where Reader=" + userid + " and tCode='" + tCode + "'");
                 if (OKReader2.Tables[0].Rows.Count > 0)
                 {
-                    engstr = "update books set State=5,Reader=0,theTime='" + ReNow + "',Readerxz=" + userxz + " where tCode='" + tCode + "'";
+                    engstr = "update books set State=5,Reader=0,theTime='" + ReNow + "',Readerxz=" + userxz + " where id=" + bkid;
                     PublicFun.DataBase.DoSqlCommand(engstr);
                     PublicFun.DataBase.BookLog(ReNow, userid, bkid, 2, userid, userxz, "还书成功");
                     br += "<div id=\"huanshu\" style=\"top:170px;left:100px;width:200px;position:absolute;background-color:#FFFF99;padding:10px;border:solid 2px #666666;text-align:left\">\r\n";

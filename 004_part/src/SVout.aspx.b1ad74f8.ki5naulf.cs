@@ -106,7 +106,7 @@ public partial class Admin_SVout : System.Web.UI.Page
                 }
                 else
                 {
-                    sql = "update mvunit set Reader=" + userid + ",State=1,theTime='" + theTime + "' where tCode='" + tCode + "'";
+                    sql = "update mvunit set Reader=" + userid + ",State=1,theTime='" + theTime + "' where id=" + bookid;
                     PublicFun.DataBase.DoSqlCommand(sql);
                     PublicFun.DataBase.BookLog(theTime, userid, bookid, 1, userid, 0, "借音像资料成功");
                     pgTxt += "<div id=\"jieshu\" style=\"top:170px;left:100px;width:200px;position:absolute;background-color:#FFFF99;padding:10px;border:solid 2px #666666;text-align:left\">\r\n";
@@ -121,7 +121,7 @@ public partial class Admin_SVout : System.Web.UI.Page
                 DataSet theDs1 = PublicFun.DataBase.DoSqlCommandData("select  State,id from mvunit where Reader=" + userid + " and tCode='" + tCode + "'");
                 if (theDs1.Tables[0].Rows.Count > 0)
                 {
-                    sql = "update mvunit set Reader=0 ,State=5,theTime='" + theTime + "' where tCode='" + tCode + "'";
+                    sql = "update mvunit set Reader=0 ,State=5,theTime='" + theTime + "' where id=" + bookid;
                     PublicFun.DataBase.DoSqlCommand(sql);
                     PublicFun.DataBase.BookLog(theTime, userid, bookid, 2, userid, 0, "还音像资料成功");
                     pgTxt += "<div id=\"huanshu\" style=\"top:170px;left:100px;width:200px;position:absolute;background-color:#FFFF99;padding:10px;border:solid 2px #666666;text-align:left\">\r\n";

@@ -104,7 +104,7 @@ public partial class Admin_qikanout : System.Web.UI.Page
                 }
                 else
                 {
-                    sql = "update qklist set Reader=" + userid + ",state=1,theTime='" + theTime + "' where tCode='" + tCode + "'";
+                    sql = "update qklist set Reader=" + userid + ",state=1,theTime='" + theTime + "' where id=" + bookid;
                     PublicFun.DataBase.DoSqlCommand(sql);
                     PublicFun.DataBase.BookLog(theTime, userid, bookid, 1, userid, 0, "期刊借成功");
                     pgTxt += "<div id=\"jieshu\" style=\"top:170px;left:100px;width:200px;position:absolute;background-color:#FFFF99;padding:10px;border:solid 2px #666666;text-align:left\">\r\n";
@@ -119,7 +119,7 @@ public partial class Admin_qikanout : System.Web.UI.Page
                 DataSet theDs1 = PublicFun.DataBase.DoSqlCommandData("select  state,id from qklist where Reader=" + userid + " and tCode='" + tCode + "'");
                 if (theDs1.Tables[0].Rows.Count > 0)
                 {
-                    sql = "update qklist set Reader=0 ,state=5,theTime='" + theTime + "' where tCode='" + tCode + "'";
+                    sql = "update qklist set Reader=0 ,state=5,theTime='" + theTime + "' where id=" + bookid;
                     PublicFun.DataBase.DoSqlCommand(sql);
                     PublicFun.DataBase.BookLog(theTime, userid, bookid, 2, userid, 0, "期刊还成功");
                     pgTxt += "<div id=\"huanshu\" style=\"top:170px;left:100px;width:200px;position:absolute;background-color:#FFFF99;padding:10px;border:solid 2px #666666;text-align:left\">\r\n";
