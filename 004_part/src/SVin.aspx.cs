@@ -184,13 +184,13 @@ public partial class Admin_SVin : System.Web.UI.Page
         switch (modi)
         {
             case "del":
-                sql1 = "update mvunit set State=8 ,theTime='" + DateTime.Now + "' where id=" + MvUnitId;
+                sql1 = "update mvunit set State=8 ,theTime='" + DateTime.Now + "' where id=" + MvUnitId + " and dwid=" + dwid;
                 PublicFun.DataBase.DoSqlCommand(sql1);
                 PublicFun.DataBase.BookLog(userid, MvUnitId, 8, 0, "注销此书");
                 Response.Write("<script>alert(\"注销成功！\")</script>");
                 break;
             case "ondel":
-                sql1 = "update mvunit set State=5 ,theTime='" + DateTime.Now + "' where id=" + MvUnitId;
+                sql1 = "update mvunit set State=5 ,theTime='" + DateTime.Now + "' where id=" + MvUnitId + " and dwid=" + dwid;
                 PublicFun.DataBase.DoSqlCommand(sql1);
                 PublicFun.DataBase.BookLog(userid, MvUnitId, 7, 0, "撤销注销");
                 Response.Write("<script>alert(\"恢复正常！\")</script>");
@@ -198,7 +198,7 @@ public partial class Admin_SVin : System.Web.UI.Page
             case "true":
                 sql1 = "update mvunit set tCode='" + PublicFun.Options.CheckInput(Request["tCode" + Request["ti"]]) + "',";
                 sql1 += "mvshelf='" + PublicFun.Options.CheckInput(Request["mvshelf" + Request["ti"]]) + "',theTime='" + DateTime.Now + "'";
-                sql1 += " where id=" + MvUnitId;
+                sql1 += " where id=" + MvUnitId + " and dwid=" + dwid;
                 PublicFun.DataBase.DoSqlCommand(sql1);
                 Response.Write("<script>alert(\"保存成功！!\")</script>");
                 break;
