@@ -50,18 +50,23 @@ public class CirculationTests
         int book = Circ.Copy(dwid, "A1");
         int info = Db.Int("select infoid from books where id=$1", book);
         Db.Scalar("insert into bookwant(bookinfo,readerxz,readerid,thetime,dwid) values($1,0,$2,now(),$3)", info, r, dwid);
+        Db.Scalar("update bookinfo set bookname='书<i>斜\\杠' where id=$1", info);   // a name with markup and a backslash stays text
 
         string page = s.Post("Admin/BookOutIn.aspx?act=find", ("readcode", "CA1" + U));
         Assert.Contains("读者CA1", page);
+        Assert.Contains("<td>书&lt;i&gt;斜\\杠</td>", page);
         Assert.Contains("id='tCode0'", page);
         Assert.Contains("BooksServicesBook.aspx?readerid=" + r, page);
         // the first call of the worker lists the reservation
-        Assert.Contains("○预约书还有1本未借", Circ.Work(s, r, ""));
+        string first = Circ.Work(s, r, "");
+        Assert.Contains("○预约书还有1本未借", first);
+        Assert.Contains("|书&lt;i&gt;斜\\\\杠|", first);
 
         string lent = Circ.Work(s, r, "A1");
         Assert.Contains("parent.showresult3('A1" + U + "|", lent);
         Assert.Contains("借书成功", lent);
         Assert.Contains("●正常借", lent);
+        Assert.DoesNotContain("<i>", lent);
         Assert.Equal(1, Db.Int("select state from books where id=$1", book));
         Assert.Equal(0, Db.Int("select count(*) from bookwant where readerid=$1", r));
 
@@ -84,7 +89,7 @@ public class CirculationTests
         Assert.Contains("无此书！或已注销、挂失！", Circ.Work(s, r1, "NOCOPY"));
         Assert.Contains("借书成功", Circ.Work(s, r1, "B1"));
         Assert.Contains("超出最大借书数", Circ.Work(s, r1, "B2"));
-        Assert.Contains("还书人</a>不对！", Circ.Work(s, r2, "B1"));
+        Assert.Contains("还书人\\u003c/a\\u003e不对！", Circ.Work(s, r2, "B1"));   // the link, escaped in the script string
         Assert.Equal(r1, Db.Int("select reader from books where id=$1", b1));
         // no reader chosen: nothing is lent
         Assert.Contains("无效的借书人!", Circ.Work(s, 0, "B2"));
@@ -160,6 +165,9 @@ public class CirculationTests
         Db.Scalar("update books set state=1,reader=$1,thetime=now()-interval '40 days' where id=$2", r, e1);
         Db.Scalar("insert into booklog(thetime,bookid,action) select now(),$1,a from unnest(array[1,2,1]) a", e1);
         Db.Scalar("update books set state=1,reader=$1,thetime=now()-interval '5 days' where id=$2", r, Circ.Copy(dwid, "E2"));
+        int e4 = Circ.Copy(dwid, "E4");
+        Db.Scalar("update books set state=1,reader=$1,thetime=now()-interval '40 days' where id=$2", r, e4);
+        Db.Scalar("update bookinfo set bookname='书<i>E4' where id=(select infoid from books where id=$1)", e4);
         // a reader deleted while holding a book leaves the list standing
         int gone = Circ.Reader(dwid, "CE2");
         Db.Scalar("update books set state=1,reader=$1,thetime=now()-interval '40 days' where id=$2", gone, Circ.Copy(dwid, "E3"));
@@ -168,6 +176,7 @@ public class CirculationTests
         string page = s.Get("Admin/redbook.aspx");
         Assert.Contains("<td>书E1" + U + "</td><td>学生借书</td><td style=\"color:#FF0000\">10</td>", page);
         Assert.DoesNotContain("书E2" + U, page);
+        Assert.Contains("<td>书&lt;i&gt;E4</td>", page);
         Assert.Equal(2, page.Split("书E1" + U).Length);   // listed once, whatever its log holds
         // without the school's setting a student's loan runs 60 days
         Db.Scalar("delete from systeminfo where dwid=$1", dwid);

@@ -194,15 +194,15 @@ public partial class BookOutIn : System.Web.UI.Page
                 DataRow dr = ds.Tables[0].Rows[i];
                 string theTime = Convert.ToString(dr["thetime"]);
                 int infoid = Convert.ToInt32(dr["bookinfo"]);
-                string iBarcode = Convert.ToString(dr["barcode"]);
-                string bName = Convert.ToString(dr["bookname"]);
-                string press = Convert.ToString(dr["press"]);
+                string iBarcode = HttpUtility.HtmlEncode(Convert.ToString(dr["barcode"]));
+                string bName = HttpUtility.HtmlEncode(Convert.ToString(dr["bookname"]));
+                string press = HttpUtility.HtmlEncode(Convert.ToString(dr["press"]));
                 DataSet ds2 = PublicFun.DataBase.DoSqlCommandData("select tCode,bookshelf from Schoolbook where infoid=" + infoid + " and dwid=" + dwid + " and State=5 order by tCode desc");
                 if (ds2.Tables[0].Rows.Count > 0)
                 {//有此书
                     DataRow dr2 = ds2.Tables[0].Rows[0];
-                    string tCode = Convert.ToString(dr2["tCode"]);
-                    string bookshelf = Convert.ToString(dr2["bookshelf"]);
+                    string tCode = HttpUtility.HtmlEncode(Convert.ToString(dr2["tCode"]));
+                    string bookshelf = HttpUtility.HtmlEncode(Convert.ToString(dr2["bookshelf"]));
                     s += "<tr style=\"color:#006600\"><td>" + theTime + "</td><td>" + bName + "</td><td>" + iBarcode + "</td><td style=\"color:#003399\"><strong>" + tCode + "</strong></td><td>" + press + "</td><td style=\"color:#003399\"><strong>" + bookshelf + "</strong></td><td>还有" + ds2.Tables[0].Rows.Count + "本未借</td></tr>";
                 }
                 else

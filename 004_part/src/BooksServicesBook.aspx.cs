@@ -1,5 +1,6 @@
 using System;
 using System.Data;
+using System.Web;
 
 public partial class BookOutIn_1 : System.Web.UI.Page, System.Web.SessionState.IRequiresSessionState
 {
@@ -72,16 +73,16 @@ public partial class BookOutIn_1 : System.Web.UI.Page, System.Web.SessionState.I
                 for (int i = 0; i < MyDS.Tables[0].Rows.Count; i++)
                 {
                     l_row = MyDS.Tables[0].Rows[i];
-                    ShuGuiInfo = PublicFun.Options.CheckInput(l_row["gui"]) + "柜" + Convert.ToString(l_row["ceng"]).Trim();
+                    ShuGuiInfo = HttpUtility.HtmlEncode(PublicFun.Options.GetTxt(l_row["gui"])) + "柜" + Convert.ToString(l_row["ceng"]).Trim();
                     BTime = Convert.ToDateTime(l_row["theTime"]);
                     MyDay = MyTime - BTime;
                     days = Convert.ToInt16(MyDay.TotalDays);//时间差
                     State = Convert.ToInt16(l_row["State"]);
                     Treturn = "●正常借";
                     resultstring += PublicFun.Options.CheckInput(l_row["theTime"]) + "|";
-                    resultstring += PublicFun.Options.CheckInput(l_row["barcode"]) + "|";
-                    resultstring += PublicFun.Options.CheckInput(l_row["tCode"]) + "|";
-                    resultstring += PublicFun.Options.CheckInput(l_row["bookname"]) + "|";
+                    resultstring += HttpUtility.HtmlEncode(PublicFun.Options.GetTxt(l_row["barcode"])) + "|";
+                    resultstring += HttpUtility.HtmlEncode(PublicFun.Options.GetTxt(l_row["tCode"])) + "|";
+                    resultstring += HttpUtility.HtmlEncode(PublicFun.Options.GetTxt(l_row["bookname"])) + "|";
                     resultstring += (ShuGuiInfo) + "|";
                     resultstring += days + "|";
                     if (days > maxday)
@@ -113,14 +114,14 @@ public partial class BookOutIn_1 : System.Web.UI.Page, System.Web.SessionState.I
                     days = Convert.ToInt16(MyDay.TotalDays);//时间差
                     thetime = Convert.ToString(MyDR["thetime"]).Trim();
                     infoid = Convert.ToInt32(MyDR["bookinfo"]);
-                    barcode = Convert.ToString(MyDR["barcode"]).Trim();
-                    bookname = Convert.ToString(MyDR["bookname"]).Trim();
+                    barcode = HttpUtility.HtmlEncode(Convert.ToString(MyDR["barcode"]).Trim());
+                    bookname = HttpUtility.HtmlEncode(Convert.ToString(MyDR["bookname"]).Trim());
                     DataSet BookDS = PublicFun.DataBase.DoSqlCommandData("select tCode,dwname,room,gui,ceng from Schoolbook where  dwid=" + dwid + " and room=" + room + " and infoid=" + infoid + " and State=5 order by tCode desc");
                     if (BookDS.Tables[0].Rows.Count > 0)
                     {
                         DataRow BookDR = BookDS.Tables[0].Rows[0];
-                        tcode = Convert.ToString(BookDR["tCode"]);
-                        ShuGuiInfo = PublicFun.Options.CheckInput(BookDR["gui"]) + "柜" + Convert.ToString(BookDR["ceng"]).Trim() + "层";
+                        tcode = HttpUtility.HtmlEncode(Convert.ToString(BookDR["tCode"]));
+                        ShuGuiInfo = HttpUtility.HtmlEncode(PublicFun.Options.GetTxt(BookDR["gui"])) + "柜" + Convert.ToString(BookDR["ceng"]).Trim() + "层";
 
                         resultstring += thetime + "|";
                         resultstring += barcode + "|";
@@ -147,7 +148,7 @@ public partial class BookOutIn_1 : System.Web.UI.Page, System.Web.SessionState.I
                 resultstring += "--|--|--|--|--|--|暂无预约信息！+";
             }
         }
-        resultstring = "<script>parent.showresult2('" + resultstring.Replace("'", "\\'") + "',7);</script>";
+        resultstring = "<script>parent.showresult2('" + HttpUtility.JavaScriptStringEncode(resultstring) + "',7);</script>";
         return (resultstring);
     }  //返回读者信息
     #region 读取单本图书信息
@@ -269,8 +270,8 @@ public partial class BookOutIn_1 : System.Web.UI.Page, System.Web.SessionState.I
             bookName = "--";
             TxtResult = "无此书！或已注销、挂失！";
         }
-        string returntxt1 = tCode + "|" + bookWZ + "|" + bookName + "|" + bookState + "|" + AllTxt + "|" + TxtResult;
-        returntxt1 = "<script>parent.showresult3('" + returntxt1.Replace("'", "\\'") + "',6);</script>";
+        string returntxt1 = HttpUtility.HtmlEncode(tCode) + "|" + HttpUtility.HtmlEncode(bookWZ) + "|" + HttpUtility.HtmlEncode(bookName) + "|" + bookState + "|" + AllTxt + "|" + TxtResult;
+        returntxt1 = "<script>parent.showresult3('" + HttpUtility.JavaScriptStringEncode(returntxt1) + "',6);</script>";
         return (returntxt1);
     }  //进行借还处理
     #endregion

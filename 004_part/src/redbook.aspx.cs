@@ -81,7 +81,7 @@ public partial class redbook : System.Web.UI.Page, System.Web.SessionState.IRequ
                     sb += "<td>" + MyDR["ljName"] + "</td>";
                     sb += "<td>" + MyDR["ban"] + "</td>";
                     sb += "<td>" + MyDR["userTruename"] + "</td>";
-                    sb += "<td>" + MyDR["bookname"] + "</td>";
+                    sb += "<td>" + System.Web.HttpUtility.HtmlEncode(Convert.ToString(MyDR["bookname"])) + "</td>";
                     sb += "<td>" + Xingzhi + "</td>";
                     sb += "<td style=\"color:#FF0000\">" + (days - maxday) + "</td></tr>";
                 }
