@@ -127,6 +127,12 @@ public class CirculationTests
         Assert.Equal(r, Db.Int("select reader from books where id=$1 and state=1", c3));
         Assert.Equal(5, Db.Int("select state from books where id=$1 and reader=0", o1));
         Assert.Equal(8, Db.Int("select state from books where id=$1", o2));
+
+        // the upload box of the lending page (act=Up) sends its rows where they are saved
+        int c4 = Circ.Copy(dwid, "C4");
+        string action = System.Text.RegularExpressions.Regex.Match(s.Get("Admin/BookOutIn.aspx?act=Up"), "id=\"editform\" action=\"([^\"]*)\"").Groups[1].Value;
+        s.Post(new Uri(new Uri(Site.Base + "Admin/BookOutIn.aspx?act=Up"), action).ToString(), ("studentdata", Row("CC1" + U, "C4" + U, "借")));
+        Assert.Equal(r, Db.Int("select reader from books where id=$1 and state=1", c4));
     }
 
     [Fact]

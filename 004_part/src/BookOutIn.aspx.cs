@@ -278,7 +278,7 @@ public partial class BookOutIn : System.Web.UI.Page
     {//输入图书信息
         string result = "离线上传借还";
         result += "<div><iframe name=\"editbox\"  width=\"503\" height=\"150\"></iframe></div>\r\n";
-        result += "<div><form method=\"post\" id=\"editform\" action=\"?act=saveup\">\r\n";
+        result += "<div><form method=\"post\" id=\"editform\" action=\"BookOutInLX.aspx?act=saveup\">\r\n";
         result+="<input type=\"button\" name=\"submitOK\" value=\"提交\" onclick=\"inputOK()\" />\r\n";
         result=result+"<input type=\"hidden\" name=\"studentdata\" id=\"studentdata\" value=\"\" />\r\n";
         result = result + "<a href=\"BookInOut.xls\">下载样表</a> 按样表输入借还信息，并确保每个单元格有数据且合法（否则不能成功添加），然后将数据复制粘贴在上面输入框中，提交就可以了。\r\n";
