@@ -159,6 +159,10 @@ public class MaterialsTests
         Db.Int("update yuelan set inthetime=inthetime - interval '25 minutes' where readerid=(select userid from readercard where jieshucard=$1) returning id", card);
         Assert.Contains("25分钟", s.Post("Admin/Yueinout.aspx?act=find", ("readcode", card)));
         Assert.Contains("无效的借阅人", s.Post("Admin/Yueinout.aspx?act=find", ("readcode", "NO" + card)));
+        // a stay of 30 days is counted in minutes too
+        s.Post("Admin/Yueinout.aspx?act=find", ("readcode", card));
+        Db.Int("update yuelan set inthetime=inthetime - interval '30 days' where outthetime='2000-01-01' and readerid=(select userid from readercard where jieshucard=$1) returning id", card);
+        Assert.Contains("43200分钟", s.Post("Admin/Yueinout.aspx?act=find", ("readcode", card)));
         // J43
         Assert.Contains("25分钟", s.Post("Admin/Yuefind.aspx", ("ftxt", "m阅" + U + "班"), ("fziduan", "ban")));
     }

@@ -74,7 +74,7 @@ public partial class Admin_Yueinout : System.Web.UI.Page
                 DateTime dt2 = Convert.ToDateTime(System.DateTime.Now);
                 TimeSpan ts;
                 ts = dt2 - dt1;
-                string sj = Convert.ToString(Convert.ToInt16(ts.TotalMinutes)) + "分钟";
+                string sj = Convert.ToString(Convert.ToInt32(ts.TotalMinutes)) + "分钟";
                 sql = "update yuelanview set outtheTime='" + System.DateTime.Now + "' ,ztheTime='" + sj + "' where dwid=" + dwid + " and JieShuCard='" + (readcode ?? "").Replace("'", "''") + "'and outtheTime='2000-1-1 0:00:00'";
                 PublicFun.DataBase.DoSqlCommand(sql);
             }
