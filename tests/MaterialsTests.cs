@@ -35,6 +35,9 @@ public class MaterialsTests
         string page = s.Get("Admin/SVin.aspx?isrc=" + isrc + "&id=" + id);
         Assert.Contains("value=\"AV2" + U + "\"", page);
         Assert.Contains("value=\"库存\"", page);
+        // the add form's check starts at its first field (tCode3) and skips fields it lacks
+        Assert.Contains("alert(\"学校藏书号3无内容", page);
+        Assert.DoesNotContain("if (trim(document.form2.tCode4.value)", page);
         Assert.Contains("系统中已存在学校收藏号3", s.Post("Admin/SVin.aspx?act=schadd&xulie=3&id=" + id + "&isrc=" + isrc,
             ("numberbook1", "1"), ("tCode3", "AV1" + U), ("mvshelf3", "G1")));
         int copy = Db.Int("select id from mvunit where tcode=$1", "AV2" + U);

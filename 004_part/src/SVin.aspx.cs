@@ -539,22 +539,22 @@ public partial class Admin_SVin : System.Web.UI.Page
             sTemp += "}";
             sTemp += " function checktCode()";
             sTemp += "{";
-            sTemp += "if (trim(document.form2.tCode1.value)==\"\")";
+            sTemp += "if (trim(document.form2.tCode" + number + ".value)==\"\")";
             sTemp += "{";
-            sTemp += "alert(\"学校藏书号1无内容,请重新输入！\");";
-            sTemp += "document.form2.tCode1.focus();";
+            sTemp += "alert(\"学校藏书号" + number + "无内容,请重新输入！\");";
+            sTemp += "document.form2.tCode" + number + ".focus();";
             sTemp += " return false;";
             sTemp += " }";
-            for (int i = 1; i <= 10; i++)
+            for (int i = number; i < number + 10; i++)
             {
-                for (int j = i + 1; j <= 10; j++)
+                for (int j = i + 1; j < number + 10; j++)
                 {
-                    sTemp += "if (trim(document.form2.tCode" + j + ".value)==\"\")";
+                    sTemp += "if (document.form2.tCode" + j + " && trim(document.form2.tCode" + j + ".value)==\"\")";
                     sTemp += "{";
                     sTemp += "document.form2.tCode" + j + ".focus();";
                     sTemp += " return false;";
                     sTemp += " }";
-                    sTemp += "if (trim(document.form2.tCode" + i + ".value)==trim(document.form2.tCode" + j + ".value))";
+                    sTemp += "if (document.form2.tCode" + j + " && trim(document.form2.tCode" + i + ".value)==trim(document.form2.tCode" + j + ".value))";
                     sTemp += "{";
                     sTemp += "alert(\"学校收藏号" + i + "与学校收藏号" + j + "重复！,请重新输入！\");";
                     sTemp += "document.form2.tCode" + i + ".focus();";
