@@ -30,6 +30,7 @@ public class MaterialsTests
     {
         var s = Site.Admin();
         string isrc = "CNA01" + U + "/V";
+        Assert.Contains("name=\"isrc\" size=\"30\" value=\"\"", s.Get("Admin/SVin.aspx"));   // an empty search, no item chosen
         Assert.Contains("系统无此音像资料", s.Post("Admin/SVin.aspx?act=find", ("isrc", isrc)));
         int id = AvTitle(s, isrc, "AV1" + U, "AV2" + U);
         string page = s.Get("Admin/SVin.aspx?isrc=" + isrc + "&id=" + id);

@@ -114,10 +114,6 @@ public partial class Admin_SVin : System.Web.UI.Page
     private string Scanisrc()
     {
         string sTemp = "";
-        if (isrc == "")
-        {
-            isrc = "CNM010300440/A.J6";
-        }
         sTemp += "<table><tr><td><form name=\"formfind\" method=\"post\" action=\"?act=find\">";
         sTemp += "ISRC条形码(*)：</td><td><input type=\"text\" name=\"isrc\" size=\"30\" value=\"" + isrc + "\"></td><td><input type=\"submit\" value=\"查找\" name=\"find\"></td></form>";
         if (isrc != "")
