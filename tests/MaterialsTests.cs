@@ -47,6 +47,9 @@ public class MaterialsTests
         Assert.Equal(5, Db.Int("select state from mvunit where id=$1", copy));
         s.Post("Admin/SVin.aspx?act=schsave&modi=true&isrc=" + isrc + "&id=" + id + "&ti=2&mvunitid=" + copy, ("tCode2", "AV2" + U), ("mvshelf2", "G7"));
         Assert.Equal("G7", Db.Scalar("select mvshelf from mvunit where id=$1", copy));
+        // a copy lent to a reader whose id is beyond 32767 is listed
+        Db.Scalar("update mvunit set state=1,reader=40000 where id=$1", copy);
+        Assert.Contains("value=\"已借\"", s.Get("Admin/SVin.aspx?isrc=" + isrc + "&id=" + id));
         // another unit's copy is not this unit's to write off or edit
         int other = Db.Int("insert into yk_dw(diqu,dwname) values('测试区',$1) returning id", "mat" + U);
         int foreign = Db.Int("insert into mvunit(dwid,mvid,tcode,reader,state,mvshelf,thetime) values($1,$2,$3,0,5,'G9',now()) returning id", other, id, "AVO" + U);

@@ -411,7 +411,7 @@ public partial class Admin_SVin : System.Web.UI.Page
                     MvUnitId = Convert.ToInt32(row1["id"]);
                     tCode = Convert.ToString(row1["tCode"]);
                     MvShelf = Convert.ToString(row1["mvshelf"]);
-                    Reader = Convert.ToInt16(row1["Reader"]);
+                    Reader = Convert.ToInt32(row1["Reader"]);
                     State = Convert.ToInt16(row1["State"]);
                     string TReader = "";
                     if (Reader == 0)
