@@ -180,7 +180,7 @@ public partial class Admin_SVout : System.Web.UI.Page
                     else
                         acttext = "借音像";
                     pgTxt += "<tr";
-                    if (daytime > maxday)
+                    if (daytime > maxday && bookstate != 5)
                         pgTxt += " style=\"color:#0C0066\"";
                     if (sb.Trim() == Convert.ToString(theDr["tCode"]).Trim())
                     {
@@ -194,7 +194,7 @@ public partial class Admin_SVout : System.Web.UI.Page
                     pgTxt += "<td>" + theDr["mvshelf"] + "</td>";
                     pgTxt += "<td>" + daytime + "</td>";
                     pgTxt += "<td>" + acttext;
-                    if (daytime > maxday)
+                    if (daytime > maxday && bookstate != 5)
                         pgTxt += "时间超期！";
                     pgTxt += "</td></tr>";
 

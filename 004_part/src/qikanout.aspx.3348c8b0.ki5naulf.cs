@@ -178,7 +178,7 @@ public partial class Admin_qikanout : System.Web.UI.Page
                     else
                         acttext = "借期刊";
                     pgTxt += "<tr";
-                    if (daytime > maxday)
+                    if (daytime > maxday && bookstate != 5)
                         pgTxt += " style=\"color:#0C0066\"";
                     if (sb.Trim() == Convert.ToString(theDr["tCode"]).Trim())
                     {
@@ -193,7 +193,7 @@ public partial class Admin_qikanout : System.Web.UI.Page
                     pgTxt += "<td>" + theDr["qihao"] + "</td>";
                     pgTxt += "<td>" + daytime + "</td>";
                     pgTxt += "<td>" + acttext;
-                    if (daytime > maxday)
+                    if (daytime > maxday && bookstate != 5)
                         pgTxt += "时间超期！";
                     pgTxt += "</td></tr>";
 
