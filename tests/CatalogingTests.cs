@@ -172,7 +172,8 @@ public class CatalogingTests
         Assert.Equal(5, Db.Int("select state from books where id=$1", a));
         Assert.Equal(8, Db.Int("select state from books where id=$1", b));
 
-        Assert.Equal("4,8,3,8,8,3", Db.Scalar("select string_agg(action::text, ',' order by id) from booklog where bookid in ($1,$2)", a, b));
+        // (booklog.bookid also holds AV and periodical ids of other tests: only these pages' entries are read)
+        Assert.Equal("4,8,3,8,8,3", Db.Scalar("select string_agg(action::text, ',' order by id) from booklog where bookid in ($1,$2) and thecontent in ('挂失此书','注销此书','恢复正常')", a, b));
         Assert.Equal(0, Db.Int("select count(*) from books where id=$1", c));
 
         // another school's copy is neither lost, written off, restored, logged nor deleted from this school's pages
