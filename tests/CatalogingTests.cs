@@ -306,6 +306,12 @@ public class CatalogingTests
         Assert.Contains("<div class='gui_s'><input type='radio' value='" + a + "' id='g" + a + "' name='gui' checked/><span id='s" + a + "'>G35C" + U + "</span>",
             s.Get("Admin/SelectStore.aspx?storeid=" + a + "&ceng=2"));
         Assert.DoesNotContain("G35B" + U, s.Get("Admin/BookGuiSet.aspx?act=delgui&id=" + b));
+        // another school's cabinet is neither renamed nor deleted here
+        int school = Db.Int("insert into yk_dw(diqu,dwname) values('测试区',$1) returning id", "柜校" + U);
+        int other = Db.Int("insert into storeroom(dwid,gui,room) values($1,$2,1) returning id", school, "G35X" + U);
+        s.Post("Admin/BookGuiSet.aspx?act=savegui", ("zhs", "1"), ("G1", other.ToString()), ("Gname1", "G35Y" + U));
+        s.Get("Admin/BookGuiSet.aspx?act=delgui&id=" + other);
+        Assert.Equal("G35X" + U, Db.Scalar("select gui from storeroom where id=$1", other));
     }
 
     static string Decode(byte[] image)

@@ -93,7 +93,7 @@ public partial class Admin_BookGuiSet : System.Web.UI.Page
     private void DelGui()
     {
         string sql;
-        sql = "delete from StoreRoom where id=" + id;
+        sql = "delete from StoreRoom where id=" + id + " and dwid=" + dwid;
         PublicFun.DataBase.DoSqlCommand(sql);
     }
     private string SaveGui()
@@ -124,7 +124,7 @@ public partial class Admin_BookGuiSet : System.Web.UI.Page
                 else
                 {
 
-                    sql = "update StoreRoom set gui='" + gui + "' where id=" + id;
+                    sql = "update StoreRoom set gui='" + gui + "' where id=" + id + " and dwid=" + dwid;
                 }
                 PublicFun.DataBase.DoSqlCommand(sql);
             }
