@@ -1,5 +1,7 @@
 using System.Diagnostics;
+using System.Net;
 using System.Text;
+using System.Text.RegularExpressions;
 using Xunit;
 
 // J28-J36 cataloguing: titles, copies, their states, holdings search, look-up on the book-information
@@ -306,6 +308,10 @@ public class CatalogingTests
         Assert.Contains("<div class='gui_s'><input type='radio' value='" + a + "' id='g" + a + "' name='gui' checked/><span id='s" + a + "'>G35C" + U + "</span>",
             s.Get("Admin/SelectStore.aspx?storeid=" + a + "&ceng=2"));
         Assert.DoesNotContain("G35B" + U, s.Get("Admin/BookGuiSet.aspx?act=delgui&id=" + b));
+        // a name with an apostrophe shows whole in its box, so saving the form keeps it
+        s.Post("Admin/BookGuiSet.aspx?act=savegui", ("zhs", "1"), ("G1", "0"), ("Gname1", "O'G35" + U));
+        Assert.Contains("O'G35" + U, Regex.Matches(s.Get("Admin/BookGuiSet.aspx"), "value='([^']*)' class='tCode'")
+            .Select(m => WebUtility.HtmlDecode(m.Groups[1].Value)));
         // another school's cabinet is neither renamed nor deleted here
         int school = Db.Int("insert into yk_dw(diqu,dwname) values('测试区',$1) returning id", "柜校" + U);
         int other = Db.Int("insert into storeroom(dwid,gui,room) values($1,$2,1) returning id", school, "G35X" + U);

@@ -71,7 +71,7 @@ public partial class Admin_BookGuiSet : System.Web.UI.Page
             {
                 num = num + 1;
                 Rs_rows = Rs.Tables[0].Rows[i];//给对象赋值 （表格的第i条）
-                gui = PublicFun.Options.CheckInput(Rs_rows["gui"]);
+                gui = HttpUtility.HtmlEncode(PublicFun.Options.GetTxt(Rs_rows["gui"]));
                 id = Convert.ToInt32(Rs_rows["id"]);
                 msg += "<tr>\r\n";
                 msg += "<td><input type='hidden' name='G" + num + "' id='G" + num + "' value='" + id + "'/><input type='text' name='Gname" + num + "' id='Gname" + num + "'  value='" + gui + "' class='tCode' /></td>\r\n";
