@@ -348,5 +348,18 @@ public class CatalogingTests
         Assert.DoesNotContain("sTxt=0001000012'", page);
         Assert.Contains("name=\"hs\"", page);
         Assert.Contains("parent.opener.inputData();", s.Get("Admin/MakeBarcode3.aspx?type3=1"));
+
+        // a start code with an apostrophe reaches the start box and the barcode whole, one with a quote the start box
+        string code = "L'" + U + "0001";
+        page = s.Get("Admin/MakeBarcode2.aspx?startcode=" + Uri.EscapeDataString(code) + "&zts=1&printtype=1");
+        Assert.Equal(code, StartBox(s.Get("Admin/" + Src(page, "<iframe src='(MakeBarcode3[^']*)'"))));
+        Assert.Equal(code, Decode(s.GetBytes("Admin/" + Src(page, @"<img src='(MakeBarcode\.aspx\?type=\d[^']*)'"))));
+        Assert.Equal("Q\"" + U + "0001", StartBox(s.Get("Admin/MakeBarcode3.aspx?StartCode=" + Uri.EscapeDataString("Q\"" + U + "0001"))));
     }
+
+    // the address a browser reads from a single-quoted src, and the start code it shows in MakeBarcode3's box
+    static string Src(string page, string pattern) =>
+        WebUtility.HtmlDecode(Regex.Match(page, pattern).Groups[1].Value);
+    static string StartBox(string page) =>
+        WebUtility.HtmlDecode(Regex.Match(page, "name=\"startcode\" value=\"([^\"]*)\" id=\"startStr\"").Groups[1].Value);
 }

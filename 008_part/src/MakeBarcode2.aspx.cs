@@ -107,7 +107,7 @@ public partial class MakeBarcode2 : System.Web.UI.Page
         for (int k = 0; k < this.zts; k++)
         {
             string barcode = ystr + j.ToString(abc.Substring(0, zts));
-            reString += "<img src='MakeBarcode.aspx?type=" + type + "&dwid=" + Session["dwid"] + "&sTxt=" + barcode + "'/>\r\n";
+            reString += "<img src='MakeBarcode.aspx?type=" + type + "&dwid=" + Session["dwid"] + "&sTxt=" + HttpUtility.UrlEncode(barcode) + "'/>\r\n";
             j++;
         }
         reString += "</div>\r\n";
@@ -121,7 +121,7 @@ public partial class MakeBarcode2 : System.Web.UI.Page
     private string showinputbox()
     {
         string reString = "";
-        reString += "<iframe src='MakeBarcode3.aspx?type3=" + type3 + "&type2=" + type2 + "&zts=" + zts + "&StartCode=" + StartCode + "' style='width:500px;height:200px;' frameborder='0' id='sframe' style='border:solid 1px #666;'></iframe>\r\n<br/>\r\n";
+        reString += "<iframe src='MakeBarcode3.aspx?type3=" + type3 + "&type2=" + type2 + "&zts=" + zts + "&StartCode=" + HttpUtility.UrlEncode(StartCode) + "' style='width:500px;height:200px;' frameborder='0' id='sframe' style='border:solid 1px #666;'></iframe>\r\n<br/>\r\n";
         reString += "<table>\r\n";
         reString += "<tr><td class='ltd'>每页标签：</td><td>行数<input class='txt' type=\"text\" name=\"hs\" value=\"" + pTM.hs + "\" id=\"hs\" style=\"width:30px;\">&nbsp;";
         reString += "列数<input class='txt' type=\"text\" name=\"ls\" value=\"" + pTM.ls + "\" id=\"ls\" style=\"width:30px;\">";

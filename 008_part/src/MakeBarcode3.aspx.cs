@@ -52,7 +52,7 @@ public partial class Admin_MakeBarcode3 : System.Web.UI.Page
         Txt += "<table>\r\n";
         Txt += "<tr><td class='ltd'>编码方式：</td><td><input type='radio' value='false' name='iszdy' id='iszdy0' checked/>系统默认 <input type='radio' value='true' name='iszdy' id='iszdy1'>自定义<br/><span class='sm'>如果要兼容学校之前的编码，请选择自定义。</span><br/><br/></td><td></td></tr>\r\n";
 
-        Txt += "<tr><td class='ltd'>开始数字：</td><td><input class='txt' type=\"text\" name=\"startcode\" value=\"" + StartCode + "\" id=\"startStr\"><br/><span class='sm'>如果编码是选择自定义，这里可以是字母和数字的组合，否则，这里只能填数字！</span><br/><br/></td><td></td></tr>\r\n";
+        Txt += "<tr><td class='ltd'>开始数字：</td><td><input class='txt' type=\"text\" name=\"startcode\" value=\"" + HttpUtility.HtmlEncode(StartCode) + "\" id=\"startStr\"><br/><span class='sm'>如果编码是选择自定义，这里可以是字母和数字的组合，否则，这里只能填数字！</span><br/><br/></td><td></td></tr>\r\n";
 
         Txt += "<tr><td class='ltd'>打印内容：</td><td><select name=\"type2\" id=\"type2\">";
         if (type2 == 1)
