@@ -205,5 +205,12 @@ public class CirculationTests
         Assert.Contains("<td>1</td><td>F柜柜2层</td><td>F1" + U + "</td>", second);
         Assert.Contains("<td>2</td><td>柜0层</td><td>F2" + U + "</td>", second);
         Assert.Contains("查无此书!", s.Post("Admin/onebookinfo.aspx?act=find&xuhao1=2", ("schcode", "NOCOPY" + U)));
+        // a title with < and &, on a cabinet with an apostrophe, shows as written
+        int shelf = Db.Int("insert into storeroom(dwid,gui,room) values($1,'F''s',1) returning id", dwid);
+        int info = Db.Int("insert into bookinfo(barcode,bookname,press) values($1,'A<B & C','出版社') returning id", "978700000F3" + U);
+        Db.Scalar("update books set store=$1,ceng=1 where id=$2", shelf, Circ.Copy(dwid, "F3", info));
+        string third = s.Post("Admin/onebookinfo.aspx?act=find&xuhao1=2", ("schcode", "F3" + U));
+        Assert.Contains("name=\"bookname\" value=\"A&lt;B &amp; C\"", third);
+        Assert.Contains("<td>3</td><td>F&#39;s柜1层</td><td>F3" + U + "</td><td>978700000F3" + U + "</td><td>A&lt;B &amp; C</td>", third);
     }
 }

@@ -74,7 +74,7 @@ public partial class Admin_onebookinfo : System.Web.UI.Page
         if (myDataSet.Tables[0].Rows.Count > 0)
         {
             mydRow = myDataSet.Tables[0].Rows[0];
-            gui = Options.CheckInput(mydRow["gui"]) + "柜" + mydRow["ceng"] + "层";
+            gui = Options.GetTxt(mydRow["gui"]) + "柜" + mydRow["ceng"] + "层";
 
 
             if (xuhao+1> maxre)
@@ -119,11 +119,11 @@ public partial class Admin_onebookinfo : System.Web.UI.Page
             {
                 if (j == 1)
                 {
-                    strshow += "<td>" + strC[j-1] + ":</td><td style=\"color:#0000CC\"><input type=\"text\" readonly=\"readonly\" name=\"" + strE[j-1] + "\" value=\"" + gui + "\"></td>";
+                    strshow += "<td>" + strC[j-1] + ":</td><td style=\"color:#0000CC\"><input type=\"text\" readonly=\"readonly\" name=\"" + strE[j-1] + "\" value=\"" + Server.HtmlEncode(gui) + "\"></td>";
                 }
                 else
                 {
-                    strshow += "<td>" + strC[j-1] + ":</td><td style=\"color:#0000CC\"><input type=\"text\" readonly=\"readonly\" name=\"" + strE[j-1] + "\" value=\"" + mydRow[strE[j-1]].ToString().Trim() + "\"></td>";
+                    strshow += "<td>" + strC[j-1] + ":</td><td style=\"color:#0000CC\"><input type=\"text\" readonly=\"readonly\" name=\"" + strE[j-1] + "\" value=\"" + Server.HtmlEncode(mydRow[strE[j-1]].ToString().Trim()) + "\"></td>";
                 }
                 if (j % 2 == 0)
                 {
@@ -167,8 +167,8 @@ public partial class Admin_onebookinfo : System.Web.UI.Page
                 {
                     strshow += " style=\"color:#FF0000\"";
                 }
-                strshow += "><td>" + mydRow["id"] + "</td><td>" + mydRow["bookshelf"] + "</td><td>" + mydRow["tCode"] + "</td><td>" + mydRow["barcode"] + "</td><td>" + mydRow["bookname"] + "</td><td>" + mydRow["press"] + "</td>";
-                strshow += "<td>" + mydRow["pressdate"] + "</td><td>" + mydRow["price"] + "</td><td>" + mydRow["State"] + "</td><td>" + mydRow["revision"] + "</td><td>" + mydRow["editor"] + "</td><td>" + mydRow["other"] + "</td></tr>";
+                strshow += "><td>" + mydRow["id"] + "</td><td>" + Server.HtmlEncode(Convert.ToString(mydRow["bookshelf"])) + "</td><td>" + Server.HtmlEncode(Convert.ToString(mydRow["tCode"])) + "</td><td>" + Server.HtmlEncode(Convert.ToString(mydRow["barcode"])) + "</td><td>" + Server.HtmlEncode(Convert.ToString(mydRow["bookname"])) + "</td><td>" + Server.HtmlEncode(Convert.ToString(mydRow["press"])) + "</td>";
+                strshow += "<td>" + Server.HtmlEncode(Convert.ToString(mydRow["pressdate"])) + "</td><td>" + mydRow["price"] + "</td><td>" + mydRow["State"] + "</td><td>" + Server.HtmlEncode(Convert.ToString(mydRow["revision"])) + "</td><td>" + Server.HtmlEncode(Convert.ToString(mydRow["editor"])) + "</td><td>" + Server.HtmlEncode(Convert.ToString(mydRow["other"])) + "</td></tr>";
             }
 
 
