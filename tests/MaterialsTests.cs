@@ -121,7 +121,7 @@ public class MaterialsTests
             ("cyfcode", ""), ("oyfcode", ""), ("zdnian", "2016"), ("zqishu", "12"), ("price", "6"), ("newzd", "新增征定") };
         Assert.Contains("新增成功", s.Post("Admin/qikanin.aspx", form));
         Assert.Contains("已经存在该期刊，请执行续定！", s.Post("Admin/qikanin.aspx", form));
-        return Db.Int("select id from qikan where issn=$1", issn);
+        return Db.Int("select id from qikan where issn=$1 and dwid=$2", issn, Db.School());
     }
 
     [Fact]
@@ -129,7 +129,13 @@ public class MaterialsTests
     {
         var s = Site.Admin();
         string issn = "1007-" + U;
+        // another school takes the same periodical: this school subscribes too, and cannot edit that school's record
+        int school = Db.Int("insert into yk_dw(diqu,dwname) values('测试区',$1) returning id", "刊校" + U);
+        int other = Db.Int("insert into qikan(dwid,issn,qikanname,zqishu) values($1,$2,'别校期刊',12) returning id", school, issn);
         int id = Periodical(s, issn);
+        s.Post("Admin/qikanin.aspx?editlist=true", ("issn", issn), ("cn", "31-1"), ("qikanname", "改名 "), ("zhuban", ""), ("chubanren", ""),
+            ("cyfcode", ""), ("oyfcode", ""), ("zqishu", "24"), ("price", "7"), ("editid", other.ToString()));
+        Assert.Equal("别校期刊", Db.Scalar("select qikanname from qikan where id=$1", other));
         Assert.Contains("action=\"?qikanin=true\"", s.Get("Admin/qikanin.aspx?inid=" + id + "&cz=in"));
         s.Post("Admin/qikanin.aspx?qikanin=true", ("tCode", "QA" + U), ("qihao", "1"), ("inid", id.ToString()));
         s.Post("Admin/qikanin.aspx?qikanin=true", ("tCode", "QB" + U), ("qihao", "2"), ("inid", id.ToString()));

@@ -74,7 +74,7 @@ public partial class Admin_qikanin : System.Web.UI.Page
         string zhndl = PublicFun.Options.CheckInput(Request["zdnian"]).Trim();
         int zqishu =Convert.ToInt32(Request["zqishu"]);
         double price = Convert.ToDouble(Request["price"]);
-        sql = "select id from qikan where issn='" + issn + "'";
+        sql = "select id from qikan where issn='" + issn + "' and dwid=" + dwid;
         DataSet Rs = PublicFun.DataBase.DoSqlCommandData(sql);
         if (Rs.Tables[0].Rows.Count > 0)
         {
@@ -198,7 +198,7 @@ public partial class Admin_qikanin : System.Web.UI.Page
         int zqishu = Convert.ToInt32(Request["zqishu"]);
         double price = Convert.ToDouble(Request["price"]);
         int id = Convert.ToInt32(Request["editid"]);
-        sql = "update qikan set issn='" + issn + "',cn='" + cn + "',qikanname='" + qkname + "',zhuban='" + zhuban + "',chubanren='" + chubanren + "',cyfcode='" + cyfcode + "',oyfcode='" + oyfcode + "',zqishu=" + zqishu + ",price=" + price + " where id="+id;
+        sql = "update qikan set issn='" + issn + "',cn='" + cn + "',qikanname='" + qkname + "',zhuban='" + zhuban + "',chubanren='" + chubanren + "',cyfcode='" + cyfcode + "',oyfcode='" + oyfcode + "',zqishu=" + zqishu + ",price=" + price + " where id="+id + " and dwid=" + dwid;
         PublicFun.DataBase.DoSqlCommand(sql);
         Response.Redirect("qikanin.aspx");
     }
