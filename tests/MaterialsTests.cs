@@ -115,10 +115,10 @@ public class MaterialsTests
     }
 
     // J40: a periodical subscribed, returns its id
-    static int Periodical(Site s, string issn)
+    static int Periodical(Site s, string issn, string zqishu = "12")
     {
         (string, string)[] form = { ("issn", issn), ("cn", "31-" + U), ("qikanname", "期刊" + issn), ("zhuban", ""), ("chubanren", ""),
-            ("cyfcode", ""), ("oyfcode", ""), ("zdnian", "2016"), ("zqishu", "12"), ("price", "6"), ("newzd", "新增征定") };
+            ("cyfcode", ""), ("oyfcode", ""), ("zdnian", "2016"), ("zqishu", zqishu), ("price", "6"), ("newzd", "新增征定") };
         Assert.Contains("新增成功", s.Post("Admin/qikanin.aspx", form));
         Assert.Contains("已经存在该期刊，请执行续定！", s.Post("Admin/qikanin.aspx", form));
         return Db.Int("select id from qikan where issn=$1 and dwid=$2", issn, Db.School());
@@ -136,6 +136,8 @@ public class MaterialsTests
         s.Post("Admin/qikanin.aspx?editlist=true", ("issn", issn), ("cn", "31-1"), ("qikanname", "改名 "), ("zhuban", ""), ("chubanren", ""),
             ("cyfcode", ""), ("oyfcode", ""), ("zqishu", "24"), ("price", "7"), ("editid", other.ToString()));
         Assert.Equal("别校期刊", Db.Scalar("select qikanname from qikan where id=$1", other));
+        // the total of issues may be left blank, as the form offers it
+        Assert.Equal(0, Db.Int("select zqishu from qikan where id=$1", Periodical(s, "1008-" + U, "")));
         Assert.Contains("action=\"?qikanin=true\"", s.Get("Admin/qikanin.aspx?inid=" + id + "&cz=in"));
         s.Post("Admin/qikanin.aspx?qikanin=true", ("tCode", "QA" + U), ("qihao", "1"), ("inid", id.ToString()));
         s.Post("Admin/qikanin.aspx?qikanin=true", ("tCode", "QB" + U), ("qihao", "2"), ("inid", id.ToString()));

@@ -72,8 +72,8 @@ public partial class Admin_qikanin : System.Web.UI.Page
         string cyfcode = PublicFun.Options.CheckInput(Request["cyfcode"]).Trim();
         string oyfcode = PublicFun.Options.CheckInput(Request["oyfcode"]).Trim();
         string zhndl = PublicFun.Options.CheckInput(Request["zdnian"]).Trim();
-        int zqishu =Convert.ToInt32(Request["zqishu"]);
-        double price = Convert.ToDouble(Request["price"]);
+        int.TryParse(Request["zqishu"], out int zqishu);
+        double.TryParse(Request["price"], out double price);
         sql = "select id from qikan where issn='" + issn + "' and dwid=" + dwid;
         DataSet Rs = PublicFun.DataBase.DoSqlCommandData(sql);
         if (Rs.Tables[0].Rows.Count > 0)
@@ -195,8 +195,8 @@ public partial class Admin_qikanin : System.Web.UI.Page
         string chubanren = PublicFun.Options.CheckInput(Request["chubanren"]).Trim();
         string cyfcode = PublicFun.Options.CheckInput(Request["cyfcode"]).Trim();
         string oyfcode = PublicFun.Options.CheckInput(Request["oyfcode"]).Trim();
-        int zqishu = Convert.ToInt32(Request["zqishu"]);
-        double price = Convert.ToDouble(Request["price"]);
+        int.TryParse(Request["zqishu"], out int zqishu);
+        double.TryParse(Request["price"], out double price);
         int id = Convert.ToInt32(Request["editid"]);
         sql = "update qikan set issn='" + issn + "',cn='" + cn + "',qikanname='" + qkname + "',zhuban='" + zhuban + "',chubanren='" + chubanren + "',cyfcode='" + cyfcode + "',oyfcode='" + oyfcode + "',zqishu=" + zqishu + ",price=" + price + " where id="+id + " and dwid=" + dwid;
         PublicFun.DataBase.DoSqlCommand(sql);
@@ -213,8 +213,8 @@ public partial class Admin_qikanin : System.Web.UI.Page
         string cyfcode = PublicFun.Options.CheckInput(Request["cyfcode"]).Trim();
         string oyfcode = PublicFun.Options.CheckInput(Request["oyfcode"]).Trim();
         int zhndl = Convert.ToInt16(Request["zdnian"]);
-        int zqishu = Convert.ToInt32(Request["zqishu"]);
-        double price = Convert.ToDouble(Request["price"]);
+        int.TryParse(Request["zqishu"], out int zqishu);
+        double.TryParse(Request["price"], out double price);
         sql = "insert qikan(dwid,issn,cn,qikanname,zhuban,chubanren,cyfcode,oyfcode,zdnian,zqishu,price) values("
             + dwid + ",'" + issn + "','" + cn + "','" + qkname + "','" + zhuban + "','" + chubanren + "','" + cyfcode + "','" + oyfcode + "','"+zhndl+"'," + zqishu + "," + price + " )";
         PublicFun.DataBase.DoSqlCommand(sql);
