@@ -65,6 +65,8 @@ public class AdminInfoTests
         Assert.Contains("<td align=\"center\">" + month + "</td>", s.Post("Admin/SchCountMon.aspx?act=showmore"));
         // a custom range left empty: SQL Server reads the date-less times as 1900-01-01
         Assert.Contains("从--到--借出图书:0本", s.Post("Admin/SchCount.aspx", ("fw", "dw"), ("xm", "1"), ("Stime", "Zdy"), ("Zdytime1", ""), ("Zdytime2", ""), ("tj", "统 计")));
+        // a mistyped day: the day report of today
+        Assert.Contains("value=\"" + DateTime.Now.ToString("yyyy-MM-dd") + "\"", s.Post("Admin/SchCountOne.aspx", ("date1", "2026-13-01"), ("ok", "生成报表")));
     }
 
     static string Redirected(Site s, string path)

@@ -85,7 +85,7 @@ public partial class Admin_SchCountOne : System.Web.UI.Page
     private string selectday()
     {
         string reString = "";
-        if (datestr == "")
+        if (!DateTime.TryParse(datestr, out DateTime d))
         {
             datestr = DateTime.Today.ToString("yyyy-MM-dd");
         }
