@@ -58,6 +58,9 @@ public class SettingsTests
         Assert.Contains("保存完毕！", s.Post("Admin/SystemSet.aspx?act=save", ("maxbook_stu", "0"), ("maxbook_tea", "7"), ("maxday_stu", "21"), ("maxday_tea", "45")));
         string sys = s.Get("Admin/SystemSet.aspx");
         Assert.Equal(new[] { "0", "7", "21", "45" }, new[] { "maxbook_stu", "maxbook_tea", "maxday_stu", "maxday_tea" }.Select(k => Value(sys, k)));
+        // a number left blank is refused with a message, and nothing is saved
+        Assert.Contains("输入数据格式有误，请检查后提交", s.Post("Admin/SystemSet.aspx?act=save", ("maxbook_stu", "3"), ("maxbook_tea", ""), ("maxday_stu", "21"), ("maxday_tea", "45")));
+        Assert.Equal("0", Value(s.Get("Admin/SystemSet.aspx"), "maxbook_stu"));
         // circulation applies the student limit saved here
         int reader = Db.NewStudent(dwid, "sbr" + U, "pw");
         int info = Db.Int("insert into bookinfo(barcode,bookname) values($1,'限借书') returning id", "97870" + U);

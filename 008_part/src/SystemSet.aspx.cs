@@ -44,10 +44,11 @@ public partial class SystemSet : System.Web.UI.Page
     {
         string strhint = "";
 
-        maxbook_stu = Convert.ToInt32(Request["maxbook_stu"]);
-        maxbook_tea= Convert.ToInt32(Request["maxbook_tea"]);
-        maxday_stu=Convert.ToInt32(Request["maxday_stu"]);
-        maxday_tea=Convert.ToInt32(Request["maxday_tea"]);
+        if (!int.TryParse(Request["maxbook_stu"], out maxbook_stu) || !int.TryParse(Request["maxbook_tea"], out maxbook_tea)
+            || !int.TryParse(Request["maxday_stu"], out maxday_stu) || !int.TryParse(Request["maxday_tea"], out maxday_tea))
+        {
+            return "<script>alert(\"输入数据格式有误，请检查后提交\");</script>\r\n";//数字项空着或不是数字：提示，不保存
+        }
         DataBase.WriteInfo("maxbook_stu", maxbook_stu.ToString());
         DataBase.WriteInfo("maxbook_tea", maxbook_tea.ToString());
         DataBase.WriteInfo("maxday_stu", maxday_stu.ToString());
