@@ -66,7 +66,7 @@ public partial class Admin_Yuefind : System.Web.UI.Page
                 PageNum++;
             }
             dqpage = System.Convert.ToInt32(Request["dqpage"]);
-            if (dqpage == 0) { dqpage = 1; }
+            if (dqpage <= 0) { dqpage = 1; }
 
             string[] tbname = { "年级", "班", "姓名", "进入时间", "离开时间", "阅读时间" };
             Txt += "<table width=\"1000\" id=\"maintable\"><tr>";
@@ -75,7 +75,7 @@ public partial class Admin_Yuefind : System.Web.UI.Page
                 Txt += "<td>" + tbname[i] + "</td>";
             }
             Txt += "</tr>";
-            for (j = 0; j < ds.Tables[0].Rows.Count; j++)
+            for (j = (dqpage - 1) * ShowNum; j < ds.Tables[0].Rows.Count && j < dqpage * ShowNum; j++)
             {
                 DataRow dr = ds.Tables[0].Rows[j];
                 Txt += "<tr height=\"40\"><td>" + dr["lj"] + "</td><td>" + dr["ban"] + "</td><td>" + dr["userTruename"] + "</td><td>" + dr["intheTime"] + "</td><td>" + dr["outtheTime"] + "</td><td>" + dr["ztheTime"] +  "</td></tr>";
