@@ -1,3 +1,5 @@
+using System.Net;
+using System.Text.RegularExpressions;
 using Xunit;
 
 // J37-J44: audio-video materials, periodicals, reading room and ledger (admin pages).
@@ -184,6 +186,13 @@ public class MaterialsTests
         Db.Scalar("insert into yuelan(dwid,readerid,inthetime,outthetime,zthetime) select $1,userid,now(),now(),'0' from readercard, generate_series(1,20) where jieshucard=$2", Db.School(), card);
         string found = "Admin/Yuefind.aspx?fziduan=ban&ftxt=" + Uri.EscapeDataString("m阅" + U + "班") + "&dqpage=";
         Assert.Equal(new[] { 20, 1 }, new[] { 1, 2 }.Select(p => s.Get(found + p).Split("<tr height=\"40\">").Length - 1));
+        // a reader whose name has an apostrophe is found by it
+        Db.Scalar("insert into yuelan(dwid,readerid,inthetime,outthetime,zthetime) values($1,$2,now(),now(),'0')", Db.School(), Db.NewStudent(Db.School(), "mo" + U, "pw", "O'阅" + U));
+        string page = s.Post("Admin/Yuefind.aspx", ("ftxt", "O'阅" + U), ("fziduan", "userTruename"));
+        Assert.Contains("<td>O'阅" + U + "</td>", page);
+        // its page link finds it again, and the search box keeps the text as typed
+        Assert.Contains("<td>O'阅" + U + "</td>", s.Get("Admin/Yuefind.aspx" + WebUtility.HtmlDecode(Regex.Match(page, "href=\"(\\?dqpage=1[^\"]*)\"").Groups[1].Value)));
+        Assert.Equal("O'阅" + U, WebUtility.HtmlDecode(Regex.Match(page, "name=\"ftxt\" type=\"txt\" value=\"([^\"]*)\"").Groups[1].Value));
     }
 
     [Fact]

@@ -50,8 +50,8 @@ public partial class Admin_Yuefind : System.Web.UI.Page
         int PageNum = 1;
         if (fziduan != "" && ftxt != "" && System.Array.IndexOf(new string[] { "intheTime", "outtheTime", "userTruename", "lj", "ban" }, fziduan) >= 0)
         {
-            sqlstr = " and " + fziduan + " like'%" + (ftxt ?? "").Replace("'", "''") + "%'";
-            findstr = "&fziduan=" + fziduan + "&ftxt=" + ftxt;
+            sqlstr = " and " + fziduan + " like'%" + ftxt + "%'";
+            findstr = "&fziduan=" + fziduan + "&ftxt=" + HttpUtility.UrlEncode(Request["ftxt"]);
         }
         if (orderby == "")
         {
@@ -102,7 +102,7 @@ public partial class Admin_Yuefind : System.Web.UI.Page
 
         Txt += "<form name=\"find1\" method=\"post\" action=\"Yuefind.aspx\" >\r\n";
         Txt += "<table>\r\n";
-        Txt += "<tr><td>查找条件：</td><td><input id=\"ftxt\" name=\"ftxt\" type=\"txt\" value=\"" + ftxt + "\"></td></tr>";
+        Txt += "<tr><td>查找条件：</td><td><input id=\"ftxt\" name=\"ftxt\" type=\"txt\" value=\"" + HttpUtility.HtmlEncode(Request["ftxt"]) + "\"></td></tr>";
         Txt += "<tr><td>查找项目：</td><td><select id=\"fziduan\" name=\"fziduan\" >";
         for (int i = 0; i < 5; i++)
         {
