@@ -155,6 +155,10 @@ public class AdminInfoTests
         Assert.Contains("失败,名称不能为空!", s.Post("Admin/fpassword.aspx", ("diqu", "找回区"), ("dwname", ""), ("tj", "找回密码")));
         Assert.Contains("提供信息不正确,请重试!", s.Post("Admin/fpassword.aspx", ("diqu", "别的区"), ("dwname", "找回密码中学J52"), ("tj", "找回密码")));
         Assert.Contains("密码已发送到j52***xample的邮箱", s.Post("Admin/fpassword.aspx", ("diqu", "找回区"), ("dwname", "找回密码中学J52"), ("tj", "找回密码")));
+        // a school name with an apostrophe is found too
+        Db.Int("insert into adminuser(dwid,username,password,userpower,usertruename) values($1,'admin','pw-J52',5,'管理员') returning id",
+            Db.Int("insert into yk_dw(diqu,dwname,email) values('找回区','St Mary''s J52','j52mary@mail.example') returning id"));
+        Assert.Contains("密码已发送到j52***xample的邮箱", s.Post("Admin/fpassword.aspx", ("diqu", "找回区"), ("dwname", "St Mary's J52"), ("tj", "找回密码")));
         // the mail server on this machine keeps each message in .run/mail/new
         var mails = Directory.GetFiles(Path.Combine(Top(), ".run/mail/new")).Select(File.ReadAllText)
             .Where(m => m.Contains("To: j52school@mail.example")).ToList();

@@ -24,7 +24,7 @@ public partial class Admin_fpassword : System.Web.UI.Page
         string dwname = PublicFun.Options.CheckInput(Request["dwname"]);
         if (diqu != "" && dwname != "")
         {
-            s1 = "select * from yk_dw where diqu='" + (diqu ?? "").Replace("'", "''") + "' and dwname='" + (dwname ?? "").Replace("'", "''") + "'";
+            s1 = "select * from yk_dw where diqu='" + diqu + "' and dwname='" + dwname + "'";
             DataSet ds = PublicFun.DataBase.DoSqlCommandData(s1);
             if (ds.Tables[0].Rows.Count > 0)
             {
