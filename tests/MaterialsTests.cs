@@ -182,10 +182,10 @@ public class MaterialsTests
         Assert.Contains("43200分钟", s.Post("Admin/Yueinout.aspx?act=find", ("readcode", card)));
         // J43
         Assert.Contains("25分钟", s.Post("Admin/Yuefind.aspx", ("ftxt", "m阅" + U + "班"), ("fziduan", "ban")));
-        // more than 20 visits: 20 on the first page, the rest on the second
+        // more than 20 visits (the two above and 20 more): 20 on the first page, the rest on the second
         Db.Scalar("insert into yuelan(dwid,readerid,inthetime,outthetime,zthetime) select $1,userid,now(),now(),'0' from readercard, generate_series(1,20) where jieshucard=$2", Db.School(), card);
         string found = "Admin/Yuefind.aspx?fziduan=ban&ftxt=" + Uri.EscapeDataString("m阅" + U + "班") + "&dqpage=";
-        Assert.Equal(new[] { 20, 1 }, new[] { 1, 2 }.Select(p => s.Get(found + p).Split("<tr height=\"40\">").Length - 1));
+        Assert.Equal(new[] { 20, 2 }, new[] { 1, 2 }.Select(p => s.Get(found + p).Split("<tr height=\"40\">").Length - 1));
         // a reader whose name has an apostrophe is found by it
         Db.Scalar("insert into yuelan(dwid,readerid,inthetime,outthetime,zthetime) values($1,$2,now(),now(),'0')", Db.School(), Db.NewStudent(Db.School(), "mo" + U, "pw", "O'阅" + U));
         string page = s.Post("Admin/Yuefind.aspx", ("ftxt", "O'阅" + U), ("fziduan", "userTruename"));
