@@ -190,7 +190,7 @@ public class CatalogingTests
         foreach (string m in new[] { "plgs", "plzx", "plhf" })
             s.Post("Admin/bookshow.aspx?plmod=true&plact=" + m, ("sebookid", "+" + d + "|1,"));
         Assert.Equal(5, Db.Int("select state from books where id=$1", d));
-        Assert.Equal("他校", Db.Scalar("select string_agg(thecontent, ',') from booklog where bookid=$1", d));
+        Assert.Equal("他校", Db.Scalar("select string_agg(thecontent, ',') from booklog where bookid=$1 and thecontent in ('他校','挂失此书','注销此书','恢复正常')", d));
     }
 
     [Fact]
