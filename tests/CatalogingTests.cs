@@ -179,7 +179,7 @@ public class CatalogingTests
         Assert.Equal(0, Db.Int("select count(*) from books where id=$1", c));
 
         // another school's copy is neither lost, written off, restored, logged nor deleted from this school's pages
-        int other = Db.Int("insert into yk_dw(diqu,dwname) values('测试区',$1) returning id", "他校" + U);
+        int other = Db.NewSchool("他校" + U);
         int d = Db.Int("insert into books(dwid,infoid,tcode,thetime) values($1,$2,$3,now()) returning id", other, id, "K30D" + U);
         Db.Scalar("insert into booklog(thetime,userid,bookid,action,reader,readerxz,thecontent) values(now(),0,$1,0,0,0,'他校')", d);
         s.Get("Admin/bookinput.aspx?act=delbook&barcode=" + isbn + "&id=" + id + "&bookid=" + d);
@@ -313,7 +313,7 @@ public class CatalogingTests
         Assert.Contains("O'G35" + U, Regex.Matches(s.Get("Admin/BookGuiSet.aspx"), "value='([^']*)' class='tCode'")
             .Select(m => WebUtility.HtmlDecode(m.Groups[1].Value)));
         // another school's cabinet is neither renamed nor deleted here
-        int school = Db.Int("insert into yk_dw(diqu,dwname) values('测试区',$1) returning id", "柜校" + U);
+        int school = Db.NewSchool("柜校" + U);
         int other = Db.Int("insert into storeroom(dwid,gui,room) values($1,$2,1) returning id", school, "G35X" + U);
         s.Post("Admin/BookGuiSet.aspx?act=savegui", ("zhs", "1"), ("G1", other.ToString()), ("Gname1", "G35Y" + U));
         s.Get("Admin/BookGuiSet.aspx?act=delgui&id=" + other);

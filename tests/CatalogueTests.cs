@@ -72,7 +72,7 @@ public class CatalogueTests
         var anon = new Site();
         Assert.Contains("简介详情书" + Cat.U, anon.Get("BookInfo.aspx?infoid=" + info + "&stype=0"));
         // a copy of the same title at another school is not in this school's holdings
-        int other = Db.Int("insert into yk_dw(diqu,dwname) values('测试区',$1) returning id", "他校" + Cat.U);
+        int other = Db.NewSchool("他校" + Cat.U);
         Db.Scalar("insert into books(dwid,infoid,tcode,thetime) values($1,$2,$3,now())", other, info, "O" + Cat.U + info);
         string holdings = anon.Get("BookInfo.aspx?infoid=" + info + "&stype=1");
         Assert.Contains("C" + Cat.U + info + "-0", holdings);

@@ -11,7 +11,7 @@ public static class Circ
     public static (Site, int) School(string admin)
     {
         Db.School();
-        int dwid = Db.Int("insert into yk_dw(diqu,dwname) values('测试区',$1) returning id", admin + U);
+        int dwid = Db.NewSchool(admin + U);
         Db.Scalar("insert into adminuser(dwid,username,password,userpower,room) values($1,$2,'pw',5,1)", dwid, admin + U);
         return (Site.Admin(admin + U, "pw"), dwid);
     }
@@ -95,7 +95,7 @@ public class CirculationTests
         Assert.Contains("无效的借书人!", Circ.Work(s, 0, "B2"));
         Assert.Equal(5, Db.Int("select state from books where tcode=$1", "B2" + U));
         // another school's copy by its id is not this school's to lend
-        int other = Circ.Copy(Db.Int("insert into yk_dw(diqu,dwname) values('测试区',$1) returning id", "circbo" + U), "B3");
+        int other = Circ.Copy(Db.NewSchool("circbo" + U), "B3");
         s.Get("Admin/BooksServicesBook.aspx?readerid=" + r2 + "&bookid=" + other);
         Assert.Equal(5, Db.Int("select state from books where id=$1", other));
     }
@@ -109,7 +109,7 @@ public class CirculationTests
         int c1 = Circ.Copy(dwid, "C1"), c2 = Circ.Copy(dwid, "C2"), c3 = Circ.Copy(dwid, "C3");
         Db.Scalar("update books set state=1,reader=$1 where id=$2 or id=$3", r, c2, c3);
         // another school's copies under the same codes, one of them written off
-        int other = Db.Int("insert into yk_dw(diqu,dwname) values('测试区',$1) returning id", "circco" + U);
+        int other = Db.NewSchool("circco" + U);
         int o1 = Circ.Copy(other, "C1"), o2 = Circ.Copy(other, "C2");
         Db.Scalar("update books set state=8 where id=$1", o2);
         string Row(string card, string code, string op) => card + "\t" + code + "\t" + op + "\t\r\n";

@@ -53,7 +53,7 @@ public class MaterialsTests
         Db.Scalar("update mvunit set state=1,reader=40000 where id=$1", copy);
         Assert.Contains("value=\"已借\"", s.Get("Admin/SVin.aspx?isrc=" + isrc + "&id=" + id));
         // another unit's copy is not this unit's to write off or edit
-        int other = Db.Int("insert into yk_dw(diqu,dwname) values('测试区',$1) returning id", "mat" + U);
+        int other = Db.NewSchool("mat" + U);
         int foreign = Db.Int("insert into mvunit(dwid,mvid,tcode,reader,state,mvshelf,thetime) values($1,$2,$3,0,5,'G9',now()) returning id", other, id, "AVO" + U);
         s.Post("Admin/SVin.aspx?act=schsave&modi=del&isrc=" + isrc + "&id=" + id + "&mvunitid=" + foreign);
         s.Post("Admin/SVin.aspx?act=schsave&modi=true&isrc=" + isrc + "&id=" + id + "&ti=1&mvunitid=" + foreign, ("tCode1", "AVN" + U), ("mvshelf1", "G2"));
@@ -67,7 +67,7 @@ public class MaterialsTests
         string card = Card("影"), code = "AVL" + U;
         int title = AvTitle(s, "CNB02" + U + "/V", code, code + "X");
         // the same code on another unit's copy and on a written-off copy of this unit
-        int other = Db.Int("insert into yk_dw(diqu,dwname) values('测试区',$1) returning id", "mav" + U);
+        int other = Db.NewSchool("mav" + U);
         Db.Scalar("insert into mvunit(dwid,mvid,tcode,reader,state,mvshelf,thetime) values($1,$3,$4,0,5,'G1',now()),($2,$3,$4,0,8,'G1',now())", other, Db.School(), title, code);
         int gone = Db.Int("select id from mvunit where tcode=$1 and state=8", code);
         Assert.Contains("借音像资料成功", s.Post("Admin/SVout.aspx?act=find", ("readcode", card), ("schcode", code)));
@@ -132,7 +132,7 @@ public class MaterialsTests
         var s = Site.Admin();
         string issn = "1007-" + U;
         // another school takes the same periodical: this school subscribes too, and cannot edit that school's record
-        int school = Db.Int("insert into yk_dw(diqu,dwname) values('测试区',$1) returning id", "刊校" + U);
+        int school = Db.NewSchool("刊校" + U);
         int other = Db.Int("insert into qikan(dwid,issn,qikanname,zqishu) values($1,$2,'别校期刊',12) returning id", school, issn);
         int id = Periodical(s, issn);
         s.Post("Admin/qikanin.aspx?editlist=true", ("issn", issn), ("cn", "31-1"), ("qikanname", "改名 "), ("zhuban", ""), ("chubanren", ""),

@@ -11,7 +11,7 @@ public static class Own
     public static (Site, int) School(string admin)
     {
         Db.School();
-        int dwid = Db.Int("insert into yk_dw(diqu,dwname) values('测试区',$1) returning id", "校" + admin + U);
+        int dwid = Db.NewSchool("校" + admin + U);
         Db.Scalar("insert into dwinfo(dwid,nameshort) values($1,'校')", dwid);
         Db.Scalar("insert into adminuser(dwid,username,password,userpower,usertruename,room) values($1,$2,'pw',5,'校长',1)", dwid, admin + U);
         return (Site.Admin(admin + U, "pw"), dwid);
@@ -142,7 +142,7 @@ public class ReaderAdminTests
         string year = DateTime.Now.Year.ToString();
         Assert.Contains("年级名称不可以为空!", s.Post("Users/LjEdit.aspx?act=save&id=" + nj, ("ljxz", "其它"), ("ljname", ""), ("nian", year)));
         // the same grade name at another school is no clash
-        Db.Scalar("insert into yk_lj(ljxz,ljname,nian,dw) values('其它',$1,2026,$2)", "改" + dept, Db.Int("insert into yk_dw(diqu,dwname) values('测试区',$1) returning id", "他校" + dept));
+        Db.Scalar("insert into yk_lj(ljxz,ljname,nian,dw) values('其它',$1,2026,$2)", "改" + dept, Db.NewSchool("他校" + dept));
         string edited = s.Post("Users/LjEdit.aspx?act=save&id=" + nj, ("ljxz", "其它"), ("ljname", "改" + dept), ("nian", year));
         Assert.Contains($"<td>其它</td><td>改{dept}</td><td>{year}</td><td><a href=\"?act=edit&id={nj}\"", edited);
         Assert.DoesNotContain("<td>" + dept + "</td>", edited);

@@ -118,6 +118,9 @@ public static class Db
         return Int("select min(id) from yk_dw");
     }
 
+    // another school (a yk_dw row) of the given name; returns its id
+    public static int NewSchool(string dwname) => Int("insert into yk_dw(diqu,dwname) values('测试区',$1) returning id", dwname);
+
     // a student of a new class of school dwid; returns the reader id
     public static int NewStudent(int dwid, string username, string password, string name = "学生")
     {
