@@ -87,7 +87,7 @@ public partial class Users_StudentInputAll : System.Web.UI.Page
 
          if(xb!="男") xb="女";
 
-         if(csrq.Length>=6) dt=Convert.ToDateTime(csrq.Substring(0,4)+"-"+csrq.Substring(4,2)+"-"+(csrq.Length>=8?csrq.Substring(6,2):"01"));
+         if(!DateTime.TryParseExact(csrq,new string[]{"yyyyMMdd","yyyyMM"},null,System.Globalization.DateTimeStyles.None,out dt)&&!DateTime.TryParse(csrq,out dt))dt=DateTime.Now;
 
          string sqlin;
 
