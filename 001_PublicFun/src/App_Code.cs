@@ -35,8 +35,8 @@ namespace PublicFun
         }
         public static int GetVerSchools()
         {
-            String connStr = ConfigurationManager.AppSettings["sysver"];
-            if (connStr.StartsWith("DATACENTER"))
+            String sysVer = ConfigurationManager.AppSettings["sysver"];
+            if (sysVer.StartsWith("DATACENTER"))
             {
                 return 0;
             }
