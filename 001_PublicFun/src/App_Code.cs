@@ -608,7 +608,7 @@ namespace PublicFun
         public static string DwName(int k)
         {
             string retStr = "";
-            string sn7 = "示例科技";
+            string company = "示例科技";
             string proname = "示例";
 
             switch (k)
@@ -618,7 +618,7 @@ namespace PublicFun
                     break;
 
                 case 2:
-                    retStr = sn7;
+                    retStr = company;
                     break;
 
 
