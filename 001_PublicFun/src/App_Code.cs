@@ -15,7 +15,6 @@ using PublicFun;
 using System.Drawing;
 using System.Drawing.Drawing2D;
 using System.IO;
-using System.Web.Security;
 
 namespace PublicFun
 {
@@ -741,7 +740,7 @@ namespace PublicFun
             {
                 dostr = dostr + "<span  style=\"color:#00cc33\">&nbsp;&nbsp;" + daozhanarr[i] + "</span><span style=\"color: #FF6633\"> &gt;&gt;</span>";
             }
-            dostr = dostr.Substring(0, dostr.Length - 45) + "</br></br></br>"; ;
+            dostr = dostr.Substring(0, dostr.Length - 45) + "</br></br></br>";
             return dostr;
         }
 
@@ -758,11 +757,11 @@ namespace PublicFun
                 double w = 1;
                 if (sourceImage.Height > intHeight)
                 {
-                    h = (double)sourceImage.Height / (double)intHeight;
+                    h = (double)sourceImage.Height / intHeight;
                 }
                 if (sourceImage.Width > intWidth)
                 {
-                    w = (double)sourceImage.Width / (double)intWidth;
+                    w = (double)sourceImage.Width / intWidth;
                 }
                 if (w > h) h = w;
                 if (h > 1)
