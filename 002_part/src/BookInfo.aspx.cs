@@ -93,8 +93,8 @@ public partial class BookInfo : System.Web.UI.Page
         string back = "";
         int readerid = Convert.ToInt32(Session["readerid"]);
         int readerxz = Convert.ToInt32(Session["readerxz"]);
-        int barcode = Convert.ToInt32(Request["infoid"]);
-        back = PublicFun.DataBase.ReaderAppoint(readerid, 0, barcode, dwid);
+        int infoid = Convert.ToInt32(Request["infoid"]);
+        back = PublicFun.DataBase.ReaderAppoint(readerid, 0, infoid, dwid);
         if (back != "") { back = "<script>alert('" + back + "');location='Login.aspx';</script>"; }
         return back;
     }
@@ -308,39 +308,39 @@ public partial class BookInfo : System.Web.UI.Page
     }
     private string getClassTxt(string theKey, string oldkey)
     {
-        string bkTxt;
-        string cmdText = "";
+        string cmdText;
+        string pgtxt = "";
         if (theKey == "")
         {
-            bkTxt = "select id,classname,classcode from bookclass where len(classcode)=1";
+            cmdText = "select id,classname,classcode from bookclass where len(classcode)=1";
         }
         else
         {
-            bkTxt = "select id,classname,classcode from bookclass where len(classcode)=" + Convert.ToString((theKey.Length + 1)) + " and left(classcode," + theKey.Length + ")='" + theKey.Replace("'", "''") + "'";
+            cmdText = "select id,classname,classcode from bookclass where len(classcode)=" + Convert.ToString((theKey.Length + 1)) + " and left(classcode," + theKey.Length + ")='" + theKey.Replace("'", "''") + "'";
         }
-        DataSet ds = PublicFun.DataBase.DoSqlCommandData(bkTxt);
+        DataSet ds = PublicFun.DataBase.DoSqlCommandData(cmdText);
         if (ds.Tables[0].Rows.Count > 0)
         {
-            cmdText += "<ul style='padding-left: 15px;margin:0px;'>\r\n";
+            pgtxt += "<ul style='padding-left: 15px;margin:0px;'>\r\n";
             foreach (DataRow dr in ds.Tables[0].Rows)
             {
                 string classcode = dr["classcode"].ToString().Trim();
 
                 if (oldkey.StartsWith(classcode))
                 {
-                    cmdText += "<li class='treeli'>\r\n<img src='images/tree_jian.gif'/><a href=\"BookList.aspx?bookclass=" + classcode + "\" title=\"" + dr["classname"].ToString().Trim() + "\">" + dr["classname"].ToString().Trim() + "</a>\r\n";
+                    pgtxt += "<li class='treeli'>\r\n<img src='images/tree_jian.gif'/><a href=\"BookList.aspx?bookclass=" + classcode + "\" title=\"" + dr["classname"].ToString().Trim() + "\">" + dr["classname"].ToString().Trim() + "</a>\r\n";
                     PathStr = PathStr + " >> <a href=\"BookList.aspx?bookclass=" + classcode + "\" title=\"" + dr["classname"].ToString().Trim() + "\">" + dr["classname"].ToString().Trim() + "</a>";
-                    cmdText += getClassTxt(classcode, oldkey);
+                    pgtxt += getClassTxt(classcode, oldkey);
                 }
                 else
                 {
-                    cmdText += "<li class='treeli'>\r\n<img src='images/tree_jia.gif'/><a href=\"BookList.aspx?bookclass=" + classcode + "\" title=\"" + dr["classname"].ToString().Trim() + "\">" + dr["classname"].ToString().Trim() + "</a>\r\n";
+                    pgtxt += "<li class='treeli'>\r\n<img src='images/tree_jia.gif'/><a href=\"BookList.aspx?bookclass=" + classcode + "\" title=\"" + dr["classname"].ToString().Trim() + "\">" + dr["classname"].ToString().Trim() + "</a>\r\n";
                 }
-                cmdText += "</li>\r\n";
+                pgtxt += "</li>\r\n";
             }
-            cmdText += "</ul>\r\n";
+            pgtxt += "</ul>\r\n";
 
         }
-        return cmdText;
+        return pgtxt;
     }
 }
