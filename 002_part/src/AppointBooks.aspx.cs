@@ -52,13 +52,13 @@ public partial class AppointBooks : System.Web.UI.Page
             pgTxt += "<div class=\"bklist\">\r\n";
             string keyStr = PublicFun.Options.GetTxt(dr["barcode"]);
             string bkTxt = PublicFun.Options.GetTxt(dr["bookname"]);
-            int isStore = 0;
+            int storeCount = 0;
             cmdText = "select count(*) from books where infoid=" + dr["infoid"] + " and state=5";
             if (dwid > 0)
             {
                 cmdText += " and dwid="+dwid;
             }
-            isStore = Convert.ToInt32(PublicFun.DataBase.DoSqlCommandFirst(cmdText));
+            storeCount = Convert.ToInt32(PublicFun.DataBase.DoSqlCommandFirst(cmdText));
             pgTxt += "<div class=\"bkpic\"><img src=\"" + PublicFun.Options.GetBookPic(Convert.ToInt32(dr["infoid"]), "BookPics/") + "\"/></div>\r\n";
             pgTxt += "<div class=\"bkinfo\">";
             pgTxt += "<div class=\"t\">"+bkTxt+"</div>";
@@ -74,7 +74,7 @@ public partial class AppointBooks : System.Web.UI.Page
             pgTxt += "<div class=\"i\">作者:" + PublicFun.Options.GetTxt(dr["editor"]) + "</div>";
             pgTxt += "<div class=\"i\">出版社:" + PublicFun.Options.GetTxt(dr["press"]) + "</div>";
             pgTxt += "<div class=\"i\">ISBN:" + keyStr + "</div>";
-            pgTxt += "<div class=\"i\">库存:" + isStore + "</div>";
+            pgTxt += "<div class=\"i\">库存:" + storeCount + "</div>";
             pgTxt += "<div class=\"i\">单价:" + PublicFun.Options.GetTxt(dr["price"]) + "</div>";
             pgTxt += "</div>\r\n";
             pgTxt += "</div>\r\n<br/><br/>\r\n";
