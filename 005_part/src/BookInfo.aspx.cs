@@ -77,10 +77,10 @@ public partial class BookInfo : System.Web.UI.Page
         return ret;
     }
 
-    private string Showinfo(int did)
+    private string Showinfo(int sid)
     {
         string ret = "";
-        string sqltxt = "select top 1 eSource.*,yk_dw.dwname from eSource left join yk_dw on eSource.updwid=yk_dw.id where eSource.id=" + did;
+        string sqltxt = "select top 1 eSource.*,yk_dw.dwname from eSource left join yk_dw on eSource.updwid=yk_dw.id where eSource.id=" + sid;
         DataSet dsbook = PublicFun.DataBase.DoSqlCommandData(sqltxt);
 
         if (dsbook.Tables[0].Rows.Count > 0)
@@ -146,18 +146,16 @@ public partial class BookInfo : System.Web.UI.Page
 
             sClass = dr["sclass"].ToString().Trim();
 
-            int upuserxz1 = Convert.ToInt32(dr["upuserxz"]);
-            int upuserid1 = Convert.ToInt32(dr["upuserid"]);
             string upusername = "";
-            if (upuserid1 > 0)
+            if (upuserid > 0)
             {
-                if (upuserxz1 > 0)
+                if (upuserxz > 0)
                 {
-                    upusername = PublicFun.DataBase.DoSqlCommandFirst("select usertruename from adminuser where id=" + upuserid1);
+                    upusername = PublicFun.DataBase.DoSqlCommandFirst("select usertruename from adminuser where id=" + upuserid);
                 }
                 else
                 {
-                    upusername = PublicFun.DataBase.DoSqlCommandFirst("select usertruename from jieshuzheng where userid=" + upuserid1);
+                    upusername = PublicFun.DataBase.DoSqlCommandFirst("select usertruename from jieshuzheng where userid=" + upuserid);
                 }
             }
 
@@ -176,14 +174,14 @@ public partial class BookInfo : System.Web.UI.Page
             ret = ret + "  <div style=\"font-size:14px;\">\r\n";
             ret = ret + "    <div style=\"float:left;width:100%;text-align:left;\">";
 
-            string sxtype1 = "#666", sxtype2 = "#666", sxtype3 = "#666";
-            if (stype == 0) { sxtype1 = "#090"; }
-            if (stype == 1) { sxtype2 = "#090"; }
-            if (stype == 2) { sxtype3 = "#090"; }
+            string color1 = "#666", color2 = "#666", color3 = "#666";
+            if (stype == 0) { color1 = "#090"; }
+            if (stype == 1) { color2 = "#090"; }
+            if (stype == 2) { color3 = "#090"; }
 
-            ret = ret + "<a href=\"?id=" + dr["id"] + "&stype=0\" style=\"color:#FFF;height:30px;line-height:30px;background-color:" + sxtype1 + ";width:90px;float:left;margin:10px;text-align:center;text-decoration:none;\">资源简介</a>";
-            ret = ret + "<a href=\"?id=" + dr["id"] + "&stype=1\" style=\"color:#FFF;height:30px;line-height:30px;background-color:" + sxtype2 + ";width:90px;float:left;margin:10px;text-align:center;text-decoration:none;\">资源下载</a>";
-            ret = ret + "<a href=\"?id=" + dr["id"] + "&stype=2\" style=\"color:#FFF;height:30px;line-height:30px;background-color:" + sxtype3 + ";width:90px;float:left;margin:10px;text-align:center;text-decoration:none;\">用户评价</a>";
+            ret = ret + "<a href=\"?id=" + dr["id"] + "&stype=0\" style=\"color:#FFF;height:30px;line-height:30px;background-color:" + color1 + ";width:90px;float:left;margin:10px;text-align:center;text-decoration:none;\">资源简介</a>";
+            ret = ret + "<a href=\"?id=" + dr["id"] + "&stype=1\" style=\"color:#FFF;height:30px;line-height:30px;background-color:" + color2 + ";width:90px;float:left;margin:10px;text-align:center;text-decoration:none;\">资源下载</a>";
+            ret = ret + "<a href=\"?id=" + dr["id"] + "&stype=2\" style=\"color:#FFF;height:30px;line-height:30px;background-color:" + color3 + ";width:90px;float:left;margin:10px;text-align:center;text-decoration:none;\">用户评价</a>";
             ret = ret + "</div>\r\n";
             ret = ret + "<div style=\"clear:both;\"></div>\r\n";
             ret = ret + "  </div>\r\n";
@@ -309,8 +307,7 @@ public partial class BookInfo : System.Web.UI.Page
             return ret;
         }
 
-        string tmptxt = inTxt;
-        string[] tmParr = tmptxt.Split(',');
+        string[] tmParr = inTxt.Split(',');
         for (int i = 0; i < tmParr.Length; i++)
         {
             if (tmParr[i].Trim() != "")
