@@ -262,7 +262,7 @@ public partial class BookList : System.Web.UI.Page
         string sql = "";
         string tempStr = "";
         DataSet ds;
-        string thetmp;
+        string classcode;
         if (theKey == "")
         {
             sql = "select id,classname,classcode from bookclass where len(classcode)=1";
@@ -277,19 +277,19 @@ public partial class BookList : System.Web.UI.Page
             tempStr += "<ul style='padding-left: 15px;margin:0px;'>\r\n";
             foreach (System.Data.DataRow row in ds.Tables[0].Rows)
             {
-                thetmp = row["classcode"].ToString().Trim();
+                classcode = row["classcode"].ToString().Trim();
 
-                if (oldkey.StartsWith(thetmp))
+                if (oldkey.StartsWith(classcode))
                 {
-                    tempStr += "<li class='treeli'>\r\n<img src='images/tree_jian.gif'/><a href=\"BookList.aspx?bookclass=" + thetmp + "\" title=\"" + row["classname"].ToString().Trim() + "\">" + row["classname"].ToString().Trim() + "</a>\r\n";
+                    tempStr += "<li class='treeli'>\r\n<img src='images/tree_jian.gif'/><a href=\"BookList.aspx?bookclass=" + classcode + "\" title=\"" + row["classname"].ToString().Trim() + "\">" + row["classname"].ToString().Trim() + "</a>\r\n";
 
-                    PathStr += " >> <a href=\"BookList.aspx?bookclass=" + thetmp + "\" title=\"" + row["classname"].ToString().Trim() + "\">" + row["classname"].ToString().Trim() + "</a>";
+                    PathStr += " >> <a href=\"BookList.aspx?bookclass=" + classcode + "\" title=\"" + row["classname"].ToString().Trim() + "\">" + row["classname"].ToString().Trim() + "</a>";
 
-                    tempStr += getClassTxt(thetmp, oldkey);
+                    tempStr += getClassTxt(classcode, oldkey);
                 }
                 else
                 {
-                    tempStr += "<li class='treeli'>\r\n<img src='images/tree_jia.gif'/><a href=\"BookList.aspx?bookclass=" + thetmp + "\" title=\"" + row["classname"].ToString().Trim() + "\">" + row["classname"].ToString().Trim() + "</a>\r\n";
+                    tempStr += "<li class='treeli'>\r\n<img src='images/tree_jia.gif'/><a href=\"BookList.aspx?bookclass=" + classcode + "\" title=\"" + row["classname"].ToString().Trim() + "\">" + row["classname"].ToString().Trim() + "</a>\r\n";
                 }
                 tempStr += "</li>\r\n";
             }
