@@ -60,7 +60,7 @@ public partial class Users_Logs : System.Web.UI.Page
         TxtInfo += "</tr>\r\n";
 
         iSum = ds.Tables[0].Rows.Count;
-        tPg = Convert.ToInt32((iSum + showNum - 1) / showNum);
+        tPg = (iSum + showNum - 1) / showNum;
 
         for (i = (pg - 1) * showNum; i < (showNum) * pg; i++)
         {

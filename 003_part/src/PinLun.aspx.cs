@@ -25,11 +25,11 @@ public partial class Users_PinLun : System.Web.UI.Page
         {
             DataBase.DoSqlCommand("delete from PingLun where id=" + Convert.ToInt32(Request["id"]) + " and readerid=" + uid);
         }
-        PgTxt += ReadLogInfo();
+        PgTxt += ReadPinLunList();
         PgTxt = "<div class=\"upath\">您的位置： <a href='Main.aspx'>首页</a> >> <a href='PinLun.aspx'>评论管理</a></div>\r\n" + PgTxt;
     }
     #region 评论列表
-    private string ReadLogInfo()
+    private string ReadPinLunList()
     {
 
         string re = "";
@@ -49,7 +49,7 @@ public partial class Users_PinLun : System.Web.UI.Page
         re += "<td>操作</td>\r\n";
         re += "</tr>\r\n";
         pagecrow = ds.Tables[0].Rows.Count;
-        pagecount = Convert.ToInt32((pagecrow + pagesize - 1) / pagesize);
+        pagecount = (pagecrow + pagesize - 1) / pagesize;
         for (i = (page - 1) * pagesize; i < pagesize * page; i++)
         {
             if (i < pagecrow)

@@ -82,7 +82,7 @@ public partial class Users_StudentInputAll : System.Web.UI.Page
     
     private bool AddStudent(string xjh,string xm,string sfz,int banid,string xb,string mz,string csrq)
     {
-        DateTime nextTime=DateTime.Now;
+        DateTime birthday=DateTime.Now;
         string username=sfz;
         if(username.Length<=10)
         {
@@ -99,7 +99,7 @@ public partial class Users_StudentInputAll : System.Web.UI.Page
         pw=pw.Replace("'","''");
         if(xb!="男")xb="女";
         //出生年月可以是20120101、201201或2012-1-1，认不出的用默认日期
-        if(!DateTime.TryParseExact(csrq,new string[]{"yyyyMMdd","yyyyMM"},null,System.Globalization.DateTimeStyles.None,out nextTime)&&!DateTime.TryParse(csrq,out nextTime))nextTime=DateTime.Now;
+        if(!DateTime.TryParseExact(csrq,new string[]{"yyyyMMdd","yyyyMM"},null,System.Globalization.DateTimeStyles.None,out birthday)&&!DateTime.TryParse(csrq,out birthday))birthday=DateTime.Now;
         DataSet ds;
         string sqlc="";
         int tempid=0;
@@ -119,7 +119,7 @@ public partial class Users_StudentInputAll : System.Web.UI.Page
         sqlc=sqlc+"username='"+username+"',";
         sqlc=sqlc+"usertruename='"+xm+"',";
         sqlc=sqlc+"password='"+pw+"',";
-        sqlc=sqlc+"birthday='"+nextTime+"',";
+        sqlc=sqlc+"birthday='"+birthday+"',";
         sqlc=sqlc+"sfz='"+sfz+"',";
         sqlc=sqlc+"sex='"+xb+"',";
         sqlc=sqlc+"nation='"+mz+"' ";

@@ -28,11 +28,11 @@ public partial class Users_eSourceList : System.Web.UI.Page
             Response.Redirect("../Login.aspx");
         }
         dwid = Convert.ToInt32(Session["readerdwid"]);
-        PgTxt += ReadLogInfo();
+        PgTxt += ReadESourceList();
         PgTxt = "<div class=\"upath\">您的位置： <a href='Main.aspx'>首页</a> >> <a href='Logs.aspx'>电子资源</a></div>\r\n" + PgTxt;
     }
 
-    private string ReadLogInfo()
+    private string ReadESourceList()
     {
 
         string TxtInfo = "";
@@ -72,7 +72,7 @@ public partial class Users_eSourceList : System.Web.UI.Page
         TxtInfo += "</tr>\r\n";
 
         iSum = ds.Tables[0].Rows.Count;
-        tPg = Convert.ToInt32((iSum + showNum - 1) / showNum);
+        tPg = (iSum + showNum - 1) / showNum;
 
         for (i = (pg - 1) * showNum; i < (showNum) * pg; i++)
         {

@@ -45,7 +45,7 @@ public partial class Users_mybook : System.Web.UI.Page
         string TxtInfo = "";
         string option = "";
         DateTime dt;
-        DateTime now = Convert.ToDateTime(DateTime.Now);
+        DateTime now = DateTime.Now;
         TimeSpan ts;
         ts = new TimeSpan();
         string btxy = "";

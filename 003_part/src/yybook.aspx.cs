@@ -41,7 +41,7 @@ public partial class Users_yybook : System.Web.UI.Page
 
 
         DateTime testTime;
-        DateTime todayTime = Convert.ToDateTime(DateTime.Now);
+        DateTime todayTime = DateTime.Now;
         TimeSpan sDays;
         
 
