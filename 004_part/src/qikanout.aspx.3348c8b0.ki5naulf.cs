@@ -121,7 +121,7 @@ public partial class Admin_qikanout : System.Web.UI.Page
                 {
                     sql = "update qklist set Reader=0 ,state=5,theTime='" + theTime + "' where id=" + bookid;
                     PublicFun.DataBase.DoSqlCommand(sql);
-                    PublicFun.DataBase.BookLog(theTime, userid, bookid, 2, userid, 0, "期刊还成功");
+                    PublicFun.DataBase.BookLog(theTime, userid, bookid, (int)PublicFun.Options.BookActionType.Return, userid, 0, "期刊还成功");
                     pgTxt += "<div id=\"huanshu\" style=\"top:170px;left:100px;width:200px;position:absolute;background-color:#FFFF99;padding:10px;border:solid 2px #666666;text-align:left\">\r\n";
                     pgTxt += userinfo + "期刊还成功!</div>\r\n";
                     pgTxt += "<script>setTimeout('hide_message();',1700);";
