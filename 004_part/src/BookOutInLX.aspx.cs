@@ -133,7 +133,7 @@ public partial class Admin_BookOutInLX : System.Web.UI.Page
                 {
                     engstr = "update books set State=5,Reader=0,theTime='" + ReNow + "',Readerxz=" + userxz + " where id=" + bkid;
                     PublicFun.DataBase.DoSqlCommand(engstr);
-                    PublicFun.DataBase.BookLog(ReNow, userid, bkid, 2, userid, userxz, "还书成功");
+                    PublicFun.DataBase.BookLog(ReNow, userid, bkid, (int)PublicFun.Options.BookActionType.Return, userid, userxz, "还书成功");
                     br += "<div id=\"huanshu\" style=\"top:170px;left:100px;width:200px;position:absolute;background-color:#FFFF99;padding:10px;border:solid 2px #666666;text-align:left\">\r\n";
                     br += userinfo + "还书成功!</div>\r\n";
                     if (act != "saveup")
@@ -164,10 +164,10 @@ public partial class Admin_BookOutInLX : System.Web.UI.Page
         string Msg = "";
         int sucnum = 0;
         int errnum = 0;
-        string e = "";
+        string studentdata = "";
         int bkstate = 0;
-        e = Request["studentdata"].ToString();
-        var strarray = System.Text.RegularExpressions.Regex.Split(e, "\r\n");
+        studentdata = Request["studentdata"].ToString();
+        var strarray = System.Text.RegularExpressions.Regex.Split(studentdata, "\r\n");
         int i;
         string[] data;
         for (i = 0; i < strarray.Length; i++)

@@ -58,7 +58,7 @@ public partial class BookOutIn_1 : System.Web.UI.Page, System.Web.SessionState.I
         string ShuGuiInfo = "";
         int maxday = Convert.ToInt32(PublicFun.DataBase.ReadInfo("maxday_stu", "60"));//学生借书最大天数
         DateTime BTime;
-        DateTime MyTime = Convert.ToDateTime(DateTime.Now);
+        DateTime MyTime = DateTime.Now;
         TimeSpan MyDay;
         MyDay=new TimeSpan();
         if (readerid != 0)
@@ -211,7 +211,7 @@ public partial class BookOutIn_1 : System.Web.UI.Page, System.Web.SessionState.I
     private string OutInbook()
     {
         int Wday = Convert.ToInt32(PublicFun.DataBase.ReadInfo("maxday_stu", "60"));
-        int tState = Convert.ToInt32(PublicFun.DataBase.ReadInfo("maxbook_stu", "5"));  //学生最多借5本书
+        int maxbook_stu = Convert.ToInt32(PublicFun.DataBase.ReadInfo("maxbook_stu", "5"));  //学生最多借5本书
 
         string TxtResult = "未知原因";
         string AllTxt = "×";
@@ -228,7 +228,7 @@ public partial class BookOutIn_1 : System.Web.UI.Page, System.Web.SessionState.I
                 {
                     TxtResult = "无效的借书人!";
                 }
-                else if (Maxbook.Tables[0].Rows.Count >= tState)
+                else if (Maxbook.Tables[0].Rows.Count >= maxbook_stu)
                 {
                     TxtResult = "超出最大借书数";
                 }                
@@ -252,7 +252,7 @@ public partial class BookOutIn_1 : System.Web.UI.Page, System.Web.SessionState.I
                 {
                     sqlstr = "update books set State=5,Reader=0,theTime='" + MyT + "' where id='" + bookid + "'";
                     PublicFun.DataBase.DoSqlCommand(sqlstr);
-                    PublicFun.DataBase.BookLog(MyT, readerid, bookid, 2, userid, 0, "还书成功");
+                    PublicFun.DataBase.BookLog(MyT, readerid, bookid, (int)PublicFun.Options.BookActionType.Return, userid, 0, "还书成功");
                     TxtResult = "还书成功";
                     AllTxt = "√";
                     bookState = "库存";
