@@ -166,8 +166,7 @@ public partial class Admin_InfoFromWeb :System.Web.UI.Page
             HttpWebResponse webResponse = (HttpWebResponse)webRequest.GetResponse();
             using (var sr = new StreamReader(webResponse.GetResponseStream(), Encoding.GetEncoding(type)))
             {
-                var result = sr.ReadToEnd();
-                return result;
+                return sr.ReadToEnd();
             }
         }
         /// <summary>
@@ -191,8 +190,7 @@ public partial class Admin_InfoFromWeb :System.Web.UI.Page
             HttpWebResponse webResponse = (HttpWebResponse)webRequest.GetResponse();
             using (var sr = new StreamReader(webResponse.GetResponseStream(), Encoding.GetEncoding(strEncoding)))
             {
-                var result = sr.ReadToEnd();
-                return result;
+                return sr.ReadToEnd();
             }
         }
 
@@ -231,10 +229,10 @@ public partial class Admin_InfoFromWeb :System.Web.UI.Page
             }
             string addr = MapPath("../BookPics/");
             addr += bookid + ".jpg";
-            System.Net.WebClient client123 = new System.Net.WebClient();
-            client123.Headers.Add("User-Agent", "Chrome");
-            client123.DownloadFile(picUrl, addr);
-            client123.Dispose(); 
+            System.Net.WebClient client = new System.Net.WebClient();
+            client.Headers.Add("User-Agent", "Chrome");
+            client.DownloadFile(picUrl, addr);
+            client.Dispose(); 
             if (System.IO.File.Exists(addr))
             {
                 System.IO.FileInfo fattr = new System.IO.FileInfo(addr);
