@@ -107,7 +107,7 @@ public partial class Admin_BookOptionRecord :System.Web.UI.Page
         {
             string StuListTxt = "";
             int maxday = Convert.ToInt32(PublicFun.DataBase.ReadInfo("maxday_stu", "60"));
-            DateTime datenow = Convert.ToDateTime(DateTime.Now);
+            DateTime datenow = DateTime.Now;
             string sql = "";
             if (bookid > 0)
             {

@@ -116,7 +116,7 @@ public partial class bookshow : System.Web.UI.Page
         int total = ds.Tables[0].Rows.Count;
         if (ds.Tables[0].Rows.Count > 0)
         {
-            maxPage = Convert.ToInt32(ds.Tables[0].Rows.Count / maxRow);
+            maxPage = ds.Tables[0].Rows.Count / maxRow;
             if (maxPage * maxRow < ds.Tables[0].Rows.Count)
             {
                 maxPage = maxPage + 1;

@@ -31,7 +31,7 @@ public partial class redbook : System.Web.UI.Page, System.Web.SessionState.IRequ
     string ShowRedBook()
     {
         DateTime ReadDate;
-        DateTime MyT = Convert.ToDateTime(DateTime.Now);
+        DateTime MyT = DateTime.Now;
  
         int days;
         TimeSpan ST;
