@@ -12,25 +12,25 @@ public partial class Admin_tip_tip : System.Web.UI.Page
 {
     protected void Page_Load(object sender, EventArgs e)
     {
-        string test = PublicFun.Options.CheckInput(Request["KeyWord"]);
+        string keyWord = PublicFun.Options.CheckInput(Request["KeyWord"]);
         // Empty input writes nothing.
-        if (test!="")
+        if (keyWord!="")
         {
-            string strarr = Convert.ToString(PublicFun.DataBase.dwnamelist());      //名称
-          string[] arr = strarr.Split('|');
-            string strarr1 = "";
+            string nameList = PublicFun.DataBase.dwnamelist();      //名称
+          string[] arr = nameList.Split('|');
+            string matches = "";
 
             for (int i = 0; i < arr.Length; i++)
             {
                 // Case-sensitive, culture-sensitive substring match. Empty entries never match
-                // because test is non-empty. Example: list "ab|cab|x" with "ab" gives "ab|cab|".
-                if (arr[i].IndexOf(test) != -1)
+                // because keyWord is non-empty. Example: list "ab|cab|x" with "ab" gives "ab|cab|".
+                if (arr[i].IndexOf(keyWord) != -1)
                 {
                     // Every match keeps a trailing bar.
-                    strarr1 += arr[i] + "|";
+                    matches += arr[i] + "|";
                 }
             }
-          Response.Write(strarr1);
+          Response.Write(matches);
           Response.Charset = "utf-8";
         }
     }
