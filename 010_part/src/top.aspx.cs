@@ -23,24 +23,24 @@ public class Top : System.Web.UI.Page, System.Web.SessionState.IRequiresSessionS
     }
     string showuserInfo()
     {
-        string r = "";
-        string tu = "普通管理员";
+        string str = "";
+        string uType = "普通管理员";
         // A power of 5 or more is shown as school administrator, and anything lower as ordinary
         // administrator.
         if (uPower >= 5)
-            tu = "学校管理员";
+            uType = "学校管理员";
 
-        string rm = "";
+        string jgroom = "";
         // Only room numbers above 1 get a managed-room note; 0, 1 or a missing value show none.
         if (Convert.ToInt32(Session["room"]) > 1)
-            rm = "管辖：" + Session["room"] + "号图书室 ";
+            jgroom = "管辖：" + Session["room"] + "号图书室 ";
 
-        r = r + "学校：" + Session["dwname"].ToString() + " ";
-        r = r + "用户：" + Session["username"].ToString() + " ";
-        r = r + "权限：" + tu + " " + rm;
+        str = str + "学校：" + Session["dwname"].ToString() + " ";
+        str = str + "用户：" + Session["username"].ToString() + " ";
+        str = str + "权限：" + uType + " " + jgroom;
 
-        r = r + "[<a href=\"../Default.aspx\" target=\"_blank\">系统首页</a> <a href=\"Main.aspx\" target=\"main\">管理首页</a> <a href=\"../help/index.html\" target=\"_blank\">使用帮助</a> <a href=\"Login.aspx?act=logout&type=1\" target=\"_parent\">退出</a>]";
+        str = str + "[<a href=\"../Default.aspx\" target=\"_blank\">系统首页</a> <a href=\"Main.aspx\" target=\"main\">管理首页</a> <a href=\"../help/index.html\" target=\"_blank\">使用帮助</a> <a href=\"Login.aspx?act=logout&type=1\" target=\"_parent\">退出</a>]";
 
-        return r;
+        return str;
     }
 }
