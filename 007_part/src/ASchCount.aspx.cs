@@ -42,55 +42,53 @@ public partial class Admin_ASchCount : System.Web.UI.Page
 
     private string Tcount()
     {
-        string txt = "";
-        string tt=txt, glx=txt, czinfo =txt,tims=txt;
-        tims = txt;
-        glx += "<hr><br><label style=\"color:#ff0000;font-size:16px;\">";
-        tims = PublicFun.Options.CheckInput(Request["Zdytime1"]);
-        czinfo = PublicFun.Options.CheckInput(Request["Zdytime2"]);
-        tt = "userid<>0";
+        string sql = "", zds = "", Zdytime2 = "", Zdytime1 = "";
+        zds += "<hr><br><label style=\"color:#ff0000;font-size:16px;\">";
+        Zdytime1 = PublicFun.Options.CheckInput(Request["Zdytime1"]);
+        Zdytime2 = PublicFun.Options.CheckInput(Request["Zdytime2"]);
+        sql = "userid<>0";
         
         switch (Stime)
         {
-            case "Today": tt = tt + " and theTime>'" + Convert.ToString(DateTime.Now.Year) + "-" + Convert.ToString(DateTime.Now.Month) + "-" + Convert.ToString(DateTime.Now.Day) + " 0:00:00'";
-                glx += "今天";
+            case "Today": sql = sql + " and theTime>'" + Convert.ToString(DateTime.Now.Year) + "-" + Convert.ToString(DateTime.Now.Month) + "-" + Convert.ToString(DateTime.Now.Day) + " 0:00:00'";
+                zds += "今天";
                 break;
-            case "Mon": tt = tt + " and theTime>'" + Convert.ToString(DateTime.Now.Year) + "-" + Convert.ToString(DateTime.Now.Month) + "-1 0:00:00'"; 
-                glx += "本月";
+            case "Mon": sql = sql + " and theTime>'" + Convert.ToString(DateTime.Now.Year) + "-" + Convert.ToString(DateTime.Now.Month) + "-1 0:00:00'"; 
+                zds += "本月";
                 break;
-            case "Year": tt = tt + " and theTime>'" + Convert.ToString(DateTime.Now.Year) + "-1-1 0:00:00'";
-                glx += "本年";
+            case "Year": sql = sql + " and theTime>'" + Convert.ToString(DateTime.Now.Year) + "-1-1 0:00:00'";
+                zds += "本年";
                 break;
-            case "Zdy": tt = tt + " and theTime>'" + SafeDate(tims) + " 0:00:00' and theTime<='" + SafeDate(czinfo) + " 23:59:59'";
-                if (tims == "") tims = "--";
-                if (czinfo == "") czinfo = "--";
-                glx = glx + "从" + tims + "到" + czinfo;
+            case "Zdy": sql = sql + " and theTime>'" + SafeDate(Zdytime1) + " 0:00:00' and theTime<='" + SafeDate(Zdytime2) + " 23:59:59'";
+                if (Zdytime1 == "") Zdytime1 = "--";
+                if (Zdytime2 == "") Zdytime2 = "--";
+                zds = zds + "从" + Zdytime1 + "到" + Zdytime2;
                 break;
         }
 
         switch (xm)
         {
-            case "0": tt = tt + " and action=0";
-                glx = glx + "新增图书";
+            case "0": sql = sql + " and action=0";
+                zds = zds + "新增图书";
                 break;
-            case "1": tt = tt + " and action=1";
-                glx=glx+"借出图书";
+            case "1": sql = sql + " and action=1";
+                zds=zds+"借出图书";
                 break;
-            case "2": tt = tt + " and action=2";
-                glx=glx+"还回图书";
+            case "2": sql = sql + " and action=2";
+                zds=zds+"还回图书";
                 break;
-            case "3": tt = tt + " and action=3";
-                glx = glx + "恢复图书";
+            case "3": sql = sql + " and action=3";
+                zds = zds + "恢复图书";
                 break;
-            case "4": tt = tt + " and action=4";
-                glx = glx + "挂失图书";
+            case "4": sql = sql + " and action=4";
+                zds = zds + "挂失图书";
                 break;
-            case "8": tt = tt + " and action=8";
-                glx = glx + "注销图书";
+            case "8": sql = sql + " and action=8";
+                zds = zds + "注销图书";
                 break;
         }
-        glx = glx + ":" + PublicFun.DataBase.CountUnit("booklogview", tt, "userid")+"本。</label>";
-        return glx;
+        zds = zds + ":" + PublicFun.DataBase.CountUnit("booklogview", sql, "userid")+"本。</label>";
+        return zds;
 
     }
 
