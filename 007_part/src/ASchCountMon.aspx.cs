@@ -118,7 +118,7 @@ public partial class Admin_ASchCountMon : System.Web.UI.Page
         s += "var chart = new FusionCharts(\"../Admin/FusionCharts/charts/FCF_Pie3D.swf\", \"ChartId\", \"300\", \"300\");";
         // The values are percentages as doubles and may carry many decimals. decimalPrecision='0'
         // makes the chart show them rounded.
-        s += "var strxml=\"<graph showNames='1'  decimalPrecision='0' caption='图书现状分布' baseFontSize='12' > <set name='库存' value='" + ((double)tjvalue[6] / ustotal) * 100 + "' /><set name='借出' value='" + ((double)tjvalue[7] / ustotal) * 100 + "' /><set name='注销' value='" + ((double)tjvalue[8] / ustotal) * 100 + "' /><set name='挂失' value='" + ((double)tjvalue[9] / ustotal) * 100 + "' /></graph>\";";
+        s += "var strxml=\"<graph showNames='1'  decimalPrecision='0' caption='图书现状分布' baseFontSize='12' > <set name='库存' value='" + (tjvalue[6] / ustotal) * 100 + "' /><set name='借出' value='" + (tjvalue[7] / ustotal) * 100 + "' /><set name='注销' value='" + (tjvalue[8] / ustotal) * 100 + "' /><set name='挂失' value='" + (tjvalue[9] / ustotal) * 100 + "' /></graph>\";";
         s += "chart.setDataXML(strxml);";
         s += "chart.render(\"chartdiv\");";
         s += "</script>";

@@ -46,11 +46,10 @@ public partial class ACountNow : System.Web.UI.Page
 
     private string Tcount()
     {
-        string RegNum = "";
         string s, ss;
-        string strRep = RegNum;
-        s = RegNum;
-        ss = RegNum;
+        string strRep = "";
+        s = "";
+        ss = "";
 
 
         // Every count starts from this filter, so each state condition is appended after it with

@@ -27,7 +27,6 @@ public partial class System_SchoolEdit : System.Web.UI.Page
     {
         string fStr = "";
 
-        string fdwname = PublicFun.Options.CheckInput(Request["dwname"]);
         fStr = PublicFun.UsersSet.SchoolEdit(id, Request["dwname"] ?? "", 0, 0);
         if (fStr == "")
         {
