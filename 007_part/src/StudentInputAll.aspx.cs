@@ -34,16 +34,16 @@ public partial class Users_StudentInputAll : System.Web.UI.Page
        string s="";
 
        int num=0;
-       string fq=Request["studentdata"].ToString();
-       string[] fg=Regex.Split(fq,"\r\n");
-         for(int i=0;i<fg.Length;i++) 
+       string dataString=Request["studentdata"].ToString();
+       string[] sArray=Regex.Split(dataString,"\r\n");
+         for(int i=0;i<sArray.Length;i++) 
        {
-        if(fg[i].Trim()!="")
+        if(sArray[i].Trim()!="")
         {
-                 string[] abc=fg[i].Split('\t');
-                 if(abc[1].Trim()!="")
+                 string[] sArray2=sArray[i].Split('\t');
+                 if(sArray2[1].Trim()!="")
                  {
-                    if(AddStudent(abc[0],abc[1],abc[2],abc[3],abc[4],abc[5],abc[6]))
+                    if(AddStudent(sArray2[0],sArray2[1],sArray2[2],sArray2[3],sArray2[4],sArray2[5],sArray2[6]))
                     {
                       num++;
                     }

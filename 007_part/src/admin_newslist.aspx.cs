@@ -25,7 +25,7 @@ public partial class Admin_NewsList : System.Web.UI.Page
             PgTxt += DelNews();
         }
 
-        PgTxt += ShowLog();
+        PgTxt += ShowNewsList();
         PgTxt = "<div class=\"upath\">您的位置： <a href='../Admin/Main.aspx'>首页</a> >> <a href='NewsList.aspx'>新闻通知管理</a></div>\r\n" + PgTxt;
     }
 
@@ -39,7 +39,7 @@ public partial class Admin_NewsList : System.Web.UI.Page
     /// <summary>
     /// 显示新闻通知列表
     /// </summary>
-    private string ShowLog()
+    private string ShowNewsList()
     {
         string fStr = "";
 
