@@ -111,12 +111,12 @@ public partial class Admin_SVgl : System.Web.UI.Page
     }
     private string ShowBook()
     {
-        string g,v,t,d,z,b,s="",n="";
+        string isrc,mvshelf,tCode,mvname,press,pressdate,s="",n="";
 
-        int x, m, a;
+        int state, maxRow, maxPage;
         double price=0;
-        m = 20;//每页几条
-        a = 1;
+        maxRow = 20;//每页几条
+        maxPage = 1;
         string zt = "";
         string[] Fzdok ={ "id", "tCode", "mvshelf", "isrc", "mvname", "press", "pressdate", "price", "State" };
         if (fziduan != "" && ftxt != "" && Array.IndexOf(Fzdok, fziduan) >= 0)
@@ -137,9 +137,9 @@ public partial class Admin_SVgl : System.Web.UI.Page
         tjds = PublicFun.DataBase.DoSqlCommandData("select tCode,mvshelf,isrc,mvname,press,pressdate,price,State from mvview where dwid=" + dwid + sqlstr);
         if (tjds.Tables[0].Rows.Count > 0)
         {
-            a = System.Convert.ToInt32((tjds.Tables[0].Rows.Count) / m);
-            if (a * m < tjds.Tables[0].Rows.Count)
-                a = a + 1;
+            maxPage = tjds.Tables[0].Rows.Count / maxRow;
+            if (maxPage * maxRow < tjds.Tables[0].Rows.Count)
+                maxPage = maxPage + 1;
             dqpage = System.Convert.ToInt32(Request["dqpage"]);
             if (dqpage == 0)
             {
@@ -152,7 +152,7 @@ public partial class Admin_SVgl : System.Web.UI.Page
 
 
             DataSet ds;
-            ds = PublicFun.DataBase.DoSqlCommandData("select id,mvid,tCode,mvshelf,isrc,mvname,press,pressdate,price,State,editor,mvcontent,JieShuCard,lj,ban,userTruename from mvview where dwid=" + dwid + sqlstr + " order by " + orderby + " asc", dqpage, m);
+            ds = PublicFun.DataBase.DoSqlCommandData("select id,mvid,tCode,mvshelf,isrc,mvname,press,pressdate,price,State,editor,mvcontent,JieShuCard,lj,ban,userTruename from mvview where dwid=" + dwid + sqlstr + " order by " + orderby + " asc", dqpage, maxRow);
 
             s += "<table width=\"1000\" id=\"maintable\"><tr>";
             int i3;
@@ -165,25 +165,25 @@ public partial class Admin_SVgl : System.Web.UI.Page
             for (i1 = 0; i1 < ds.Tables[0].Rows.Count; i1++)
             {
                 DataRow dr = ds.Tables[0].Rows[i1];
-                t = System.Convert.ToString(dr["tCode"]);
-                v = System.Convert.ToString(dr["mvshelf"]);
+                tCode = System.Convert.ToString(dr["tCode"]);
+                mvshelf = System.Convert.ToString(dr["mvshelf"]);
                  
-                g = System.Convert.ToString(dr["isrc"]);
-                d = System.Convert.ToString(dr["mvname"]);
-                z = System.Convert.ToString(dr["press"]);
-                b = System.Convert.ToString(dr["pressdate"]);
+                isrc = System.Convert.ToString(dr["isrc"]);
+                mvname = System.Convert.ToString(dr["mvname"]);
+                press = System.Convert.ToString(dr["press"]);
+                pressdate = System.Convert.ToString(dr["pressdate"]);
                 price = 0;
                 if (dr["price"] != DBNull.Value)
                 {
                     price = Convert.ToDouble(dr["price"]);
                 }
-                x = System.Convert.ToInt16(dr["State"]);
+                state = System.Convert.ToInt16(dr["State"]);
                 string sjkh;
                 id = Convert.ToInt32(dr["id"]);
                infoid= Convert.ToInt32(dr["mvid"]);
                 sjkh = Convert.ToString(dr["JieShuCard"]);
 
-                switch (x)
+                switch (state)
                 {
                     case 5:
                         zt = "库存";
@@ -193,10 +193,10 @@ public partial class Admin_SVgl : System.Web.UI.Page
                     case 8: zt = "注销"; break;
                 }
 
-                s += "<tr height=\"40\"><td><input name=\"c" + i1 + "\" type=\"checkbox\" value=\"\" /></td><td>" + t + "</td><td>" + v + "</td><td>" + g + "</td><td>" + d + "</td><td>" + z + "</td><td>" + b + "</td><td>" + price + "</td><td>" + zt + "</td>";
-                s += "<td><a href=\"?order=" + orderby + "&dqpage=" + dqpage + findstr + "&FindtCode=" + t + "\" title=\"详细\"><img src=\"../images/ykfind.gif\" border=\"0\"/></a></td>";
-                s += "<td><a href=\"?order=" + orderby + "&dqpage=" + dqpage + findstr + "&EdittCode=" + t + "\" title=\"操作\"><img src=\"../images/ykedit.gif\" border=\"0\"/></a></td>"; ;
-                if (t.Trim() == FindtCode.Trim())//如果是查看该记录
+                s += "<tr height=\"40\"><td><input name=\"c" + i1 + "\" type=\"checkbox\" value=\"\" /></td><td>" + tCode + "</td><td>" + mvshelf + "</td><td>" + isrc + "</td><td>" + mvname + "</td><td>" + press + "</td><td>" + pressdate + "</td><td>" + price + "</td><td>" + zt + "</td>";
+                s += "<td><a href=\"?order=" + orderby + "&dqpage=" + dqpage + findstr + "&FindtCode=" + tCode + "\" title=\"详细\"><img src=\"../images/ykfind.gif\" border=\"0\"/></a></td>";
+                s += "<td><a href=\"?order=" + orderby + "&dqpage=" + dqpage + findstr + "&EdittCode=" + tCode + "\" title=\"操作\"><img src=\"../images/ykedit.gif\" border=\"0\"/></a></td>";
+                if (tCode.Trim() == FindtCode.Trim())//如果是查看该记录
                 {
 
                     n += "<table><tr>\r\n";
@@ -221,7 +221,7 @@ public partial class Admin_SVgl : System.Web.UI.Page
                     }
                     n += "</tr></table>\r\n";
                 }
-                if (t.Trim() == EdittCode.Trim())
+                if (tCode.Trim() == EdittCode.Trim())
                 {
                     n += "<table><tr>\r\n";
                     for (int i4 = 2; i4 < 16; i4++)
@@ -257,7 +257,7 @@ public partial class Admin_SVgl : System.Web.UI.Page
                     n += "<div id=\"bookselect\" style=\"position: absolute;top:85px;left:10px; width: 320px;background-color:#FF0;border:solid 1px #666;font-size:12px;padding:6px;display:none;\"></div>\r\n";
                     n += "<input type=\"button\" value=\"自动获取\" onclick=\"getbookinfo(0,0);\">\r\n";
                     n += "<input type=\"button\" name=\"B2\" value=\"关闭\" onclick=\"javascript:document.getElementById('inputdiv').style.display='none';\">\r\n";
-                    if (x == 5)
+                    if (state == 5)
                     {
                         n += "<a href=\"?dqpage=" + dqpage + "&order=" + orderby + findstr + "&modi=zhuxiao" + "&id=" + id + "\">注销</a>\r\n";
                     }
@@ -265,7 +265,7 @@ public partial class Admin_SVgl : System.Web.UI.Page
                     {
                         n += "\r\n";
                     }
-                    if (x == 5)
+                    if (state == 5)
                     {
                         n += "<td><a href=\"?dqpage=" + dqpage + "&order=" + orderby + findstr + "&modi=guashi" + "&id=" + id + "\">挂失</a>\r\n";
                     }
@@ -273,7 +273,7 @@ public partial class Admin_SVgl : System.Web.UI.Page
                     {
                         n += "\r\n";
                     }
-                    if (x == 4 || x == 8)
+                    if (state == 4 || state == 8)
                     {
                          n += "<td><a href=\"?dqpage=" + dqpage + "&order=" + orderby + findstr + "&modi=huifu" + "&id=" + id + "\">恢复</a>\r\n";
                      }
@@ -288,13 +288,13 @@ public partial class Admin_SVgl : System.Web.UI.Page
             }
             s += "</table><table><tr>";
 
-            for (int i2 = 1; i2 <= a; i2++)
+            for (int i2 = 1; i2 <= maxPage; i2++)
             {
                 s += "<td><a href=\"?dqpage=" + i2 + "&order=" + orderby + findstr + "\">" + i2 + "</a> </td> ";
                 if (i2 % 20 == 0) s += "</tr><tr>";
             }
             s += "</Table>";
-            s += "总计" + tjds.Tables[0].Rows.Count + "本书，每页" + m + "本，共" + a + "页，当前第" + dqpage + "页";
+            s += "总计" + tjds.Tables[0].Rows.Count + "本书，每页" + maxRow + "本，共" + maxPage + "页，当前第" + dqpage + "页";
 
             if (FindtCode != "")
             {
