@@ -414,7 +414,7 @@ public partial class MakeBarcode : System.Web.UI.Page
                     encoded.Add((int)Code128ChangeModes.CodeB);
                 change = modeB;
 
-                encoded.Add((int)(code[0] - 32));
+                encoded.Add(code[0] - 32);
                 code = code.Substring(1);
             }
             ++encodedLength;
@@ -423,11 +423,11 @@ public partial class MakeBarcode : System.Web.UI.Page
     }
     private int CheckDigitCode128(List<int> encoded)
     {
-        int checksum = (int)encoded[0];
+        int checksum = encoded[0];
 
         for (int i = 1; i < encoded.Count; ++i)
         {
-            checksum += (int)encoded[i] * (int)i;
+            checksum += encoded[i] * i;
         }
 
         return checksum % 103;

@@ -48,7 +48,7 @@ public partial class Users_eSourceList : System.Web.UI.Page
 
         }
         dwid = Convert.ToInt32(Session["dwid"]);
-        PgTxt += ReadLogInfo();
+        PgTxt += ReadESourceList();
         PgTxt = "<div class=\"upath\">您的位置： <a href='Main.aspx'>首页</a> >> <a href='eSourceList.aspx'>电子资料管理</a></div>\r\n" + PgTxt;
     }
     private string DelSource(int sid)
@@ -118,7 +118,7 @@ public partial class Users_eSourceList : System.Web.UI.Page
     }
 
 
-    private string ReadLogInfo()
+    private string ReadESourceList()
     {
         string TmpTxt = "";
      
@@ -194,7 +194,7 @@ public partial class Users_eSourceList : System.Web.UI.Page
         }
         TmpTxt += "</table></div>\r\n";
 
-        TmpTxt += "<br/><div>共" + iCount + "条," + (int)mPage + "页 ";
+        TmpTxt += "<br/><div>共" + iCount + "条," + mPage + "页 ";
         TmpTxt += " <a href='?page=1&stype=" + stype + "'>首页</a>";
         TmpTxt += " <a href='?page=" + Convert.ToString(iPage - 1) + "&stype=" + stype + "'>上一页</a>";
         TmpTxt += " <a href='?page=" + Convert.ToString(iPage + 1) + "&stype=" + stype + "'>下一页</a>";

@@ -124,7 +124,7 @@ public partial class Users_eSourceUp : System.Web.UI.Page
                 OldPicAddFiles += "<div style='width:130;height:220;float:left'>原来的图片：<br/><img src='" + PicUrl + "' style='width:127;height:180;'></div>\r\n";
             
         }
-        OldPicAddFiles += "<div style='width:420;float:left'>原来的文件：<br/>" + getfileUrl(Files, (int)id,1) + "</div>\r\n";
+        OldPicAddFiles += "<div style='width:420;float:left'>原来的文件：<br/>" + getfileUrl(Files, id,1) + "</div>\r\n";
 
     }
 
