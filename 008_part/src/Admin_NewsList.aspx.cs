@@ -31,7 +31,7 @@ public partial class Admin_NewsList : System.Web.UI.Page
         {
             PgTxt += DelNews();
         }
-        PgTxt += ShowLog();
+        PgTxt += ShowNewsList();
         PgTxt = "<div class=\"upath\">您的位置： <a href='../Admin/Main.aspx'>首页</a> >> <a href='NewsList.aspx'>新闻通知管理</a></div>\r\n" + PgTxt;
     }
 
@@ -43,7 +43,7 @@ public partial class Admin_NewsList : System.Web.UI.Page
         return "";
     }
 
-    private string ShowLog()
+    private string ShowNewsList()
     {
         string reString = "";
         reString += "<div><a href='NewsEdit.aspx'><img src='../images/yknew.gif' border='0'>新建</a></div>\r\n";

@@ -75,7 +75,7 @@ public partial class MakeBarcode2 : System.Web.UI.Page
         string reString = "";
         long j = 0;
         string ystr = "";
-        int zts = 0;
+        int numLen = 0;
 
         string txt = StartCode;
         if (txt == "") return reString;
@@ -99,14 +99,14 @@ public partial class MakeBarcode2 : System.Web.UI.Page
             ystr = txt.Substring(0, i + 1);
         }
 
-        zts = txt.Length - ystr.Length;
+        numLen = txt.Length - ystr.Length;
 
-        string abc = "0000000000000000000000000000000000000000000000";
+        string zeros = "0000000000000000000000000000000000000000000000";
 
         reString += "<div>\r\n";
         for (int k = 0; k < this.zts; k++)
         {
-            string barcode = ystr + j.ToString(abc.Substring(0, zts));
+            string barcode = ystr + j.ToString(zeros.Substring(0, numLen));
             reString += "<img src='MakeBarcode.aspx?type=" + type + "&dwid=" + Session["dwid"] + "&sTxt=" + HttpUtility.UrlEncode(barcode) + "'/>\r\n";
             j++;
         }

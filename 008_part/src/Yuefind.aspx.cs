@@ -60,7 +60,7 @@ public partial class Admin_Yuefind : System.Web.UI.Page
         DataSet ds = PublicFun.DataBase.DoSqlCommandData("select * from yuelanview where dwid=" + dwid + sqlstr);
         if (ds.Tables[0].Rows.Count > 0)
         {
-            PageNum = System.Convert.ToInt32(ds.Tables[0].Rows.Count / ShowNum);
+            PageNum = ds.Tables[0].Rows.Count / ShowNum;
             if (PageNum * ShowNum < ds.Tables[0].Rows.Count)
             {
                 PageNum++;
@@ -123,10 +123,10 @@ public partial class Admin_Yuefind : System.Web.UI.Page
     }
     string ModBook()
     {
-        string sql = PublicFun.Options.CheckInput(Request["modi"]);
+        string modi = PublicFun.Options.CheckInput(Request["modi"]);
         int id = System.Convert.ToInt32(Request["id"]);
         string s1 = "";
-        switch (sql)
+        switch (modi)
         {
             case "guashi":
                 s1 = ("update books set State=4 ,theTime='" + System.DateTime.Now + "' where id=" + id);
@@ -147,7 +147,7 @@ public partial class Admin_Yuefind : System.Web.UI.Page
                 Response.Redirect("bookshow.aspx?order=" + orderby + "&dqpage=" + dqpage + findstr);
                 break;
         }
-        return sql;
+        return modi;
     }
     void ModBook(int id, string modi)
     {
@@ -221,10 +221,10 @@ public partial class Admin_Yuefind : System.Web.UI.Page
         myWebClient.Dispose();
         if (System.IO.File.Exists(filename))
         {
-            System.IO.FileInfo fso11 = new System.IO.FileInfo(filename);
-            if (fso11.Length == 5886)
+            System.IO.FileInfo fi = new System.IO.FileInfo(filename);
+            if (fi.Length == 5886)
             {
-                fso11.Delete();
+                fi.Delete();
             }
         }
         return sr;
