@@ -34,12 +34,7 @@ public partial class Admin_SchCountOne : System.Web.UI.Page
     {
         string reString = "";
         string sqlstr = "";
-        int newcount = 0;
         int zsnumber = 0, zxnumber = 0, jcnumber = 0, ghnumber = 0;
-        ghnumber = newcount;
-        zsnumber = newcount;
-        jcnumber = newcount;
-        zxnumber = newcount;
 
         reString += Session["dwname"] + datestr + "图书报表   <br>";
         reString += "统计时间：" + DateTime.Now;
