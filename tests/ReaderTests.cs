@@ -122,6 +122,8 @@ public class ReaderTests
             ("file0", "other.gif", System.Text.Encoding.ASCII.GetBytes("GIF89a other")), ("file1", "a<b>&c.txt", System.Text.Encoding.UTF8.GetBytes("x"))));
         Assert.Equal("GIF89a", System.Text.Encoding.ASCII.GetString(s.GetBytes("Upfile/eSource/pics/pic" + sid + ".gif")));
         Assert.Contains(">a&lt;b&gt;&amp;c.txt</a>", other.Get("Users/eSourceList.aspx?stype=1"));
+        // the free licence tier allows the school ten readers, and the other tests make ten
+        Db.Scalar("delete from bbt_students where username=$1", "c3other" + Cat.U);
     }
 
     [Fact]
