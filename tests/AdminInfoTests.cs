@@ -2,7 +2,7 @@ using System.Text;
 using System.Text.RegularExpressions;
 using Xunit;
 
-// J45 statistics, J47 school news, J48 e-resource approval and upload, J52 the forgotten password.
+// Statistics, school news, e-resource approval and upload, the forgotten password.
 public class AdminInfoTests
 {
     // the repository (web/ and .run/ are beside start.sh)

@@ -4,7 +4,7 @@ using System.Text;
 using System.Text.RegularExpressions;
 using Xunit;
 
-// J28-J36 cataloguing: titles, copies, their states, holdings search, look-up on the book-information
+// Cataloguing: titles, copies, their states, holdings search, look-up on the book-information
 // sites (stand-in stubs/bookinfo_sites.py), batch and MARC import, cabinets, barcodes.
 public class CatalogingTests
 {
@@ -37,7 +37,7 @@ public class CatalogingTests
     static int Copy(string code) => Db.Int("select id from books where tcode=$1", code);
 
     [Fact]
-    public void J28_CatalogueTitleByIsbnWithItsPictureAndClass()
+    public void CatalogueTitleByIsbnWithItsPictureAndClass()
     {
         var s = Site.Admin();
         string isbn = "97875066" + U;
@@ -84,7 +84,7 @@ public class CatalogingTests
     }
 
     [Fact]
-    public void J28_PictureUploadedIsShrunk()
+    public void PictureUploadedIsShrunk()
     {
         var s = Site.Admin();
         int id = Title(s, "97875067" + U, "上传封面" + U);
@@ -95,7 +95,7 @@ public class CatalogingTests
     }
 
     [Fact]
-    public void J29_CopiesAddedOneByOneAndInBulkAndCheckedForDuplicatesAndCabinet()
+    public void CopiesAddedOneByOneAndInBulkAndCheckedForDuplicatesAndCabinet()
     {
         var s = Site.Admin();
         string isbn = "97875068" + U;
@@ -136,7 +136,7 @@ public class CatalogingTests
     }
 
     [Fact]
-    public void J30_J31_CopyStatesShowInBookshowAndTheLog()
+    public void CopyStatesShowInBookshowAndTheLog()
     {
         var s = Site.Admin();
         string isbn = "97875069" + U;
@@ -146,14 +146,14 @@ public class CatalogingTests
         int a = Copy("K30A" + U), b = Copy("K30B" + U), c = Copy("K30C" + U);
         string Find(string state) => s.Post("Admin/bookshow.aspx", ("fziduan", "bookname"), ("ftxt", "状态书" + U), ("fstate", state));
 
-        // J31: by name, by state, and by another field
+        // the holdings search: by name, by state, and by another field
         string list = Find("9");
         Assert.Contains("<td>K30A" + U + "</td>", list);
         Assert.Contains("总计3本书", list);
         Assert.DoesNotContain("<td>K30A" + U + "</td>", s.Post("Admin/bookshow.aspx", ("fziduan", "bookname"), ("ftxt", "另一本" + U), ("fstate", "9")));
         Assert.Contains("<td>K30C" + U + "</td>", s.Get("Admin/bookshow.aspx?fziduan=tCode&ftxt=K30C" + U + "&fstate=5"));
 
-        // J30 on bookinput: lose, write off, restore, delete
+        // on bookinput: lose, write off, restore, delete
         Assert.Contains("挂失成功！", s.Get("Admin/bookinput.aspx?act=schsave&barcode=" + isbn + "&id=" + id + "&modi=guashi&bookid=" + a));
         Assert.Contains("注销成功！", s.Get("Admin/bookinput.aspx?act=schsave&barcode=" + isbn + "&id=" + id + "&modi=zhuxiao&bookid=" + b));
         list = Find("4");
@@ -165,7 +165,7 @@ public class CatalogingTests
         Assert.Contains("删除成功！", s.Get("Admin/bookinput.aspx?act=delbook&barcode=" + isbn + "&id=" + id + "&bookid=" + c));
         Assert.DoesNotContain("K30C" + U, Find("9"));
 
-        // J30 on bookshow: a batch of ticked copies (ticked, unticked, ticked again) written off
+        // on bookshow: a batch of ticked copies (ticked, unticked, ticked again) written off
         s.Post("Admin/bookshow.aspx?plmod=true&plact=plzx", ("sebookid", "+" + a + "|0,+" + b + "|0,-" + b + "|0,+" + b + "|0,"));
         list = Find("8");
         Assert.Contains("<td>K30A" + U + "</td>", list);
@@ -194,7 +194,7 @@ public class CatalogingTests
     }
 
     [Fact]
-    public void J32_BookDataFromTheWebByIsbn()
+    public void BookDataFromTheWebByIsbn()
     {
         var s = Site.Admin();
         // the list of titles for a known ISBN, and the data of one of them
@@ -224,7 +224,7 @@ public class CatalogingTests
     }
 
     [Fact]
-    public void J33_BatchImportTwoGoodRowsAndABadOne()
+    public void BatchImportTwoGoodRowsAndABadOne()
     {
         var s = Site.Admin();
         Cabinet(s, "G33" + U);
@@ -268,7 +268,7 @@ public class CatalogingTests
     }
 
     [Fact]
-    public void J34_MarcFileCreatesAndUpdatesTitles()
+    public void MarcFileCreatesAndUpdatesTitles()
     {
         var s = Site.Admin();
         string isbn1 = "97875074" + U, isbn2 = "97875075" + U;
@@ -294,7 +294,7 @@ public class CatalogingTests
     }
 
     [Fact]
-    public void J35_CabinetsAddedRenamedRefusedWhenRepeatedAndDeleted()
+    public void CabinetsAddedRenamedRefusedWhenRepeatedAndDeleted()
     {
         var s = Site.Admin();
         string page = s.Post("Admin/BookGuiSet.aspx?act=savegui", ("zhs", "2"), ("G1", "0"), ("Gname1", "G35A" + U), ("G2", "0"), ("Gname2", "G35B" + U));
@@ -332,7 +332,7 @@ public class CatalogingTests
     }
 
     [Fact]
-    public void J36_BarcodesDecodeBackToTheirText()
+    public void BarcodesDecodeBackToTheirText()
     {
         var s = Site.Admin();
         int dwid = Db.School();

@@ -41,7 +41,7 @@ static class Cat
     }
 }
 
-// J2-J8: the public catalogue.
+// The public catalogue.
 public class CatalogueTests
 {
     [Fact]

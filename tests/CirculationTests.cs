@@ -1,6 +1,6 @@
 using Xunit;
 
-// J23 lend and return, J24 offline batch, J25 records and Excel, J26 overdue list, J27 quick scan.
+// Lending and returning, the offline batch, records and Excel, the overdue list, the quick scan.
 // Each test works in a school of its own, so its readers and books stay inside the free licence tier.
 public static class Circ
 {

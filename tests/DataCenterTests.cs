@@ -1,7 +1,7 @@
 using Xunit;
 
-// The data-centre edition (start.sh datacenter): J54 school choice, J55 registration, J56 school-name tips,
-// J57 system admin login, J58 schools, J59 admin users, J60 statistics, J61 system news, J62 comments.
+// The data-centre edition (start.sh datacenter): school choice, registration, school-name tips,
+// system admin login, schools, admin users, statistics, system news, comments.
 [Trait("Edition", "DataCenter")]
 public class DataCenterTests
 {

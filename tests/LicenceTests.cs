@@ -1,6 +1,6 @@
 using Xunit;
 
-// J53: Admin/ActiveMe and the licence check Options.checkActive. No test makes an activation code.
+// Admin/ActiveMe and the licence check Options.checkActive. No test makes an activation code.
 public class LicenceTests
 {
     static string U => Circ.U;

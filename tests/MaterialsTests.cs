@@ -2,7 +2,7 @@ using System.Net;
 using System.Text.RegularExpressions;
 using Xunit;
 
-// J37-J44: audio-video materials, periodicals, reading room and ledger (admin pages).
+// Audio-video materials, periodicals, reading room and ledger (admin pages).
 public class MaterialsTests
 {
     static readonly string U = DateTime.Now.Ticks.ToString().Substring(8);
@@ -15,7 +15,7 @@ public class MaterialsTests
         return "MC" + name + U;
     }
 
-    // J37: an AV title catalogued by ISRC with copies; returns the title id
+    // an AV title catalogued by ISRC with copies; returns the title id
     static int AvTitle(Site s, string isrc, params string[] codes)
     {
         s.Post("Admin/SVin.aspx?act=save&sid=0", ("isrc", isrc), ("mvname", "音像" + isrc), ("isbn", ""), ("price", "12.5"),
@@ -116,7 +116,7 @@ public class MaterialsTests
         Assert.Equal("别社", Db.Scalar("select press from mvjb where id=$1", other));
     }
 
-    // J40: a periodical subscribed, returns its id
+    // a periodical subscribed, returns its id
     static int Periodical(Site s, string issn, string zqishu = "12")
     {
         (string, string)[] form = { ("issn", issn), ("cn", "31-" + U), ("qikanname", "期刊" + issn), ("zhuban", ""), ("chubanren", ""),
@@ -180,7 +180,7 @@ public class MaterialsTests
         s.Post("Admin/Yueinout.aspx?act=find", ("readcode", card));
         Db.Int("update yuelan set inthetime=inthetime - interval '30 days' where outthetime='2000-01-01' and readerid=(select userid from readercard where jieshucard=$1) returning id", card);
         Assert.Contains("43200分钟", s.Post("Admin/Yueinout.aspx?act=find", ("readcode", card)));
-        // J43
+        // the visits are found by the reader's class
         Assert.Contains("25分钟", s.Post("Admin/Yuefind.aspx", ("ftxt", "m阅" + U + "班"), ("fziduan", "ban")));
         // more than 20 visits (the two above and 20 more): 20 on the first page, the rest on the second
         Db.Scalar("insert into yuelan(dwid,readerid,inthetime,outthetime,zthetime) select $1,userid,now(),now(),'0' from readercard, generate_series(1,20) where jieshucard=$2", Db.School(), card);

@@ -1,7 +1,7 @@
 using System.Text.RegularExpressions;
 using Xunit;
 
-// J18 readers and cards, J19 a reader edited by the admin, J20 batch import, J21 departments and classes, J22 grades.
+// Readers and cards, a reader edited by the admin, batch import, departments and classes, grades.
 // Each test works in a school of its own (its readers stay inside the free licence tier, its settings its own).
 public static class Own
 {
@@ -136,7 +136,7 @@ public class ReaderAdminTests
         string found = Find(s, banid: int.Parse(ban));
         Assert.Contains(">W" + U + "001<", found);
 
-        // J22: the grade list; an edit keeps the grade's id; a grade with classes stays, an empty one goes
+        // the grade list; an edit keeps the grade's id; a grade with classes stays, an empty one goes
         Assert.Contains(dept, s.Get("Users/LjEdit.aspx"));
         Assert.Contains("action='?act=save&id=" + nj + "'", s.Get("Users/LjEdit.aspx?act=edit&id=" + nj));
         string year = DateTime.Now.Year.ToString();

@@ -1,6 +1,6 @@
 using Xunit;
 
-// J10-J17: the reader's own pages (test data from Cat in CatalogueTests.cs).
+// The reader's own pages (test data from Cat in CatalogueTests.cs).
 public class ReaderTests
 {
     [Fact]

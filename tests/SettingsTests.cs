@@ -1,7 +1,7 @@
 using System.Text.RegularExpressions;
 using Xunit;
 
-// J50 admin users, J51 settings and print layout, J46 system log.
+// Admin users, settings and print layout, the system log.
 // Each test works in a school of its own (Own in ReaderAdminTests.cs).
 public class SettingsTests
 {

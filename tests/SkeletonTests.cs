@@ -1,6 +1,6 @@
 using Xunit;
 
-// J1 home page, J9 reader login and logout, J49 admin login and frames.
+// The home page, reader login and logout, admin login and frames.
 public class SkeletonTests
 {
     [Fact]
