@@ -1,7 +1,7 @@
 using Xunit;
 
 // The home page, reader login and logout, admin login and frames.
-public class SkeletonTests
+public class HomeAndLoginTests
 {
     [Fact]
     public void HomePageShowsSearchBoxClassesAndNewBooks()
