@@ -60,7 +60,7 @@ public partial class MakeBarcode : System.Web.UI.Page
                     if (sTxt.Length > 12) sTxt = sTxt.Substring(0, 12);
                     if (sTxt.Length < 12) sTxt = "000000000000".Substring(0, 12 - sTxt.Length) + sTxt;
                     width = 110;
-                    img = GetCodeENA13(sTxt, width, height);
+                    img = GetCodeEAN13(sTxt, width, height);
                     break;
                 case 2:
                     width = sTxt.Length * 12 + 40;
@@ -137,7 +137,7 @@ public partial class MakeBarcode : System.Web.UI.Page
         g.DrawString(title, new Font("宋体", 10), Brushes.Black, 0, 0);
         return img;
     }
-    public Bitmap GetCodeENA13(string strSource, int width, int height)
+    public Bitmap GetCodeEAN13(string strSource, int width, int height)
     {
         Bitmap img = new Bitmap(width, height);
         Graphics g = Graphics.FromImage(img);
@@ -155,7 +155,7 @@ public partial class MakeBarcode : System.Web.UI.Page
         return img;
     }
     #region ean13
-    private string getENA13Code(string Numbers12bit)
+    private string getEAN13Code(string Numbers12bit)
     {
         int sum1 = 0;
         int sum2 = 0;
@@ -174,7 +174,7 @@ public partial class MakeBarcode : System.Web.UI.Page
 
     private void Paint_EAN13(string Numbers12bit, Graphics g, Rectangle drawBounds)
     {
-        string numbers = getENA13Code(Numbers12bit);
+        string numbers = getEAN13Code(Numbers12bit);
         char[] ch = numbers.ToCharArray();
         if (numbers.Length != 13) return;
         foreach (char c in ch)
