@@ -71,7 +71,7 @@ public partial class Admin_qikanin : System.Web.UI.Page
         string chubanren = PublicFun.Options.CheckInput(Request["chubanren"]).Trim();
         string cyfcode = PublicFun.Options.CheckInput(Request["cyfcode"]).Trim();
         string oyfcode = PublicFun.Options.CheckInput(Request["oyfcode"]).Trim();
-        string zhndl = PublicFun.Options.CheckInput(Request["zdnian"]).Trim();
+        string zdnian = PublicFun.Options.CheckInput(Request["zdnian"]).Trim();
         int.TryParse(Request["zqishu"], out int zqishu);
         double.TryParse(Request["price"], out double price);
         sql = "select id from qikan where issn='" + issn + "' and dwid=" + dwid;
@@ -82,7 +82,7 @@ public partial class Admin_qikanin : System.Web.UI.Page
             return;
         }
         sql = "insert qikan(dwid,issn,cn,qikanname,zhuban,chubanren,cyfcode,oyfcode,zdnian,zqishu,price) values("
-            + dwid + ",'" + issn + "','" + cn + "','" + qkname + "','" + zhuban + "','" + chubanren + "','" + cyfcode + "','" + oyfcode + "','"+zhndl+"'," + zqishu + "," + price + " )";
+            + dwid + ",'" + issn + "','" + cn + "','" + qkname + "','" + zhuban + "','" + chubanren + "','" + cyfcode + "','" + oyfcode + "','"+zdnian+"'," + zqishu + "," + price + " )";
         
         PublicFun.DataBase.DoSqlCommand(sql);
         Response.Write("<script>alert(\"新增成功！!\")</script>");
@@ -212,11 +212,11 @@ public partial class Admin_qikanin : System.Web.UI.Page
         string chubanren = PublicFun.Options.CheckInput(Request["chubanren"]).Trim();
         string cyfcode = PublicFun.Options.CheckInput(Request["cyfcode"]).Trim();
         string oyfcode = PublicFun.Options.CheckInput(Request["oyfcode"]).Trim();
-        int zhndl = Convert.ToInt16(Request["zdnian"]);
+        int zdnian = Convert.ToInt16(Request["zdnian"]);
         int.TryParse(Request["zqishu"], out int zqishu);
         double.TryParse(Request["price"], out double price);
         sql = "insert qikan(dwid,issn,cn,qikanname,zhuban,chubanren,cyfcode,oyfcode,zdnian,zqishu,price) values("
-            + dwid + ",'" + issn + "','" + cn + "','" + qkname + "','" + zhuban + "','" + chubanren + "','" + cyfcode + "','" + oyfcode + "','"+zhndl+"'," + zqishu + "," + price + " )";
+            + dwid + ",'" + issn + "','" + cn + "','" + qkname + "','" + zhuban + "','" + chubanren + "','" + cyfcode + "','" + oyfcode + "','"+zdnian+"'," + zqishu + "," + price + " )";
         PublicFun.DataBase.DoSqlCommand(sql);
         Response.Redirect("qikanin.aspx");
     }
