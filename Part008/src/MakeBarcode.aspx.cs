@@ -389,7 +389,7 @@ public partial class MakeBarcode : System.Web.UI.Page
         int encodedLength = 0;
         while (code.Length > 0)
         {
-            int digits = isNumber(code);
+            int digits = countLeadingDigits(code);
             if (digits >= 4)
             {
                 if (change == modeUnset)
@@ -567,7 +567,7 @@ public partial class MakeBarcode : System.Web.UI.Page
         return rowLen * (encodeString.Length + 2);
 
     }
-    private int isNumber(string code)
+    private int countLeadingDigits(string code)
     {
         int digits = 0;
         for (int i = 0; i < code.Length; i++)
