@@ -104,7 +104,7 @@ public partial class MakeBarcode2 : System.Web.UI.Page
         string zeros = "0000000000000000000000000000000000000000000000";
 
         reString += "<div>\r\n";
-        for (int k = 0; k < this.zts; k++)
+        for (int k = 0; k < zts; k++)
         {
             string barcode = ystr + j.ToString(zeros.Substring(0, numLen));
             reString += "<img src='MakeBarcode.aspx?type=" + type + "&dwid=" + Session["dwid"] + "&sTxt=" + HttpUtility.UrlEncode(barcode) + "'/>\r\n";
